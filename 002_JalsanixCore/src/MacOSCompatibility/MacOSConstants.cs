@@ -1,0 +1,7 @@
+namespace Jalsanix.Core.MacOSCompatibility
+{
+    public sealed class MacOSConstants
+    {
+        public const int NSNotFound = -1;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Jalsanix.Core.UI.Controls
+{
+    public enum AutocompleteKeywordCase
+    {
+        AutocompleteKeywordCaseLeaveAlone,
+        AutocompleteKeywordCaseUppercase,
+        AutocompleteKeywordCaseLowercase
+    }
+}

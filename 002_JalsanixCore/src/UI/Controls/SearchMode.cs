@@ -1,0 +1,8 @@
+namespace Jalsanix.Core.UI.Controls
+{
+    public enum SearchMode
+    {
+        Instant,
+        Delayed
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalsanix.Core.UI
+{
+    public enum FieldQualifier
+    {
+        DoubleQuote, SingleQuote
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalsanix.Core.UI
+{
+    public interface ISQLProDatabaseTreeEntryDetails
+    {
+        string Details { get; }
+    }
+}

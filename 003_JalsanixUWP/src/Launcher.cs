@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using Windows.Storage;
+using Windows.System;
+
+namespace Jalsanix.UWP
+{
+
+    public static class Launcher
+    {
+        public static void LaunchURL(System.Uri uri)
+        {
+            Windows.System.Launcher.LaunchUriAsync(uri).AsTask();
+        }
+
+        /// <summary>
+        /// There is no nice API for "Launch Explorer and select file" on UWP, so built our own.
+        /// </summary>
+        /// <param name="folder">A string containing the path to the folder the explorer opens</param>
+        /// <param name="selectedItems">A list of the paths to the files that are selected</param>
+        public static async void LaunchExplorereAndSelectFiles(string folder,
+            IEnumerable<string> selectedItems)
+        {
+            var options = new FolderLauncherOptions();
+            foreach (var selectedItem in selectedItems)
+            {
+                var file = await StorageFile.GetFileFromPathAsync(selectedItem);
+                options.ItemsToSelect.Add(file);
+            }
+
+            StorageFolder rootFolder = await StorageFolder.GetFolderFromPathAsync(folder);
+            await Windows.System.Launcher.LaunchFolderAsync(rootFolder, options);
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace SQLPro.Core.Business.Autocomplete {
+    using Newtonsoft.Json;
+
+    public class HSDatabaseAutocompleteEntry
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace SQLPro.Core.Business
+{
+    public delegate void AutocompleteLoaded(SQLProAutocompleteHelper sender);
+}

@@ -1,0 +1,10 @@
+using SQLPro.Core.Business;
+
+namespace SQLPro.Core.Business
+{
+    public enum SQLEscaperObjectType
+    {
+        Unknown,
+        Numeric
+    }
+}

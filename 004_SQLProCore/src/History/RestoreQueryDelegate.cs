@@ -1,0 +1,4 @@
+namespace SQLPro.Core.History
+{
+    public delegate void RestoreQueryDelegate(string query, bool newTab);
+}

@@ -1,0 +1,8 @@
+namespace SQLPro.Core.Preferences
+{
+    public class HSCSVPreferences
+    {
+        public string FieldSeparator { set; get; }
+        public string FieldQualifier { set; get; }
+    }
+}

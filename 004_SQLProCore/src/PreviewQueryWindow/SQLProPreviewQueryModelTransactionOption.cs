@@ -1,0 +1,9 @@
+namespace SQLPro.Core.PreviewQueryWindow
+{
+    public enum SQLProPreviewQueryModelTransactionOption
+    {
+        DisableTransactions,
+        UseTransactions,
+        DoNotUseTransactions,
+    }
+}

@@ -1,0 +1,10 @@
+namespace SQLPro.Core.UI.ConnectionScreen
+{
+	public enum SQLProConnectionModelPingState
+	{
+		SQLProConnectionModelPingStateUnknown,
+		SQLProConnectionModelPingStateSuccess,
+		SQLProConnectionModelPingStateErrorNoIP,
+		SQLProConnectionModelPingStateErrorPortTimeout
+	}
+}

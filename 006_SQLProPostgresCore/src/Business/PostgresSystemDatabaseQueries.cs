@@ -1,0 +1,69 @@
+namespace SQLPro.PostgresCore.Business
+{
+    using Jalsanix.Extensions;
+    using SQLPro.Core.Business;
+	using System;
+	using System.Collections.Generic;
+	using System.IO;
+	using System.Reflection;
+	using System.Xml;
+    using SQLPro.Resources;
+
+    internal class PostgresSystemDatabaseQueries : HSSystemDatabaseQueryHelper
+	{
+		private static IDictionary<string, string> queryLookup;
+
+		public override string QueryByTitle(string queryTitle)
+		{
+            return queryLookup[queryTitle];
+		}
+
+		static PostgresSystemDatabaseQueries()
+		{
+			queryLookup = new Dictionary<string, string>();
+
+			string strData = string.Empty;
+
+            using (Stream stream = typeof(PostgresSystemDatabaseQueries).GetTypeInfo().Assembly.GetManifestResourceStream("SQLPro.PostgresCore.Assets.PostgresBackingQueries.plist"))
+            using (StreamReader sr = new StreamReader(stream))
+                strData = sr.ReadToEnd();
+
+            try
+			{
+				XmlReaderSettings xmlSettings = new XmlReaderSettings();
+				xmlSettings.XmlResolver = null;
+				xmlSettings.DtdProcessing = DtdProcessing.Ignore;
+
+				string currentKey = string.Empty;
+
+				XmlReader xmlReader = XmlReader.Create(new StringReader(strData), xmlSettings);
+				while (xmlReader.Read()) 
+				{
+					if (xmlReader.NodeType == XmlNodeType.Element)
+					{
+						if (xmlReader.Name.Equals("key", StringComparison.OrdinalIgnoreCase)) 
+						{
+							// We are a key. What is the name right after?
+							currentKey = xmlReader.ReadElementContentAsString();;
+						}
+						else if (xmlReader.Name.Equals("string", StringComparison.OrdinalIgnoreCase))
+						{
+							var tmpVal = xmlReader.ReadElementContentAsString().Trim();
+                            queryLookup[currentKey] = tmpVal;
+						}
+					}
+				}
+			}
+			catch (Exception exc)
+			{
+				Console.Write(exc.Message);
+			}
+  		}
+
+		public PostgresSystemDatabaseQueries(SQLProDBC dbc)
+			: base(dbc)
+		{
+		}
+
+    }
+}
