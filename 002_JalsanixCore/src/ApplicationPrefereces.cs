@@ -8,7 +8,6 @@ namespace Jalsanix.Core
 {
     public sealed class ApplicationPrefereces
     {
-        public delegate void ApplicationPreferecesChangedEvent(ApplicationPrefereces applicationPreferences);
         public event ApplicationPreferecesChangedEvent OnPreferencesChanged;
 
         public void RaisePreferencesChanged()
@@ -19,7 +18,6 @@ namespace Jalsanix.Core
             }
         }
 
-        public delegate void ApplicationThemeUpdatedEvent(ApplicationPrefereces applicationPreferences);
         public event ApplicationThemeUpdatedEvent OnApplicationThemeUpdated;
 
         public void RaiseApplicationThemeUpdated()

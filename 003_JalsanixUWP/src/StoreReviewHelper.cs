@@ -15,9 +15,9 @@ namespace Jalsanix.UWP
             // CoreWindow. If you're using StoreContext in a UWP desktop app,
             // just like calling the Windows.Services.Store APIs from a
             // desktop app, you'll need to manually initialize StoreContext.
-            // Unlike most Store APIs, StoreContext uses WinRT activation so we
-            // need to re-cast it as IInitializeWithWindow.
-            ((IInitializeWithWindow)(object)context).Initialize(
+            // Unlike most Store APIs, StoreContext uses WinRT activation, so it is
+            // associated with our window through the projection's InitializeWithWindow.
+            WinRT.Interop.InitializeWithWindow.Initialize(context,
                 System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
 
             // In this case, we send an request to prompt the user to rate the app

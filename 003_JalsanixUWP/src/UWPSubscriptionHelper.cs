@@ -153,12 +153,10 @@ namespace Jalsanix.UWP {
             
 
             // Idea copied from https://github.com/microsoft/WindowsAppSDK-Samples/blob/main/Samples/AppLifecycle/cs-winui-packaged/AppActivation/SampleWindow.xaml.cs#L867
-            var initializeWithWindow = (IInitializeWithWindow)(object)context;
-
             if(windowHandle == IntPtr.Zero)
                 windowHandle = Process.GetCurrentProcess().MainWindowHandle;
 
-            initializeWithWindow.Initialize(windowHandle);
+            WinRT.Interop.InitializeWithWindow.Initialize(context, windowHandle);
 
             var result = await context.RequestPurchaseAsync(iapId);
 
@@ -172,6 +170,7 @@ namespace Jalsanix.UWP {
                 case StorePurchaseStatus.Succeeded:
                 // Purchase was already made and not consumed
                 case StorePurchaseStatus.AlreadyPurchased: {
+                    LicenseInformation_LicenseChanged();
                     break;
                 }
 

@@ -3,7 +3,7 @@
  * items. With Length 19 and a depth of 2, the left margin is 38. Anything that is not a
  * TreeViewItem gets a zero margin.
  */
-using SQLitePro.Extensions;
+using Jalsanix.Core.Extensions;
 using System;
 using System.Globalization;
 using System.Windows;

@@ -68,7 +68,27 @@ namespace Jalsanix.Core.License
         /**
          * We loaded the expiration date from our server.
          */
-        HSLicenseExpirationDateTypeFromWebsite
+        HSLicenseExpirationDateTypeFromWebsite,
+
+        /**
+         * A fixed date that gets no grace period.
+         */
+        HSLicenseExpirationDateTypeLocked,
+
+        /**
+         * Not yet confirmed by our server: the date comes from the license key alone.
+         */
+        HSLicenseExpirationDateTypeUnknown = HSLicenseExpirationDateTypeFromLicenseKey,
+
+        /**
+         * Confirmed earlier and kept in our cache.
+         */
+        HSLicenseExpirationDateTypeTrusted = HSLicenseExpirationDateTypeFromCache,
+
+        /**
+         * Confirmed by our server.
+         */
+        HSLicenseExpirationDateTypeValidated = HSLicenseExpirationDateTypeFromWebsite
     };
 
 }

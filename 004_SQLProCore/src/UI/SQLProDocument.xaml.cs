@@ -224,7 +224,7 @@ namespace SQLPro.Core.UI
                 case FieldSeparator.Comma:
                     separatorString = ",";
                     break;
-                case FieldSeparator.Semi:
+                case FieldSeparator.Semicolon:
                     separatorString = ";";
                     break;
                 case FieldSeparator.Tab:
@@ -238,7 +238,7 @@ namespace SQLPro.Core.UI
 
             switch (saveFileDialog.Qualifier)
             {
-                case FieldQualifier.Quotes:
+                case FieldQualifier.DoubleQuote:
                     quote = '"';
                     break;
                 case FieldQualifier.SingleQuote:

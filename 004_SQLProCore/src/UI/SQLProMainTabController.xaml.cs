@@ -149,10 +149,10 @@ namespace SQLPro.Core.UI
 
       switch (ApplicationPrefereces.Instance.ApplicationTheme)
       {
-        case ApplicationTheme.Day:
+        case ApplicationTheme.Light:
           fileName = "CloseTabLight-32.png";
           break;
-        case ApplicationTheme.Night:
+        case ApplicationTheme.Dark:
           fileName = "CloseTabDark-32.png";
           break;
       }

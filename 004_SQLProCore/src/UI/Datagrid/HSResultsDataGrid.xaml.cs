@@ -804,10 +804,10 @@ namespace SQLPro.Core.UI.Datagrid
                 char quote = '\"';
                 switch (saveFileDialog.Qualifier)
                 {
-                    case FieldQualifier.DoubleQuotes:
+                    case FieldQualifier.DoubleQuote:
                         quote = '\"';
                         break;
-                    case FieldQualifier.SingleQuotes:
+                    case FieldQualifier.SingleQuote:
                         quote = '\'';
                         break;
                 }
