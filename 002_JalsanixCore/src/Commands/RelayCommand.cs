@@ -7,37 +7,11 @@ using System.Windows.Input;
 
 namespace Jalsanix.Core.Commands
 {
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action execute;
-        private readonly Func<bool> canExecute;
-        private event EventHandler canExecuteChanged;
-
         public RelayCommand(Action execute, Func<bool> canExecute = null)
+            : base(parameter => execute(), canExecute == null ? (Func<object, bool>)null : parameter => canExecute())
         {
-            this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
-            remove { canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute == null || canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            execute();
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
