@@ -1,27 +1,65 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml;
+using CsvHelper;
 using Jalsanix.Core.Exporting;
+using Jalsanix.Core.Importing;
 using Xunit;
 
 namespace SQLPro.Tests.JalsanixCore
 {
-    public class ExportTests
+    public class ExportTests : IDisposable
     {
-        [Fact]
-        public void CsvExportWritesHeaderNullsAndQuotedCells()
-        {
-            string path = Path.GetTempFileName();
-            try
-            {
-                new CSVExporter().ExportToFile(path, ",", '"',
-                    new List<object[]> { new object[] { 1, "a,b", null } }, new[] { "id", "name", "note" });
+        private readonly string path = Path.GetTempFileName();
 
-                Assert.Equal(new[] { "id,name,note", "1,\"a,b\",NULL" }, File.ReadAllLines(path));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+        public void Dispose()
+        {
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void CsvExportWritesHeaderNullsAndQuotedCellsThatImportReadsBack()
+        {
+            new CSVExporter().ExportToFile(path, ",", '"',
+                new List<object[]> { new object[] { 1, "a,b", null } }, new[] { "id", "name", "note" });
+
+            Assert.Equal(new[] { "id,name,note", "1,\"a,b\",NULL" }, File.ReadAllLines(path));
+            Assert.Equal(new[] { new[] { "id", "name", "note" }, new[] { "1", "a,b", "NULL" } },
+                new CSVImporter().ReadCSVFile(path, null));
+        }
+
+        [Fact]
+        public void JsonExportLeavesOutNullsAndEmptyRowsAndImportReadsBack()
+        {
+            new JSONExporter().ExportToFile(path,
+                new List<object[]> { new object[] { 1, "a", null }, new object[] { null, null, null }, new object[] { 2, null, "x" } },
+                new[] { "id", "name", "note" });
+
+            var rows = new JsonImporter().ReadJsonFile(out string[] columns, path, null);
+
+            Assert.Equal(new[] { "id", "name", "note" }, columns);
+            Assert.Equal(new[] { new[] { "1", "a", null }, new[] { "2", null, "x" } }, rows);
+        }
+
+        [Fact]
+        public void XmlExportEncodesHeadersAndImportDecodesThem()
+        {
+            new XMLExporter().ExportToFile(path,
+                new List<object[]> { new object[] { 1, "a & b" }, new object[] { 2, null } }, new[] { "id", "first name" });
+
+            var rows = new XMLImporter().ReadXMLFile(out string[] columns, path, null);
+
+            Assert.Equal(new[] { "id", "first name" }, columns);
+            Assert.Equal(new[] { new[] { "1", "a & b" }, new[] { "2", null } }, rows);
+        }
+
+        [Fact]
+        public void ImportersRefuseMalformedFiles()
+        {
+            Assert.Throws<BadDataException>(() => new CSVImporter().ReadCSVFile(new StringReader("id,name\n1,a\"b\"c\n"), null));
+            Assert.Throws<Exception>(() => new JsonImporter().ReadJsonFile(out _, new StringReader("{\"id\": 1}"), null));
+            Assert.Throws<XmlException>(() => new XMLImporter().ReadXMLFile(out _, new StringReader("<rows><row id=\"1\"></rows>"), null));
         }
     }
 }
