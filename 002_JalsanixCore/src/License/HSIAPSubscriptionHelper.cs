@@ -25,7 +25,11 @@ namespace Jalsanix.Core.License
 
         private HSIAPSubscriptionHelper()
         {
-            UWPSubscriptionHelper.OnLicenseChanged += (sender, arg) => RaiseSubscriptionChanged();
+            UWPSubscriptionHelper.OnLicenseChanged += (sender, arg) =>
+            {
+                UpdateSubscribedState();
+                RaiseSubscriptionChanged();
+            };
         }
 
         public static HSIAPSubscriptionHelper Instance
