@@ -16,11 +16,14 @@ namespace SQLPro.Tests.JalsanixCore
         private static readonly string EncryptionKey = (string)typeof(HSLicense)
             .GetField("HSLicenseEncryptionKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
-        // Each launch of the program makes one HSLicense, which loads the licence file.
+        // Each launch of the program makes one HSLicense, which loads the licence file, and
+        // initializes it with the program's secrets (here made-up ones).
         private static HSLicense Launch()
         {
             _ = HSLicense.Instance;
-            return (HSLicense)Activator.CreateInstance(typeof(HSLicense), true);
+            var license = (HSLicense)Activator.CreateInstance(typeof(HSLicense), true);
+            license.InitializeWithLicenseSecret("lifetime secret", "subscription secret", "https://store.example/", 15, HSLicenseType.HSLicenseTypeWebsite);
+            return license;
         }
 
         private static void SetFirstLaunch(int daysAgo)
@@ -46,8 +49,10 @@ namespace SQLPro.Tests.JalsanixCore
             Assert.Equal("user@example.com", later.LicenseEmail);
             Assert.Equal("WIN-ABCDEF-ABCDEF", later.LicenseKey);
 
+            // The main window's gate: no trial left and no active licence ends the program.
             SetFirstLaunch(15);
-            Assert.True(Launch().DaysLeft <= 0);
+            HSLicense expired = Launch();
+            Assert.True(expired.DaysLeft <= 0 && !expired.IsLicenseActive);
         }
 
         [Theory]
@@ -58,7 +63,6 @@ namespace SQLPro.Tests.JalsanixCore
         public void WrongKeyIsRefused(string email, string key)
         {
             HSLicense license = Launch();
-            license.InitializeWithLicenseSecret("lifetime secret", "subscription secret", "https://store.example/", 15, HSLicenseType.HSLicenseTypeWebsite);
             license.LicenseEmail = email;
             license.LicenseKey = key;
 
