@@ -1,7 +1,8 @@
 /*
  * Raises a bubbling MouseHorizontalWheel routed event, carrying MouseHorizontalWheelEventArgs, on the
  * element under the mouse when its window receives WM_MOUSEHWHEEL (tilt wheel or touchpad sideways
- * scroll), which WPF itself does not turn into an event.
+ * scroll), which WPF itself does not turn into an event. The delta has the vertical wheel's sign
+ * (positive towards the start, here the left), so handlers subtract it from the horizontal offset.
  */
 using System;
 using System.Collections.Generic;
@@ -42,7 +43,8 @@ namespace Jalsanix.Core.Extensions.MouseHorizontalWheel
         {
             if (msg == WM_MOUSEHWHEEL && Mouse.DirectlyOver is UIElement element)
             {
-                int delta = (short)((wParam.ToInt64() >> 16) & 0xFFFF);
+                // WM_MOUSEHWHEEL counts a tilt to the right as positive.
+                int delta = -(short)((wParam.ToInt64() >> 16) & 0xFFFF);
                 MouseHorizontalWheelEventArgs args = new MouseHorizontalWheelEventArgs(Mouse.PrimaryDevice, Environment.TickCount, delta)
                 {
                     RoutedEvent = MouseHorizontalWheelEvent
