@@ -75,7 +75,7 @@ namespace Jalsanix.Core.UI.Controls
                 };
         }
 
-        public static void RegisterHighlighter(XDocument doc, string registerAs, out IList<string> IntellisenseData)
+        public static void RegisterHighlighter(XDocument doc, string registerAs, ref IList<string> IntellisenseData)
         {
             IntellisenseData = new List<string>();
             IHighlightingDefinition rules = HighlightingLoader.Load(doc.CreateReader(), HighlightingManager.Instance);
