@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 
 using System.Collections.Generic;
 
-using SQLPro.Core.Business.Core;
 using System.Collections;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;

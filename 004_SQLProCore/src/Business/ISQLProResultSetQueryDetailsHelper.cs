@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SQLPro.Core.Business.Core;
 
 namespace SQLPro.Core.Business
 {

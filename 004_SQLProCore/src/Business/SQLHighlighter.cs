@@ -48,7 +48,7 @@ namespace SQLPro.Core.Business
 
             private void SpliteQueriesBySemiQuiteProcessTokenBlock(HSTokenizerToken parser, ref bool stop)
             {
-                if (HSTokenizerTokenType.HSTokenizerTokenTypeNormal != parser.Type)
+                if ((uint)SQLParsingState.SQLParsingStateUnknown != parser.Type)
                     return;
 
                 NSRange processRange = new NSRange(parser.Range.Location, parser.Range.Length);

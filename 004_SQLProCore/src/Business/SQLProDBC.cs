@@ -76,21 +76,33 @@ namespace SQLPro.Core.Business
         public abstract string ImagePath128x128 { get; }
 
         /// <summary>
-        /// Joins the concrete type name with user, password, host, port and database, adds the SSH
-        /// tunnel model's text when one is set, and hashes that string. Null text fields count as
-        /// empty. Changing any of these fields changes the hash, so the object then maps to a
-        /// different cache entry.
+        /// Joins the concrete type name with user, password, host, port and database, and adds the
+        /// SSH tunnel model's text when one is set. Null text fields count as empty. Two
+        /// connection objects with the same text reach the same server and database the same way;
+        /// the connection pool keys its clients by it.
+        /// </summary>
+        public string ConnectionDescription
+        {
+            get
+            {
+                var hashCombined = string.Format("{0}{1}{2}{3}{4}{5}", this.GetType().Name, Username ?? "", Password ?? "", Host ?? "",
+                    Port.ToString(), Database ?? "");
+
+                if (SSHTunnelModel != null)
+                {
+                    hashCombined += SSHTunnelModel.ToString();
+                }
+                return hashCombined;
+            }
+        }
+
+        /// <summary>
+        /// Hashes ConnectionDescription. Changing any of its fields changes the hash, so the object
+        /// then maps to a different cache entry.
         /// </summary>
         public override int GetHashCode()
         {
-            var hashCombined = string.Format("{0}{1}{2}{3}{4}{5}", this.GetType().Name, Username ?? "", Password ?? "", Host ?? "",
-                Port.ToString(), Database ?? "");
-
-            if (SSHTunnelModel != null)
-            {
-                hashCombined += SSHTunnelModel.ToString();
-            }
-            return hashCombined.GetHashCode();
+            return ConnectionDescription.GetHashCode();
         }
 
         public SQLProAutocompleteHelper AutocompleteHelper()
@@ -112,8 +124,8 @@ namespace SQLPro.Core.Business
         public abstract string HighlighterName { get; }
         public abstract ISQLProResultSetQueryDetailsHelper ResultSetQueryDetailsHelper { get; }
         /// <summary>
-        /// Copies the connection settings field by field. IsReadOnlyIntent is not copied and keeps
-        /// this object's value. The method is virtual, so a subclass can also copy its own fields.
+        /// Copies the connection settings field by field. The method is virtual, so a subclass can
+        /// also copy its own fields.
         /// </summary>
         public virtual void CopyFrom(SQLProDBC dbc)
         {
@@ -124,6 +136,7 @@ namespace SQLPro.Core.Business
             this.Username = dbc.Username;
             this.Password = dbc.Password;
             this.RememberPassword = dbc.RememberPassword;
+            this.IsReadOnlyIntent = dbc.IsReadOnlyIntent;
             this.Port = dbc.Port;
             this.Database = dbc.Database;
             this.SSHTunnelModel = dbc.SSHTunnelModel;

@@ -26,13 +26,17 @@ namespace SQLPro.Core.Business
             connectionDetailsDictionary = new Dictionary<string, List<SQLProConnectionEntry>>();
         }
 
-        public static bool ExecuteQuery(ExecuteQueryBlock executeQueryBlock, SQLProDBC connectionDetails,out string error, bool allowPooled, bool isUserQuery = false)
+        /// <summary>
+        /// Runs the block on a client of the connection: a pooled one for the same connection when
+        /// allowPooled is set and one is free, else a new one. Returns true when no error was set.
+        /// </summary>
+        public static bool ExecuteQuery(ExecuteQueryBlock executeQueryBlock, SQLProDBC connectionDetails, ref string error, bool allowPooled = true, bool isUserQuery = false)
         {
             if (null == connectionDetails)
                 throw new ArgumentException("connectionsDetails cannot be null.", "connectionsDetails");
 
             // Get connection details as a string representation
-            string connectionDescription = connectionDetails.ToString();
+            string connectionDescription = connectionDetails.ConnectionDescription;
 
             error = string.Empty;
             int threadId = Thread.CurrentThread.ManagedThreadId;
@@ -139,7 +143,7 @@ namespace SQLPro.Core.Business
                 ReleaseConnection(client, connectionDetails, isUserQuery);
             }
 
-            return !string.IsNullOrEmpty(error);
+            return string.IsNullOrEmpty(error);
         }
 
         /// <summary>
@@ -147,7 +151,7 @@ namespace SQLPro.Core.Business
         /// </summary>
         public static void ReleaseConnection(SQLProDatabaseClient client, SQLProDBC connectionDetails, bool isUserQuery)
         {
-            string connectionDescription = connectionDetails.ToString();
+            string connectionDescription = connectionDetails.ConnectionDescription;
             if (string.IsNullOrEmpty(connectionDescription))
                 return;
 

@@ -4,7 +4,6 @@
 using System.Windows;
 using Jalsanix.Core;
 using Chilkat;
-using Jalsanix.Core.Chart;
 using Newtonsoft.Json;
 
 namespace SQLPro.Core.Business

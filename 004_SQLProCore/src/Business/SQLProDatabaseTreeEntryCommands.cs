@@ -11,7 +11,6 @@ using Jalsanix.Core;
 using Jalsanix.Core.UI;
 using System.Windows;
 using SQLPro.Core.UI;
-using SQLPro.Core.UI.Dialogs;
 
 namespace SQLPro.Core.Business
 {

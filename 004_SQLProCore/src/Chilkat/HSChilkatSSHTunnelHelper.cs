@@ -70,6 +70,15 @@ namespace SQLPro.Core.Chilkat
         {
             return this.MemberwiseClone() as HSSSHTunnelModel;
         }
+
+        /// <summary>
+        /// The SSH server and user the tunnel goes through, so connections through different
+        /// tunnels tell apart.
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Format("ssh://{0}@{1}:{2}", SSHUsername ?? "", SSHHostName ?? "", SSHPort.ToString());
+        }
     }
 
     /// <summary>

@@ -1,5 +1,3 @@
-using SQLPro.Core.Business.Core;
-
 namespace SQLPro.Core.Chilkat {
     public interface HSChilkatSSHTunnelHelperDelegate {
         bool RequestAcceptanceOfFingerprintString(HSChilkatSSHTunnelHelper sshTunnelHelper, string fingerprintString);

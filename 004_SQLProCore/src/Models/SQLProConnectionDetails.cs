@@ -36,6 +36,7 @@ namespace SQLPro.Core.Models
             this.Username = dbc.Username;
             this.Password = dbc.Password;
             this.RememberPassword = dbc.RememberPassword;
+            this.ReadOnlyIntent = dbc.IsReadOnlyIntent;
             this.Database = dbc.Database;
             this.Port = dbc.Port;
 
@@ -59,6 +60,7 @@ namespace SQLPro.Core.Models
             dbc.Username = this.Username;
             dbc.Password = this.Password;
             dbc.RememberPassword = this.RememberPassword;
+            dbc.IsReadOnlyIntent = this.ReadOnlyIntent;
             dbc.Database = this.Database;
             dbc.Port = this.Port;
 

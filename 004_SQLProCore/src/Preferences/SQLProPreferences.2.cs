@@ -1,4 +1,3 @@
-using SQLPro.Core.Business.Core;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
 

@@ -183,7 +183,7 @@ namespace SQLPro.Core.PreviewQueryWindow
                         };
 
                         string errorMessage = string.Empty;
-                        SQLProDatabaseConnectionPool.ExecuteQuery(clientExecution, this.DBC, out errorMessage, true);
+                        SQLProDatabaseConnectionPool.ExecuteQuery(clientExecution, this.DBC, ref errorMessage, true);
                         if (false == string.IsNullOrEmpty(errorMessage))
                         {
                             exception = new Exception(errorMessage);

@@ -1,5 +1,4 @@
 using Jalsanix.Core;
-using SQLPro.Core.Business.Core;
 using SQLPro.Core.QueryLoader;
 using SQLPro.Core.Helpers;
 

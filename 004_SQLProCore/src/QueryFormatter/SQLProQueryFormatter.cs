@@ -1,7 +1,9 @@
 using Jalsanix.Core.Extensions;
+using Jalsanix.Core.MacOSCompatibility;
 using Jurassic;
 using Jurassic.Library;
 using SQLPro.Core.Business;
+using SQLPro.Core.Highlighting.Tokenizer;
 using SQLPro.Core.Preferences;
 using System;
 using System.Collections.Generic;
@@ -9,6 +11,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace SQLPro.Core.QueryFormatter
 {
@@ -37,7 +41,74 @@ namespace SQLPro.Core.QueryFormatter
                 return formattedQuery;
             }
 
-            return targetQuery;
+            return ApplyFormatterActions(formattedQuery, settings);
+        }
+
+        /// <summary>
+        /// Rewrites each word outside strings, quoted names and comments by the action of the set
+        /// it belongs to: keywords first, then functions, then tables and columns. Matching the
+        /// sets ignores case; "Match database" writes the word as the set holds it.
+        /// </summary>
+        private static string ApplyFormatterActions(string query, SQLProQueryFormatterSettings settings)
+        {
+            var wordSets = new List<KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>>()
+            {
+                new KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>(WordLookup(settings.Keywords), settings.KeywordAction),
+                new KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>(WordLookup(settings.Functions), settings.FunctionAction),
+                new KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>(WordLookup(settings.TablesAndColumns), settings.TablesAndColumnsAction)
+            };
+
+            var result = new StringBuilder();
+            int copiedTo = 0;
+
+            var tokenizer = new SQLMetadataTokenizer(query, settings.dbc.CreatePreParserOptions());
+            tokenizer.EnumerateTokensWithBlock((HSTokenizerToken token, uint index, ref bool stop) =>
+            {
+                if ((uint)SQLParsingState.SQLParsingStateUnknown != token.Type)
+                    return;
+
+                foreach (Match word in wordRegex.Matches(query.Substring((int)token.Range.Location, (int)token.Range.Length)))
+                {
+                    var pair = wordSets.FirstOrDefault(set => set.Key.ContainsKey(word.Value));
+                    if (null == pair.Key)
+                        continue;
+
+                    string replacement = word.Value;
+                    switch (pair.Value)
+                    {
+                        case SQLProQueryFormatterAction.SQLProQueryFormatterActionUppercase:
+                            replacement = word.Value.ToUpperInvariant();
+                            break;
+                        case SQLProQueryFormatterAction.SQLProQueryFormatterActionLowercase:
+                            replacement = word.Value.ToLowerInvariant();
+                            break;
+                        case SQLProQueryFormatterAction.SQLProQueryFormatterActionReplaceFromDatabase:
+                            replacement = pair.Key[word.Value];
+                            break;
+                    }
+
+                    int location = (int)token.Range.Location + word.Index;
+                    result.Append(query, copiedTo, location - copiedTo);
+                    result.Append(replacement);
+                    copiedTo = location + word.Length;
+                }
+            }, new NSRange(0, query.Length));
+
+            result.Append(query, copiedTo, query.Length - copiedTo);
+            return result.ToString();
+        }
+
+        private static readonly Regex wordRegex = new Regex(@"[\p{L}_][\p{L}\p{N}_$]*");
+
+        private static Dictionary<string, string> WordLookup(IEnumerable<string> words)
+        {
+            var lookup = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string word in words.Where(w => !string.IsNullOrEmpty(w)))
+            {
+                if (!lookup.ContainsKey(word))
+                    lookup[word] = word;
+            }
+            return lookup;
         }
 
         private static string ReadResource(string name)

@@ -1,6 +1,5 @@
 using Jalsanix.Core.Extensions;
 using Jalsanix.Core.MacOSCompatibility;
-using Jalsanix.Core.Preferences;
 using SQLPro.Core.Highlighting.Tokenizer;
 using System;
 

@@ -295,11 +295,11 @@ namespace SQLPro.Core.UI
                         }
                     };
 
-                    String errorOut;
+                    String errorOut = string.Empty;
 
                     // Passes the block to the pool for the selected entry's DBC; the block runs
                     // with a client for that connection.
-                    SQLProDatabaseConnectionPool.ExecuteQuery(executeBlock, selectedTreeEntry.DBC, out errorOut, true, false);
+                    SQLProDatabaseConnectionPool.ExecuteQuery(executeBlock, selectedTreeEntry.DBC, ref errorOut, true, false);
 
                     CSVExporter csvExporter = new CSVExporter();
                     // Column names are handed over only when the user ticked IncludeColumnNames;

@@ -5,7 +5,6 @@ using SQLPro.Core.Business;
 using System.Windows;
 using Jalsanix.Core.UI.Controls;
 using System.Windows.Controls;
-using SQLPro.Core.Tools;
 using Jalsanix.Core.UI;
 using Jalsanix.Core.Business;
 

@@ -455,6 +455,8 @@ namespace SQLPro.MSSQLCore.Business
                             batchRows.Clear();
                         }
 
+                        newResultSet.NumberOfRowsAffected = myDatabaseResultSet.numberOfAffectedRows;
+
                         if (null == newResultSet.Messages || 0 == newResultSet.Messages.Count)
                         {
                             string resultMessage = "Command completed successfully.";

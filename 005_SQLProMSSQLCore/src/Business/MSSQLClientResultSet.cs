@@ -21,6 +21,7 @@ namespace SQLPro.MSSQLCore.Business
 			reader = dataReader;
             columnNames = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList();
             columnTypes = Enumerable.Range(0, reader.FieldCount).Select(index => { return reader.GetDataTypeName(index); }).ToList();
+            numberOfAffectedRows = Math.Max(0, reader.RecordsAffected);
         }
 
         public sealed override bool Next(ref string error)

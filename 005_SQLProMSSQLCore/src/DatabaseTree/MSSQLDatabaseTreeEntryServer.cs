@@ -86,14 +86,14 @@ namespace SQLPro.MSSQLCore.DatabaseTree
                 else
                 {
                     // No database selected - show all databases.
-                    SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, out string errorMessage) =>
+                    SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
                     {
                         databaseEntries.Clear();
                         errorMessage = string.Empty;
                         string query = this.DBC.QueryLoader.QueryByTitle("General_ListDatabases");
 
-                        var results = client.ExecuteQuery(query, out errorMessage);
-                        while (results.Next(out errorMessage))
+                        var results = client.ExecuteQuery(query, ref errorMessage);
+                        while (results.Next(ref errorMessage))
                         {
                             var databaseName = results.StringForColumnIndex(0);
                             allDatabaseNames.Add(databaseName);
@@ -106,7 +106,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree
 
                             databaseEntries.Add(databaseEntry);
                         }
-                    }, this.DBC, out error);
+                    }, this.DBC, ref error);
                 }
 
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,

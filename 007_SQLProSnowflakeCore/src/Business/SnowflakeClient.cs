@@ -345,6 +345,8 @@ namespace SQLPro.SnowflakeCore.Business
                                 rows.Clear();
                             }
 
+                            resultSet.NumberOfRowsAffected = resultSet2.numberOfAffectedRows;
+
                             if (null == resultSet.Messages || 0 == resultSet.Messages.Count)
                             {
                                 string message = "Command completed successfully.";

@@ -24,6 +24,8 @@ namespace SQLPro.SnowflakeCore.Business
 
             this.columnTypes = Enumerable.Range(0, reader.FieldCount)
                 .Select(index => reader.GetDataTypeName(index)).ToList();
+
+            this.numberOfAffectedRows = Math.Max(0, reader.RecordsAffected);
         }
 
         public override sealed bool Next(ref string error)

@@ -124,7 +124,7 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
                             databaseEntry.IsExpanded = false;
                             databaseEntries.Add(databaseEntry);
                         }
-                    }, this.DBC, ref error, lazy: true, forceNewConnection: false);
+                    }, this.DBC, ref error, true, false);
                 }
 
                 if (databaseEntries.Count == 1)
@@ -224,7 +224,7 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
                             var tableEntry = new Tables.SnowflakeDatabaseTreeEntryDatabaseView(DBC, new string[] { this.parentSchema, tableName });
                             tableEntries.Add(tableEntry);
                         }
-                    }, this.DBC, ref error, lazy: true, forceNewConnection: false);
+                    }, this.DBC, ref error, true, false);
 
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                         new Action(() =>

@@ -1289,8 +1289,8 @@ namespace SQLPro.Core.UI.Datagrid
                             client.ExecuteNonQuery(loadedQuery, ref errorMessage);
                         });
 
-                        string queryErrorMessage;
-                        SQLProDatabaseConnectionPool.ExecuteQuery(block, this.DBC, out queryErrorMessage, true, false);
+                        string queryErrorMessage = string.Empty;
+                        SQLProDatabaseConnectionPool.ExecuteQuery(block, this.DBC, ref queryErrorMessage, true, false);
 
                         if (!string.IsNullOrEmpty(queryErrorMessage))
                         {

@@ -275,7 +275,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
                     executeQueryClientBlock,
                     this.DBC,
                     ref error,
-                    forceNewConnection: true);
+                    allowPooled: false);
 
                 // Done, update children now.
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,

@@ -39,7 +39,8 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
             {
                 var columnEntries = new List<MSSQLDatabaseTreeEntryDatabaseTableColumn>();
                 var processedColumns = new List<string>();
-                SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, out string errorMessage) =>
+                var error = string.Empty;
+                SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
                 {
                     columnEntries.Clear();
                     errorMessage = string.Empty;
@@ -48,8 +49,8 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
                         query = query.Replace("{TABLE_NAME}", this.TableName?.Replace("'", "''"));
                         query = query.Replace("{SCHEMA_NAME}", this.TableSchema?.Replace("'", "''"));
 
-                    var results = client.ExecuteQuery(query, out errorMessage);
-                    while (results.Next(out errorMessage))
+                    var results = client.ExecuteQuery(query, ref errorMessage);
+                    while (results.Next(ref errorMessage))
                     {
                         var columnName = results.StringForColumnIndex(0);
                         if (processedColumns.Contains(columnName)) continue;
@@ -78,7 +79,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
 
                     }
 
-                }, this.DBC, out var error);
+                }, this.DBC, ref error);
 
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                    new System.Action(

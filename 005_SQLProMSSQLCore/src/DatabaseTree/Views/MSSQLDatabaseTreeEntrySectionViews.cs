@@ -32,15 +32,16 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 var tableEntries = new List<MSSQLDatabaseTreeEntryDatabaseTable>();
-                SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, out string errorMessage) =>
+                var error = string.Empty;
+                SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
                 {
                     tableEntries.Clear();
                     errorMessage = string.Empty;
 
                     string query = this.DBC.QueryLoader.QueryByTitle("List_ViewsInDatabase_NonSystem");
 
-                    var results = client.ExecuteQuery(query, out errorMessage);
-                    while (results.Next(out errorMessage))
+                    var results = client.ExecuteQuery(query, ref errorMessage);
+                    while (results.Next(ref errorMessage))
                     {
                         var schemaName = results.StringForColumnIndex(1);
                         if(string.IsNullOrEmpty(schemaName))
@@ -53,7 +54,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
                         tableEntries.Add(entry);
                     }
 
-                }, this.DBC, out var error);
+                }, this.DBC, ref error);
 
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                   new System.Action(

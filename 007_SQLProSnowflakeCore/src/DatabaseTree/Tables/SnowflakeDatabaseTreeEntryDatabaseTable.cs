@@ -179,7 +179,7 @@ namespace SQLPro.SnowflakeCore.DatabaseTree.Tables
                             columnEntries.Add(columnEntry);
                         }
                     }
-                }, this.DBC, ref error, lazy: true, forceNewConnection: false);
+                }, this.DBC, ref error, true, false);
 
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                     new Action(() =>

@@ -107,7 +107,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
                     executeQueryClientBlock,
                     this.DBC,
                     ref error,
-                    forceNewConnection: true);
+                    allowPooled: false);
 
                 // Done, update children now.
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
