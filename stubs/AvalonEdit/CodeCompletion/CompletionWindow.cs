@@ -87,7 +87,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 
 		private void CloseWhenFocusLeaves(object sender, KeyboardFocusChangedEventArgs e)
 		{
-			DependencyObject focused = Keyboard.FocusedElement as DependencyObject;
+			DependencyObject focused = e.NewFocus as DependencyObject;
 			bool inside = focused != null && (focused == textArea || Window.GetWindow(focused) == this);
 			if (!inside && !closing)
 			{
