@@ -608,7 +608,7 @@ namespace Jalsanix.Core.UI.Controls
 
                     if (maximizeButton.Visibility != Visibility.Visible)
                     {
-                        maximizeButton.IsEnabled = false;
+                        maximizeMenu.IsEnabled = false;
                     }
                 }
                 else if (WindowState == WindowState.Maximized)
