@@ -91,8 +91,8 @@ namespace SQLPro.PostgresCore.AlterTable
                         var targetTable = m.Groups[2].Value;
                         var targetColumnString = m.Groups[3].Value;
 
-                        var sourceColumns = sourceColumnString.Split(',').ToList();
-                        var targetColumns = targetColumnString.Split(',').ToList();
+                        var sourceColumns = sourceColumnString.Split(',').Select(c => c.Trim()).ToList();
+                        var targetColumns = targetColumnString.Split(',').Select(c => c.Trim()).ToList();
                         var targetTableSchemaTable = targetTable.Split('.').ToList();
 
                         // if only one, we need to fake the schema.

@@ -5,6 +5,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
     using SQLPro.Core.PreviewQueryWindow;
     using SQLPro.Core.QueryLoader;
     using SQLPro.PostgresCore.Business;
+    using SQLPro.PostgresCore.DatabaseTree.Tables;
     using SQLPro.PostgresCore.QueryLoaders.Table;
     using System;
     using System.Collections.Generic;
@@ -159,7 +160,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
 
             Task.Factory.StartNew(() =>
             {
-                var columnEntries = new List<PostgresDatabaseTreeEntryDatabaseViewColumn>();
+                var columnEntries = new List<PostgresDatabaseTreeEntryDatabaseTableColumn>();
                 var columnsLoader = new PostgresColumnsLoader(DBC);
 
                 var error = string.Empty;
@@ -172,7 +173,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                     var isPrimaryKey = col.IsPK;
                     var dataType = col.DataType;
                     var isNullable = col.IsNullable;
-                    var tb = new PostgresDatabaseTreeEntryDatabaseViewColumn(DBC, TablePath.Last(), columnName, dataType, isPrimaryKey, isNullable);
+                    var tb = new PostgresDatabaseTreeEntryDatabaseTableColumn(DBC, TablePath.Last(), columnName, dataType, isPrimaryKey, isNullable);
                     columnEntries.Add(tb);
                 }
 
