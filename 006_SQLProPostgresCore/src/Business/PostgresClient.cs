@@ -263,6 +263,8 @@ namespace SQLPro.PostgresCore.Business
                             rows.Clear();
                         }
 
+                        thisResultSet.NumberOfRowsAffected = rs.numberOfAffectedRows;
+
                         // If no messages - set a message row.
                         if ((thisResultSet.Messages == null || thisResultSet.Messages.Count == 0))
                         {

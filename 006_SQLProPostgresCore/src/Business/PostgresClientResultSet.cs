@@ -17,6 +17,7 @@ namespace SQLPro.PostgresCore.Business
             reader = dataReader;
             columnNames = Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToList();
             columnTypes = Enumerable.Range(0, reader.FieldCount).Select(index => reader.GetDataTypeName(index)).ToList();
+            numberOfAffectedRows = reader.RecordsAffected;
         }
 
         ~PostgresClientResultSet()
