@@ -107,6 +107,18 @@ namespace SQLPro.MSSQLCore.Business
 
         #region Overrides of SQLProDatabaseClient
 
+        public override List<SQLProDatabaseEntry> ListDatabases(ref string errorMessage)
+        {
+            List<SQLProDatabaseEntry> databases = new List<SQLProDatabaseEntry>();
+            DatabaseResultSet resultSet = ExecuteQuery(DatabaseConnectionDetails.QueryLoader.QueryByTitle("General_ListDatabases"), ref errorMessage);
+            while (resultSet.Next(ref errorMessage))
+            {
+                databases.Add(new SQLProDatabaseEntry() { DatabaseName = resultSet.StringForColumnIndex(0), UserHasPermission = resultSet.BoolForColumnIndex(1) });
+            }
+
+            return databases;
+        }
+
         public sealed override bool HasBeenCancelled
         {
             get
@@ -168,7 +180,7 @@ namespace SQLPro.MSSQLCore.Business
 
             if (myDBC.AuthenticationType == MSSQLDatabaseAuthenticationType.WindowsAuthentication)
                 connectionStringBuilder.IntegratedSecurity = true;
-            else if (myDBC.AuthenticationType == MSSQLDatabaseAuthenticationType.StandardSecurity)
+            else if (myDBC.AuthenticationType == MSSQLDatabaseAuthenticationType.SQLAuthentication)
             {
                 connectionStringBuilder.UserID = DatabaseConnectionDetails.Username ?? string.Empty;
                 connectionStringBuilder.Password = DatabaseConnectionDetails.Password ?? string.Empty;
@@ -329,7 +341,7 @@ namespace SQLPro.MSSQLCore.Business
 						{
 							if (token.Range.MaxRange > delimiterRange.Location)
 							{
-								if ((int)SQLToken.token.none == token.Type)
+								if ((int)SQLParsingState.SQLParsingStateUnknown == token.Type)
 								{
 									shouldProcessDelimiter = true;
 								}

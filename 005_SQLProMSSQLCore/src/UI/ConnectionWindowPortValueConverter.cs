@@ -1,8 +1,8 @@
 /*
- * Converts a port between the integer held by the connection details and the text in the port box.
- * EmptyStringValue, 0 by default, is shown as an empty box, and any text that does not parse as an
- * int is turned back into that value. A cleared box therefore stores 0, and a stored 0 shows as
- * blank.
+ * Converts a port between the unsigned integer held by the connection details and the text in the
+ * port box. EmptyStringValue, 0 by default, is shown as an empty box, and any text that does not
+ * parse as a uint is turned back into that value. A cleared box therefore stores 0, and a stored 0
+ * shows as blank.
  */
 using System;
 using System.Windows.Data;
@@ -16,7 +16,7 @@ namespace SQLPro.MSSQLCore.UI
             this.EmptyStringValue = 0;
         }
 
-        public int EmptyStringValue { get; set; }
+        public uint EmptyStringValue { get; set; }
 
         /// <summary>
         /// Null stays null and strings pass through unchanged. A value whose text equals
@@ -44,7 +44,7 @@ namespace SQLPro.MSSQLCore.UI
         }
 
         /// <summary>
-        /// "1433" parses and returns 1433, while "" or "abc" fail int.TryParse and return
+        /// "1433" parses and returns 1433, while "" or "abc" fail uint.TryParse and return
         /// EmptyStringValue (0). Non-string values are returned unchanged.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -52,10 +52,10 @@ namespace SQLPro.MSSQLCore.UI
             if (value is String)
             {
                 String portString = (String)value;
-                int portInt = 0;
-                if (int.TryParse(portString, out portInt))
+                uint portInt = 0;
+                if (uint.TryParse(portString, out portInt))
                 {
-                    return System.Convert.ToInt32(portString);
+                    return portInt;
                 }
                 else
                 {

@@ -99,6 +99,8 @@ namespace SQLPro.MSSQLCore.UI
 
             InitializeComponent();
 
+            this.PasswordTextBox.Password = this.connectionDetails.Password ?? string.Empty;
+
             EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
             EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
             EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
@@ -129,7 +131,7 @@ namespace SQLPro.MSSQLCore.UI
             }
 
             // The combo box items are in enum order: index 0 is SQL Server Authentication
-            // (PasswordAuthentication) and index 1 is Windows Authentication. CanSave and the
+            // (SQLAuthentication) and index 1 is Windows Authentication. CanSave and the
             // selection handler cast the index back the same way.
             AuthenticationComboBox.SelectedIndex = (int)this.connectionDetails.AuthenticationType;
         }
@@ -207,7 +209,7 @@ namespace SQLPro.MSSQLCore.UI
 
             // If the authentcation is SQL login; make sure a username is present
             if (
-                MSSQLDatabaseAuthenticationType.PasswordAuthentication == (MSSQLDatabaseAuthenticationType)AuthenticationComboBox.SelectedIndex &&
+                MSSQLDatabaseAuthenticationType.SQLAuthentication == (MSSQLDatabaseAuthenticationType)AuthenticationComboBox.SelectedIndex &&
                 (true == String.IsNullOrEmpty(this.LoginTextBox.Text))
                 )
             {
@@ -261,6 +263,7 @@ namespace SQLPro.MSSQLCore.UI
 
         private void PasswordTextBox_PasswordChanged(object sender, RoutedEventArgs e)
         {
+            this.connectionDetails.Password = PasswordTextBox.Password;
             UpdateCanSave();
         }
 

@@ -38,7 +38,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
 
                 if (mssqlDBC != null
                     && ProcedurePath.Count() > 0
-                    && mssqlDBC.DefaultSchema.Equals(ProcedurePath.Last()))
+                    && mssqlDBC.DefaultSchema.Equals(ProcedurePath.First()))
                 {
                     return ProcedurePath.Last();
                 }
@@ -58,8 +58,8 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
                 MSSQLScriptDropStoredProcedureQueryLoader dropProcedureQueryLoader =
                     new MSSQLScriptDropStoredProcedureQueryLoader(ProcedurePath);
 
-                MSSQLScriptDropAndCreateTableQueryLoader dropAndCreateProcedureQueryLoader =
-                    new MSSQLScriptDropAndCreateTableQueryLoader(ProcedurePath);
+                MSSQLScriptDropAndCreateStoredProcedureQueryLoader dropAndCreateProcedureQueryLoader =
+                    new MSSQLScriptDropAndCreateStoredProcedureQueryLoader(ProcedurePath);
 
                 MenuItem scriptAsMenuItem = new MenuItem() { Header = "Script as" };
                 scriptAsMenuItem.Items.Add(new MenuItem { Header = "CREATE", Command = SQLProDatabaseTreeEntryCommands.CreateQueryCommand, CommandParameter = createProcedureQueryLoader });
