@@ -141,6 +141,18 @@ namespace SQLPro.SnowflakeCore.Business
 
         }
 
+        public override List<SQLProDatabaseEntry> ListDatabases(ref string errorMessage)
+        {
+            var databases = new List<SQLProDatabaseEntry>();
+            var resultSet = ExecuteQuery(DatabaseConnectionDetails.QueryLoader.QueryByTitle("General_ListDatabases"), ref errorMessage);
+            while (resultSet.Next(ref errorMessage))
+            {
+                databases.Add(new SQLProDatabaseEntry() { DatabaseName = resultSet.StringForColumnIndex(0), UserHasPermission = true });
+            }
+
+            return databases;
+        }
+
         public override sealed bool ExecuteNonQuery(string queryToExecute, ref string errorMessage)
         {
             try

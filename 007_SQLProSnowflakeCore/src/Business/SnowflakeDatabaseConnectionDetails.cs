@@ -133,6 +133,11 @@ namespace SQLPro.SnowflakeCore.Business
                 return new SnowflakeResultSetQueryDetailsHelper();
             }
         }
+
+        public override sealed HSEditRowHelper CreateEditRowHelper()
+        {
+            return new SnowflakeEditRowHelper(Clone() as SnowflakeDatabaseConnectionDetails);
+        }
     }
     
     class SnowflakeEditRowHelper : HSEditRowHelper

@@ -219,6 +219,9 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
 
                         while (databaseResultSet.Next(ref errorMessage))
                         {
+                            if (this.parentSchema != databaseResultSet.StringForColumnIndex(0))
+                                continue;
+
                             var tableName = databaseResultSet.StringForColumnIndex(1);
                             
                             var tableEntry = new Tables.SnowflakeDatabaseTreeEntryDatabaseView(DBC, new string[] { this.parentSchema, tableName });
