@@ -69,7 +69,7 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
                     {
                         schemaEntries.Add(new SnowflakeDatabaseTreeEntrySchema(this.DBC, resultSet.StringForColumnIndex(0)));
                     }
-                }, this.DBC, ref error, lazy: true, forceNewConnection: false);
+                }, this.DBC, ref error, true, false);
 
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                     new Action(() =>
