@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Jalsanix.License;
 using Jalsanix.Core.License;
 
 namespace Jalsanix.Core.UI.Dialogs

@@ -9,11 +9,9 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 using System.Threading;
-using Jalsanix.License;
 using Jalsanix.Core.License;
 using Jalsanix.UWP;
 using Jalsanix.Core.Helpers;
-using Jalsanix.Framework;
 using Jalsanix.Core.Threading;
 using Jalsanix.Core.Extensions;
 

@@ -15,7 +15,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Jalsanix.UWP;
 
-using Jalsanix.Core.UI.AttachedProperties.PasswordBox;
 using Jalsanix.Core.Helpers;
 using Jalsanix.Core.License;
 using System.Reflection;
