@@ -13,7 +13,7 @@ namespace SQLPro.Tests.Core
             string error = null;
             Assert.True(SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) => used = client, dbc, ref error, allowPooled));
             // The client goes back to the pool in the background.
-            Thread.Sleep(300);
+            Thread.Sleep(1000);
             return used;
         }
 

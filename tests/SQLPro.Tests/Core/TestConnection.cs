@@ -38,7 +38,8 @@ namespace SQLPro.Tests.Core
         public override uint DefaultPort => 1;
         public override string ImagePath128x128 => null;
         public override string HighlighterName => null;
-        public override ISQLProResultSetQueryDetailsHelper ResultSetQueryDetailsHelper => null;
+        public ISQLProResultSetQueryDetailsHelper QueryDetailsHelper;
+        public override ISQLProResultSetQueryDetailsHelper ResultSetQueryDetailsHelper => QueryDetailsHelper;
     }
 
     internal sealed class TestClient : SQLProDatabaseClient
