@@ -283,7 +283,7 @@ namespace SQLPro.Core.UI
                             // for each row.
                             var row = new List<object>(columnCount);
 
-                            for (int i = 0; i < columnCount - 1; i++)
+                            for (int i = 0; i < columnCount; i++)
                             {
                                 object obj = resultSet.ObjectForColumnIndex((uint)i);
                                 row.Add(obj);

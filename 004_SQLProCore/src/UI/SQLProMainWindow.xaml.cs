@@ -303,6 +303,14 @@ namespace SQLPro.Core.UI
             {
                 closeAllTabCommand ??= new RelayCommand(() =>
                     {
+                        // Each tab with unsaved changes asks first; a refused close stops here.
+                        uint numberOfTabs;
+                        do
+                        {
+                            numberOfTabs = SQLProDocument.MainTabController.NumberOfTabs;
+                            SQLProDocument.CloseCurrentTab();
+                        } while (0 != SQLProDocument.MainTabController.NumberOfTabs
+                            && numberOfTabs != SQLProDocument.MainTabController.NumberOfTabs);
                     }, () => SQLProDocument.MainTabController.NumberOfTabs > 0);
                 return closeAllTabCommand;
             }

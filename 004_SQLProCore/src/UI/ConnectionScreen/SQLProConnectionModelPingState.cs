@@ -3,6 +3,7 @@ namespace SQLPro.Core.UI.ConnectionScreen
 	public enum SQLProConnectionModelPingState
 	{
 		SQLProConnectionModelPingStateUnknown,
+		SQLProConnectionModelPingStatePinging,
 		SQLProConnectionModelPingStateSuccess,
 		SQLProConnectionModelPingStateErrorNoIP,
 		SQLProConnectionModelPingStateErrorPortTimeout

@@ -1,7 +1,5 @@
 using Jalsanix.Core;
 using Jalsanix.Core.Business;
-using Jalsanix.Core.HttpServer;
-using Jalsanix.Core.Interfaces;
 using SQLPro.Core.Business;
 using SQLPro.Core.Chilkat;
 using System;
@@ -121,6 +119,7 @@ namespace SQLPro.Core.UI.ConnectionScreen
 
                         // Add ourselves to the lookup.
                         busyLookup[lookupKey] = recentConnection;
+                        recentConnection.PingState = SQLProConnectionModelPingState.SQLProConnectionModelPingStatePinging;
 
                         // Release this lock
                         checkerSemaphore.Release();
