@@ -12,6 +12,7 @@ using Jalsanix.Core.Helpers;
 using Jalsanix.Core.UI.Controls;
 using ICSharpCode.AvalonEdit.Snippets;
 using SQLPro.Core.Chilkat;
+using SQLPro.Core.UI.ConnectionScreen;
 using System;
 using System.Linq;
 using System.Security.Policy;
@@ -521,8 +522,25 @@ namespace SQLPro.Core.Preferences
         {
         }
 
+        /// <summary>
+        /// Removes every saved connection of every database kind, after asking.
+        /// </summary>
         private void ClearAllConnectionsButton_Click(object sender, RoutedEventArgs e)
         {
+            if (MessageBox.Show(this, "Remove every saved connection? This cannot be undone.", "Clear all connections",
+                MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
+            {
+                return;
+            }
+
+            foreach (var registrationObject in SQLProConnectionScreenWindowController.RegisteredConnections
+                .Where(r => null != r && null != r.RecentConnectionHelper))
+            {
+                foreach (var dbc in registrationObject.RecentConnectionHelper.DBCs().ToList())
+                {
+                    registrationObject.RecentConnectionHelper.RemoveDBCByID(dbc.ConnectionId);
+                }
+            }
         }
         
         /// <summary>
@@ -538,6 +556,19 @@ namespace SQLPro.Core.Preferences
 
         private void ClearMasterPasswordButton_Click(object sender, RoutedEventArgs e)
         {
+            if (String.IsNullOrEmpty(SQLProPreferences.Instance.MasterPassword))
+            {
+                return;
+            }
+
+            if (MessageBox.Show(this, "Clear the master password?", "Clear master password",
+                MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+            {
+                return;
+            }
+
+            SQLProPreferences.Instance.MasterPassword = null;
+            SQLProPreferences.Instance.SaveAndUpdate();
         }
 
         /// <summary>

@@ -56,6 +56,9 @@ namespace SQLPro.Core.Preferences
                 return;
             }
 
+            SQLProPreferences.Instance.MasterPassword = NewMasterPasswordBox1.Password;
+            SQLProPreferences.Instance.SaveAndUpdate();
+
             this.Close();
         }
     }

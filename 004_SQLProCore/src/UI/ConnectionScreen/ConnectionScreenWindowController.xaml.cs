@@ -14,8 +14,10 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Jalsanix.Core;
 using Jalsanix.Core.Extensions;
+using Jalsanix.Core.License;
 using Jalsanix.Core.Threading;
 using Jalsanix.Core.UI.Controls;
+using Jalsanix.Core.UI.Dialogs;
 using Jalsanix.UWP;
 using SQLPro.Core.Business;
 using SQLPro.Core.Chilkat;
@@ -55,6 +57,15 @@ namespace SQLPro.Core.UI.ConnectionScreen
         private SQLProConnectionPortTester connectionPortTester = new SQLProConnectionPortTester();
 
         static List<SQLProConnectionRegistrationObject> registeredConnectionObjects;
+
+        /// <summary>
+        /// The database kinds registered, as RegisterConnections received them (null entries are
+        /// menu separators).
+        /// </summary>
+        public static IEnumerable<SQLProConnectionRegistrationObject> RegisteredConnections
+        {
+            get { return registeredConnectionObjects ?? new List<SQLProConnectionRegistrationObject>(); }
+        }
         public event PropertyChangedEventHandler PropertyChanged;
         private ObservableCollection<object> connectionModels;
         bool waitingForPurchase = false;
@@ -387,6 +398,20 @@ namespace SQLPro.Core.UI.ConnectionScreen
             }
 
             var selectedObject = ConnectionsListBox.SelectedItem as SQLProConnectionModel;
+
+            // A Store copy with neither a licence nor a subscription offers its plans first, and
+            // connects only once one of them is taken.
+            if (HSAppStoreHelper.IsAppStore && !HSLicense.Instance.IsLicenseActive && !HSIAPSubscriptionHelper.Instance.HasPurchasedSubscription)
+            {
+                waitingForPurchase = true;
+                var offersWindow = new SQLProIAPOffersWindow(selectedObject.dbc.DatabaseTypeDisplayName) { Owner = this };
+                var purchased = offersWindow.ShowDialog() == true;
+                waitingForPurchase = false;
+
+                if (!purchased)
+                    return;
+            }
+
             connectingWindow = new SQLProConnectingWindowController()
             {
                 Owner = this,

@@ -276,7 +276,7 @@ namespace SQLPro.Core.UI.ConnectionScreen
             ServerPassword.PasswordString = string.Empty;
             RememberPasswordCheckBox.IsChecked = true;
             SSHPort.Text = string.Empty;
-            SSHPrivateKeyPasswordTextBox.Text = string.Empty;
+            SSHPrivateKeyPasswordTextBox.PasswordString = string.Empty;
             PrivateKeyContentsTextBox.Text = string.Empty;
             UpdateModel();
             UpdateValidatePrivateKeyButton();
@@ -317,7 +317,7 @@ namespace SQLPro.Core.UI.ConnectionScreen
         private void ValidateButton_Click(object sender, RoutedEventArgs e)
         {
             string privateKeyContents = this.PrivateKeyContentsTextBox.Text;
-            string privateKeyPassword = SSHPrivateKeyPasswordTextBox.Text;
+            string privateKeyPassword = SSHPrivateKeyPasswordTextBox.PasswordString;
             string errorMessage = String.Empty;
             string messageContents = String.Empty;
             bool test = HSChilkatSSHTunnelHelper.ValidateSSHPrivateKey(privateKeyContents, privateKeyPassword, out errorMessage, out messageContents);

@@ -8,6 +8,7 @@ using System.Collections;
 using Jalsanix.Core.Models;
 using System.Collections.Generic;
 using Jalsanix.Core.Extensions;
+using MouseHorizontalWheel = Jalsanix.Core.Extensions.MouseHorizontalWheel;
 using System.Collections.ObjectModel;
 using CsvHelper.Configuration;
 using System.Globalization;
