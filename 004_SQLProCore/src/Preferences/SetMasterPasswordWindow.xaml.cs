@@ -5,7 +5,6 @@
  * (skipped when none is stored), a non-empty new password, and an exact match between the two
  * new-password boxes.
  */
-using Jalsanix.Core.IO;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -26,12 +26,8 @@ using Newtonsoft.Json;
 using Parago.Windows;
 using SQLPro.Core.Business;
 using SQLPro.Core.PreviewQueryWindow;
-using SQLPro.Core.QueryExporter;
 using SQLPro.Core.QueryLoader;
 using SQLPro.Core.UI.ExecuteProcedure;
-using SQLPro.Core.UI.FilterCriteria;
-using SQLPro.Core.UI.Graphing;
-using SystemParametersInformation;
 
 namespace SQLPro.Core.UI
 {

@@ -11,9 +11,7 @@ using System.Windows.Media.Imaging;
 using Jalsanix.Core;
 using Jalsanix.Core.Helpers;
 using Jalsanix.Core.UI;
-using Jalsanix.Core.UI.Items;
 using SQLPro.Core.Business;
-using SQLPro.Core.Database;
 using SQLPro.Core.Helpers;
 using SQLPro.Core.QueryLoader;
 

@@ -1,9 +1,6 @@
 using Jalsanix.Core.Business;
 using Jalsanix.Core.Helpers;
-using Jalsanix.Core.Infrastructure;
-using Jalsanix.Core.Interfaces;
 using Jalsanix.Core.UI.Controls;
-using Jalsanix.Core.WPF.UI.Controls;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Highlighting.Xshd;

@@ -1,7 +1,6 @@
 using Jalsanix.Core.Extensions.MouseHorizontalWheel;
 using Jalsanix.Core.Helpers;
 using Jalsanix.Core.UI.Controls;
-using Jalsanix.Core.UserControls;
 using ICSharpCode.AvalonEdit.Highlighting;
 using System;
 using System.IO;
