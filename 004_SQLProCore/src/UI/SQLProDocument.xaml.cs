@@ -26,12 +26,8 @@ using Newtonsoft.Json;
 using Parago.Windows;
 using SQLPro.Core.Business;
 using SQLPro.Core.PreviewQueryWindow;
-using SQLPro.Core.QueryExporter;
 using SQLPro.Core.QueryLoader;
 using SQLPro.Core.UI.ExecuteProcedure;
-using SQLPro.Core.UI.FilterCriteria;
-using SQLPro.Core.UI.Graphing;
-using SystemParametersInformation;
 
 namespace SQLPro.Core.UI
 {
@@ -283,7 +279,7 @@ namespace SQLPro.Core.UI
                             // for each row.
                             var row = new List<object>(columnCount);
 
-                            for (int i = 0; i < columnCount - 1; i++)
+                            for (int i = 0; i < columnCount; i++)
                             {
                                 object obj = resultSet.ObjectForColumnIndex((uint)i);
                                 row.Add(obj);

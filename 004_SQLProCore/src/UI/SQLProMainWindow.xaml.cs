@@ -3,11 +3,8 @@ using Jalsanix.Core.Commands;
 using Jalsanix.Core.License;
 using Jalsanix.Core.UI.Controls;
 using Jalsanix.Core.UI.Dialogs;
-using Jalsanix.Core.UI.KeyboardShortcuts;
 using Jalsanix.Core.Business;
-using Jalsanix.Core.Utility;
 using SQLPro.Core.Business;
-using SQLPro.Core.DB;
 using SQLPro.Core.Preferences;
 using SQLPro.Core.UI.ConnectionScreen;
 using SQLPro.Core.UI;
@@ -303,6 +300,14 @@ namespace SQLPro.Core.UI
             {
                 closeAllTabCommand ??= new RelayCommand(() =>
                     {
+                        // Each tab with unsaved changes asks first; a refused close stops here.
+                        uint numberOfTabs;
+                        do
+                        {
+                            numberOfTabs = SQLProDocument.MainTabController.NumberOfTabs;
+                            SQLProDocument.CloseCurrentTab();
+                        } while (0 != SQLProDocument.MainTabController.NumberOfTabs
+                            && numberOfTabs != SQLProDocument.MainTabController.NumberOfTabs);
                     }, () => SQLProDocument.MainTabController.NumberOfTabs > 0);
                 return closeAllTabCommand;
             }
