@@ -5,7 +5,6 @@
  * (skipped when none is stored), a non-empty new password, and an exact match between the two
  * new-password boxes.
  */
-using Jalsanix.Core.IO;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -55,6 +54,9 @@ namespace SQLPro.Core.Preferences
                 MessageBox.Show("The entered passwords do not match. You must enter matching passwords.", "Passwords do not match", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
+
+            SQLProPreferences.Instance.MasterPassword = NewMasterPasswordBox1.Password;
+            SQLProPreferences.Instance.SaveAndUpdate();
 
             this.Close();
         }
