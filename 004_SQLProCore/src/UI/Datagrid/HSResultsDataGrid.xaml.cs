@@ -359,6 +359,8 @@ namespace SQLPro.Core.UI.Datagrid
                 || string.IsNullOrEmpty(this.DBC.ConnectionId)
                 || string.IsNullOrEmpty(dbc.ConnectionId)
                 || !this.DBC.ConnectionId.Equals(dbc.ConnectionId)
+                || null == this.ResultSetHelper || this.ResultSetHelper.Id != resultSetHelperId
+                || null == this.ResultSet || this.ResultSet.Id != resultSetId
             )
             {
                 return false;
