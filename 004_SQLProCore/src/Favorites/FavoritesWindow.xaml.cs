@@ -83,6 +83,8 @@ namespace SQLPro.Core.Favorites
 				}
 			}
 
+			SQLProFavoriteQueryManager.Instance.SaveFavorites(FavoriteQueries);
+
 			DialogResult = true;
 			Close();
 		}
