@@ -341,7 +341,8 @@ namespace SQLPro.Core.UI
 
         /// <summary>
         /// Connection used for new tabs. It is the selected tree entry's DBC; otherwise the DBC of
-        /// the first tree item when that item is a SQLProDatabaseTreeEntry; otherwise null. For
+        /// the first tree item other than the update notice when that item is a
+        /// SQLProDatabaseTreeEntry; otherwise null. For
         /// example, with nothing selected and two connections in the tree, new queries go to the
         /// first one.
         /// </summary>
@@ -360,7 +361,7 @@ namespace SQLPro.Core.UI
                 }
                 else
                 {
-                    var treeEntry = this.DatabaseTree.TreeItems.FirstOrDefault(); // Just take the first from the tree .. every where else we would need to fill the treeview now.
+                    var treeEntry = this.DatabaseTree.TreeItems.FirstOrDefault(t => !(t is SQLProUpdateAvailableDatabaseTreeEntry)); // Just take the first from the tree .. every where else we would need to fill the treeview now.
                     if (null != treeEntry && treeEntry is SQLProDatabaseTreeEntry)
                     {
                         var treeNode = (SQLProDatabaseTreeEntry)treeEntry;
