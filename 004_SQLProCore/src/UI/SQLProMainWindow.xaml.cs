@@ -401,7 +401,10 @@ namespace SQLPro.Core.UI
                         };
 
                         if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                        {
                             SQLProDocument.OpenQueryFile(openFileDialog.FileName);
+                            Jalsanix.Core.Helpers.RecentFilesHelper.AddToList(openFileDialog.FileName);
+                        }
                     });
                 return openFileCommand;
             }
