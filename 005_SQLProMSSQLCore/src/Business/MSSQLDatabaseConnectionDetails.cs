@@ -10,11 +10,7 @@ using System;
 using System.Data.SqlClient;
 using SQLPro.Core.Highlighting.Tokenizer;
 using SQLPro.Core.UI;
-using SQLPro.Core.Extensions;
-using SQLPro.Core.Classes;
 using SQLPro.Core.Business.EditResults;
-using SQLPro.Core.Business.DatabaseUser;
-using SQLPro.Core.Business.UserRole;
 
 namespace SQLPro.MSSQLCore.Business
 {
