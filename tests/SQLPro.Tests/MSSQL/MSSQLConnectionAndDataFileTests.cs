@@ -53,7 +53,7 @@ namespace SQLPro.Tests.MSSQL
         [Theory]
         [InlineData("PORTTEST1", "ServerName;DEV;InstanceName;PORTTEST1;IsClustered;No;Version;16.0.1000.6;tcp;49733;;", 49733)]
         [InlineData("PORTTEST2", "ServerName;DEV;InstanceName;OTHER;IsClustered;No;Version;16.0.1000.6;tcp;49733;;", 0)]
-        public void NamedInstancePortIsReadFromTheBrowserReply(string instance, string reply, int port)
+        public async Task NamedInstancePortIsReadFromTheBrowserReply(string instance, string reply, int port)
         {
             using (UdpClient browser = new UdpClient(new IPEndPoint(IPAddress.Loopback, 1434)))
             {
@@ -68,7 +68,7 @@ namespace SQLPro.Tests.MSSQL
                 });
 
                 Assert.Equal(port, MSSQLInstancePortResolver.Instance.PortForInstance(instance, "127.0.0.1"));
-                Assert.Equal(new byte[] { 0x04 }.Concat(Encoding.UTF8.GetBytes(instance)).Concat(new byte[] { 0x00 }), answered.Result);
+                Assert.Equal(new byte[] { 0x04 }.Concat(Encoding.UTF8.GetBytes(instance)).Concat(new byte[] { 0x00 }), await answered);
             }
         }
 
