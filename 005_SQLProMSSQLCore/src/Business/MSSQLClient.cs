@@ -377,7 +377,7 @@ namespace SQLPro.MSSQLCore.Business
                 // Only because we are trimmed we can ONLY do the below check
                 if (targetQuery.EndsWith(delimiter))
                 {
-                    var tempString = targetQuery.Substring(0, targetQuery.Length - delimiter.Length);
+                    targetQuery = targetQuery.Substring(0, targetQuery.Length - delimiter.Length);
                 }
 
                 queryDetails.TargetQuery = targetQuery;

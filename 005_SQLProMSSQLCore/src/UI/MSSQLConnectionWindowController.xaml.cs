@@ -107,7 +107,7 @@ namespace SQLPro.MSSQLCore.UI
             EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
 
             this.Title = !String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
-                "New Connection" : "Edit Connection";
+                "Edit Connection" : "New Connection";
 
             // Set the focus on the server as that is the required entry 
             this.ServerTextBox.Focus();

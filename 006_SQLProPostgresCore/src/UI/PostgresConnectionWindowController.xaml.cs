@@ -72,7 +72,7 @@ namespace SQLPro.PostgresCore.UI
             EventManager.RegisterClassHandler(typeof(PostgresConnectionWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
 
             this.Title = String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
-                "New Connection" : "Edit Connection";
+                "Edit Connection" : "New Connection";
 
             // The port and the password are not bound: they are read into and out of the details here.
             this.PortTextBox.Text = 0 == this.connectionDetails.Port ? string.Empty : this.connectionDetails.Port.ToString();

@@ -68,7 +68,7 @@ namespace SQLPro.SnowflakeCore.UI
             InitializeComponent();
 
             this.Title = String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
-                "New Connection" : "Edit Connection";
+                "Edit Connection" : "New Connection";
 
             // The account is the required entry
             this.ServerTextBox.Focus();
