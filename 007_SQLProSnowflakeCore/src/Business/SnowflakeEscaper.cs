@@ -80,14 +80,14 @@ namespace SQLPro.SnowflakeCore.Business
       }
 
       // If already escaped... do not continue.
-      if ('`' == tableName.ToCharArray().First())
+      if ('"' == tableName.ToCharArray().First())
       {
         return tableName;
       }
 
       if (requiresEscapeRegex.Match(tableName).Length != tableName.Length)
       {
-        return $"`{tableName}`";
+        return $"\"{tableName}\"";
       }
 
       // Check if this is a keyword.
@@ -95,7 +95,7 @@ namespace SQLPro.SnowflakeCore.Business
       {
         if (keyword.Equals(tableName, StringComparison.OrdinalIgnoreCase))
         {
-          return $"`{tableName}`";
+          return $"\"{tableName}\"";
         }
       }
 
