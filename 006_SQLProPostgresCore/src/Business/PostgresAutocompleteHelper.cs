@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SQLPro.Core.Business;
-using SQLPro.Core.Interfaces;
 using SQLPro.Resources;
 
 namespace SQLPro.PostgresCore.Business

@@ -3,7 +3,6 @@ using System.Linq;
 using Jalsanix.Core.Extensions;
 using SQLPro.Core.Business;
 using SQLPro.Core.Business.EditResults;
-using SQLPro.Core.Interfaces;
 using SQLPro.Resources;
 using Npgsql;
 using NpgsqlTypes;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SQLPro.Core.Business;
 using SQLPro.Core.Business.EditResults;
-using SQLPro.Core.Interfaces;
 using SQLPro.PostgresCore.AlterTable;
 
 namespace SQLPro.PostgresCore.Business

@@ -1,6 +1,5 @@
 namespace SQLPro.PostgresCore.Business
 {
-    using Jalsanix.Extensions;
     using SQLPro.Core.Business;
 	using System;
 	using System.Collections.Generic;

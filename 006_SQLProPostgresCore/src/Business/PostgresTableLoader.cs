@@ -1,5 +1,4 @@
 using Jalsanix.Core;
-using Jalsanix.Extensions;
 using SQLPro.Core.Business;
 using System;
 using System.Collections.Generic;
