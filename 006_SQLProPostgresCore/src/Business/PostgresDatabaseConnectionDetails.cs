@@ -21,17 +21,23 @@ namespace SQLPro.PostgresCore.Business
         {
             try
             {
-                using (var stream = typeof(PostgresDatabaseConnectionDetails).Assembly.
-                        GetManifestResourceStream("SQLPro.PostgresCore.Assets.AvalonEditPostgres.xshd"))
-                {
-                    if (stream == null)
-                        throw new InvalidOperationException("Could not find embedded resource");
-                    // http://avalonedit.net/documentation/html/8C2C0783.htm
-                    QueryTextEditor.RegisterHighlighter(XDocument.Load(stream), "Postgres", ref IntellisenseData);
-                }
+                RegisterHighlighter();
             }
             catch (Exception)
             {
+            }
+        }
+
+        // A method of its own, so that the catch above also takes an editor that cannot be loaded.
+        private static void RegisterHighlighter()
+        {
+            using (var stream = typeof(PostgresDatabaseConnectionDetails).Assembly.
+                    GetManifestResourceStream("SQLPro.PostgresCore.Assets.AvalonEditPostgres.xshd"))
+            {
+                if (stream == null)
+                    throw new InvalidOperationException("Could not find embedded resource");
+                // http://avalonedit.net/documentation/html/8C2C0783.htm
+                QueryTextEditor.RegisterHighlighter(XDocument.Load(stream), "Postgres", ref IntellisenseData);
             }
         }
 
