@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
-using Jalsanix.Core.Classes;
 using Jalsanix.Core;
 using Jalsanix.Core.Extensions;
 using System.Data.SqlClient;
@@ -11,7 +10,6 @@ using System.Linq;
 using SQLPro.Core.Highlighting.Tokenizer;
 using SQLPro.Core.Business;
 using SQLPro.Core.Chilkat;
-using SQLPro.Core.Extensions;
 using SQLPro.Core.Business.EditResults;
 using Jalsanix.Core.MacOSCompatibility;
 using Jalsanix.Core.Models;
@@ -379,7 +377,7 @@ namespace SQLPro.MSSQLCore.Business
                 // Only because we are trimmed we can ONLY do the below check
                 if (targetQuery.EndsWith(delimiter))
                 {
-                    var tempString = targetQuery.Substring(0, targetQuery.Length - delimiter.Length);
+                    targetQuery = targetQuery.Substring(0, targetQuery.Length - delimiter.Length);
                 }
 
                 queryDetails.TargetQuery = targetQuery;
