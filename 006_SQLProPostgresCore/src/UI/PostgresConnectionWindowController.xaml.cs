@@ -71,7 +71,7 @@ namespace SQLPro.PostgresCore.UI
             EventManager.RegisterClassHandler(typeof(PostgresConnectionWindowController), UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
             EventManager.RegisterClassHandler(typeof(PostgresConnectionWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
 
-            this.Title = String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
+            this.Title = !String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
                 "Edit Connection" : "New Connection";
 
             // The port and the password are not bound: they are read into and out of the details here.
