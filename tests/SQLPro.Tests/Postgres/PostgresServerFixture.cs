@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using Npgsql;
-using SQLPro.Core.Business;
 using SQLPro.PostgresCore.Business;
 using Xunit;
 
@@ -74,7 +72,7 @@ INSERT INTO sales.order_line (customer_id, warehouse, item_code, qty) VALUES (1,
 
         public void Dispose()
         {
-            SQLProDatabaseConnectionPool.ReleaseAllConnections();
+            // FORCE ends the pooled clients' sessions; the pool itself is shared with other tests.
             Run("postgres", "DROP DATABASE " + DatabaseName + " WITH (FORCE)");
         }
     }
