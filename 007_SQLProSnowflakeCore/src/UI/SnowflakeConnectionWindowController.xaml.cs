@@ -68,7 +68,7 @@ namespace SQLPro.SnowflakeCore.UI
             InitializeComponent();
 
             this.Title = String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
-                "Edit Connection" : "New Connection";
+                "New Connection" : "Edit Connection";
 
             // The account is the required entry
             this.ServerTextBox.Focus();
