@@ -184,6 +184,16 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
             public SnowflakeDatabaseTreeEntrySectionViews(SQLProDBC dbc, string parentSchema) : base(dbc)
             {
                 this.parentSchema = parentSchema;
+
+                SQLProNotificationHelper.OnViewWasRemoved += SQLProNotificationHelper_OnViewWasRemoved;
+            }
+
+            void SQLProNotificationHelper_OnViewWasRemoved(SQLProDBC dbc, IEnumerable<string> viewPath)
+            {
+                if (!dbc.Equals(DBC)) return;
+
+                var entry = Children.OfType<Tables.SnowflakeDatabaseTreeEntryDatabaseView>().Where(v => v.ViewPath.SequenceEqual(viewPath)).FirstOrDefault();
+                if (entry != null) Children.Remove(entry);
             }
 
             public override string StyleName => "imageAndLabelTemplate";

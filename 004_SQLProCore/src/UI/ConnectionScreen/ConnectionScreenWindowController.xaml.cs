@@ -79,6 +79,7 @@ namespace SQLPro.Core.UI.ConnectionScreen
             InitializeComponent();
 
             var connectionDisplayType = SQLProPreferences.Instance.ConnectionListAsList;
+            (connectionDisplayType ? RadioButtonListAsList : RadioButtonListAsGrid).IsChecked = true;
             NewConnectionContextMenu.Items.Clear();
 
             foreach (SQLProConnectionRegistrationObject registrationObject in registeredConnectionObjects)
