@@ -539,6 +539,14 @@ namespace SQLPro.Core.UI.ConnectionScreen
             }
 
             var connectionModel = ConnectionsListBox.SelectedItem as SQLProConnectionModel;
+
+            // A section header or the empty-list note is no connection: nothing stays selected.
+            if (null == connectionModel)
+            {
+                ConnectionsListBox.UnselectAll();
+                return;
+            }
+
             this.ConnectButton.IsEnabled = true;
             this.ToolbarButtonConnect.IsEnabled = true;
             this.ToolbarButtonDelete.IsEnabled = !connectionModel.IsSampleConnection;
