@@ -114,7 +114,7 @@ namespace SQLPro.Core.UI.Datagrid
             CommandBinding copyBinding = new CommandBinding(ApplicationCommands.Copy,
                 OnCopyExecute, OnCanCopy);
  
-            this.CommandBindings.Add(copyBinding);
+            this.ActualDataGrid.CommandBindings.Add(copyBinding);
 
             var menuItemExport = new MenuItem { Header = "Export" };
             var menuItemExportCsv = new MenuItem { Header = "CSV" };
@@ -265,7 +265,7 @@ namespace SQLPro.Core.UI.Datagrid
             }
 
             var rowIndex = e.Row.GetIndex();
-            var columnIndex = e.Column.DisplayIndex;
+            var columnIndex = Columns.IndexOf(e.Column);
 
             // Now get the rowDataitem
             HSDatabaseResultSetRow rowDataItem = dataGrid.CurrentCell.Item as HSDatabaseResultSetRow;
@@ -305,7 +305,7 @@ namespace SQLPro.Core.UI.Datagrid
             }
 
             WrappingGrid.RowDefinitions[1].Height = new GridLength(30);
-            updateHelper.SetCellValue(newValue, origionalValue, (uint)columnIndex, (uint)rowIndex);
+            updateHelper.SetCellValue(newValue, origionalValue, (uint)columnIndex, rowDataItem.ResultSetRowIndex);
 
             UpdateChangesLabel();
 
@@ -867,9 +867,9 @@ namespace SQLPro.Core.UI.Datagrid
             }
 
             DataGridRow containingRow = DataGridRow.GetRowContainingElement(cell);
-            var rowIndex = containingRow.GetIndex();
+            var rowIndex = ((HSDatabaseResultSetRow)containingRow.Item).ResultSetRowIndex;
 
-            return updateHelper.IsCellModified((uint)cell.Column.DisplayIndex, (uint)rowIndex);
+            return updateHelper.IsCellModified((uint)Columns.IndexOf(cell.Column), rowIndex);
         }
         #endregion
 
