@@ -16,6 +16,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Jalsanix.Core;
+using Jalsanix.Core.MacOSCompatibility;
 using Jalsanix.Core.UI.Controls;
 using Jalsanix.UWP;
 using SQLPro.Core.Business;
@@ -65,6 +66,7 @@ namespace SQLPro.Core.UI
 
             this.queryTextEditor.TextChanged += QueryTextEditor_TextChanged;
             this.queryTextEditor.OnFormatQuery += (sender, e) => this.FormatPrettyPrint();
+            this.queryTextEditor.SelectionChanged += (sender, e) => this.UpdateCurrentQueryRange();
 
             if (!string.IsNullOrEmpty(filePath))
             {
@@ -145,6 +147,28 @@ namespace SQLPro.Core.UI
                 return;
 
             this.SetAutocompleteKeywords(autocompleteHelper);
+        }
+
+        /// <summary>
+        /// Marks the statement under the caret while the preferences run the statement at the
+        /// cursor.
+        /// </summary>
+        private void UpdateCurrentQueryRange()
+        {
+            var currentQueryRange = NSRange.NotFoundRange;
+
+            if (null != dbc && SQLProQueryCursorHighlightMode.SQLProQueryCursorHighlightModeDisabled != SQLProPreferences.Instance.QueryExecutionStyle)
+            {
+                uint cursorLocation = (uint)this.queryTextEditor.SelectionStart;
+                dbc.CreateQuerySplitter(queryDetails =>
+                {
+                    var details = queryDetails.FirstOrDefault(d => cursorLocation >= d.QueryRange.Location && cursorLocation <= d.QueryRange.MaxRange);
+                    if (null != details)
+                        currentQueryRange = details.QueryRange;
+                }).SplitQuery(this.queryTextEditor.Text);
+            }
+
+            this.queryTextEditor.SetCurrentQueryRange(currentQueryRange);
         }
 
         private void QueryTextEditor_TextChanged(object sender, EventArgs e)
@@ -306,7 +330,7 @@ namespace SQLPro.Core.UI
                     {
                         grid.Columns.Add(new HSResultsDataGridTextColumn(columnIndex, resultSet.ColumnNames[columnIndex])
                         {
-                            Header = resultSet.ColumnNames[columnIndex],
+                            Header = MenuHeader(resultSet.ColumnNames[columnIndex]),
                             Binding = new Binding(string.Format("Values[{0}]", columnIndex)) { TargetNullValue = "NULL" },
                             IsReadOnly = true
                         });
@@ -539,7 +563,7 @@ namespace SQLPro.Core.UI
         }
 
         /// <summary>
-        /// A menu header shows an underscore only when it is doubled.
+        /// A menu or column header shows an underscore only when it is doubled.
         /// </summary>
         private static string MenuHeader(string text)
         {
