@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using System.Text.RegularExpressions;
 using ICSharpCode.AvalonEdit.Highlighting;
 
 namespace Jalsanix.Core.AvalonEdit
@@ -20,18 +18,7 @@ namespace Jalsanix.Core.AvalonEdit
 
         public void SetColumnNames(IEnumerable<string> newColumnNames)
         {
-            string[] columnNames = newColumnNames.OrderByDescending(t => t.Length).ToArray();
-            if (columnNames.Length == 0)
-            {
-                Regex = new Regex("^$", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant);
-            }
-            else
-            {
-                // Whole names only, which may hold characters that mean something in a pattern.
-                string pattern = string.Format("(?<!\\w)({0})(?!\\w)", string.Join("|", columnNames.Select(Regex.Escape)));
-
-                Regex = new Regex(pattern, RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant);
-            }
+            Regex = WholeNamesRegex.For(newColumnNames);
         }
     }
 }
