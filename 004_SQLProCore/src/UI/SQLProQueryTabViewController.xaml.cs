@@ -162,13 +162,21 @@ namespace SQLPro.Core.UI
                 uint cursorLocation = (uint)this.queryTextEditor.SelectionStart;
                 dbc.CreateQuerySplitter(queryDetails =>
                 {
-                    var details = queryDetails.FirstOrDefault(d => cursorLocation >= d.QueryRange.Location && cursorLocation <= d.QueryRange.MaxRange);
+                    var details = StatementAtLocation(queryDetails, cursorLocation);
                     if (null != details)
                         currentQueryRange = details.QueryRange;
                 }).SplitQuery(this.queryTextEditor.Text);
             }
 
             this.queryTextEditor.SetCurrentQueryRange(currentQueryRange);
+        }
+
+        /// <summary>
+        /// The statement whose range holds the location, or null.
+        /// </summary>
+        private static HSQueryDetails StatementAtLocation(IEnumerable<HSQueryDetails> queryDetails, uint location)
+        {
+            return queryDetails.FirstOrDefault(d => location >= d.QueryRange.Location && location <= d.QueryRange.MaxRange);
         }
 
         private void QueryTextEditor_TextChanged(object sender, EventArgs e)
@@ -264,7 +272,8 @@ namespace SQLPro.Core.UI
 
                     if (runStatementAtCursor)
                     {
-                        queryDetails = queryDetails.Where(d => cursorLocation >= d.QueryRange.Location && cursorLocation <= d.QueryRange.MaxRange).Take(1).ToList();
+                        var statement = StatementAtLocation(queryDetails, cursorLocation);
+                        queryDetails = null == statement ? new List<HSQueryDetails>() : new List<HSQueryDetails>() { statement };
                     }
 
                     SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string queryError) =>
@@ -382,10 +391,11 @@ namespace SQLPro.Core.UI
             if (null != this.DBC)
             {
                 var autocompleteHelper = this.DBC.AutocompleteHelper();
-                settings.Keywords.UnionWith((autocompleteHelper.AllKeywords() ?? new List<string>()).Where(w => null != w));
-                settings.Functions.UnionWith((autocompleteHelper.AllFunctions() ?? new List<string>()).Where(w => null != w));
-                settings.TablesAndColumns.UnionWith((autocompleteHelper.AllTables() ?? new List<string>()).Where(w => null != w));
-                settings.TablesAndColumns.UnionWith((autocompleteHelper.AllColumns() ?? new List<string>()).Where(w => null != w));
+                IEnumerable<string> Words(IEnumerable<string> words) => (words ?? new List<string>()).Where(w => null != w);
+                settings.Keywords.UnionWith(Words(autocompleteHelper.AllKeywords()));
+                settings.Functions.UnionWith(Words(autocompleteHelper.AllFunctions()));
+                settings.TablesAndColumns.UnionWith(Words(autocompleteHelper.AllTables()));
+                settings.TablesAndColumns.UnionWith(Words(autocompleteHelper.AllColumns()));
             }
 
             try
