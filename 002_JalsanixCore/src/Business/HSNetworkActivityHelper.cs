@@ -14,12 +14,15 @@ namespace Jalsanix.Core.Business
     {
         private static int activityCount;
 
+        // Without a WPF application (a console host) there is no cursor to change.
+        private static readonly Lazy<bool> hasCursor = new Lazy<bool>(() =>
+            AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework"));
+
         public static void SetNetworkActivityIndicatorVisible(bool visible)
         {
             int count = visible ? Interlocked.Increment(ref activityCount) : Interlocked.Decrement(ref activityCount);
 
-            // Without a WPF application (a console host) there is no cursor to change.
-            if (AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework"))
+            if (hasCursor.Value)
                 UpdateCursor(count > 0);
         }
 

@@ -37,6 +37,9 @@ namespace SQLPro.Core.Business
             List<string> queries = SQLHighlighter.SplitQueriesBySemiQuote(query, this.tokenizerOptions, ref cancelled);
 
             int searchLocation = 0;
+            // Lines before the current statement, counted on from the previous one.
+            uint lineNumber = 0;
+            int countedUpTo = 0;
             foreach (string splitQuery in queries)
             {
                 int location = query.IndexOf(splitQuery, searchLocation, StringComparison.Ordinal);
@@ -50,12 +53,14 @@ namespace SQLPro.Core.Business
                     continue;
 
                 location += splitQuery.IndexOf(targetQuery, StringComparison.Ordinal);
+                lineNumber += query.Substring(countedUpTo, location - countedUpTo).InstancesOfCharacter('\n');
+                countedUpTo = location;
 
                 queryDetails.Add(new HSQueryDetails()
                 {
                     TargetQuery = targetQuery,
                     QueryRange = new NSRange(location, targetQuery.Length),
-                    LineNumberOffset = query.Substring(0, location).InstancesOfCharacter('\n')
+                    LineNumberOffset = lineNumber
                 });
             }
 
