@@ -57,7 +57,9 @@ namespace SQLPro.Tests.MSSQL
         {
             using (UdpClient browser = new UdpClient(new IPEndPoint(IPAddress.Loopback, 1434)))
             {
-                Task<byte[]> answered = Task.Run(() =>
+                // A thread of its own: the resolver waits only a second for the reply, longer than
+                // a busy thread pool may take to start a queued task.
+                Task<byte[]> answered = Task.Factory.StartNew(() =>
                 {
                     IPEndPoint from = null;
                     byte[] request = browser.Receive(ref from);
@@ -65,7 +67,7 @@ namespace SQLPro.Tests.MSSQL
                     byte[] message = new byte[] { 0x05, (byte)(text.Length & 0xFF), (byte)(text.Length >> 8) }.Concat(text).ToArray();
                     browser.Send(message, message.Length, from);
                     return request;
-                });
+                }, TaskCreationOptions.LongRunning);
 
                 Assert.Equal(port, MSSQLInstancePortResolver.Instance.PortForInstance(instance, "127.0.0.1"));
                 Assert.Equal(new byte[] { 0x04 }.Concat(Encoding.UTF8.GetBytes(instance)).Concat(new byte[] { 0x00 }), await answered);
