@@ -51,11 +51,11 @@ namespace SQLPro.Core.QueryFormatter
         /// </summary>
         private static string ApplyFormatterActions(string query, SQLProQueryFormatterSettings settings)
         {
-            var wordSets = new List<KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>>()
+            var wordSets = new[]
             {
-                new KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>(WordLookup(settings.Keywords), settings.KeywordAction),
-                new KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>(WordLookup(settings.Functions), settings.FunctionAction),
-                new KeyValuePair<Dictionary<string, string>, SQLProQueryFormatterAction>(WordLookup(settings.TablesAndColumns), settings.TablesAndColumnsAction)
+                (Words: WordLookup(settings.Keywords), Action: settings.KeywordAction),
+                (Words: WordLookup(settings.Functions), Action: settings.FunctionAction),
+                (Words: WordLookup(settings.TablesAndColumns), Action: settings.TablesAndColumnsAction)
             };
 
             var result = new StringBuilder();
@@ -69,12 +69,12 @@ namespace SQLPro.Core.QueryFormatter
 
                 foreach (Match word in wordRegex.Matches(query.Substring((int)token.Range.Location, (int)token.Range.Length)))
                 {
-                    var pair = wordSets.FirstOrDefault(set => set.Key.ContainsKey(word.Value));
-                    if (null == pair.Key)
+                    var wordSet = wordSets.FirstOrDefault(set => set.Words.ContainsKey(word.Value));
+                    if (null == wordSet.Words)
                         continue;
 
                     string replacement = word.Value;
-                    switch (pair.Value)
+                    switch (wordSet.Action)
                     {
                         case SQLProQueryFormatterAction.SQLProQueryFormatterActionUppercase:
                             replacement = word.Value.ToUpperInvariant();
@@ -83,7 +83,7 @@ namespace SQLPro.Core.QueryFormatter
                             replacement = word.Value.ToLowerInvariant();
                             break;
                         case SQLProQueryFormatterAction.SQLProQueryFormatterActionReplaceFromDatabase:
-                            replacement = pair.Key[word.Value];
+                            replacement = wordSet.Words[word.Value];
                             break;
                     }
 
