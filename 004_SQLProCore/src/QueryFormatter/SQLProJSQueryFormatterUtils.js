@@ -72,12 +72,19 @@ var SQLProFormatterUtils = {
             } else if (this.isDigit(c) || (c === '.' && this.isDigit(next))) {
                 while (end < length && /[0-9A-Za-z_.]/.test(input.charAt(end))) end++;
                 type = 'number';
-            } else if (this.isWordStart(c)) {
+            } else if (/^(?:[NnEeBbXx]|[Uu]&)'/.test(input.substr(i, 3))) {
+                // A string prefix (N'', E'', B'', X'', U&'') stays with its string.
+                end = this.readQuoted(input, input.indexOf("'", i), "'");
+                type = 'string';
+            } else if (this.isWordStart(c) && (!/[@#$]/.test(c) || this.isWordPart(next))) {
                 while (end < length && this.isWordPart(input.charAt(end))) end++;
                 type = 'word';
             } else {
-                var two = input.substr(i, 2);
-                if (two === '::' || two === '<=' || two === '>=' || two === '<>' || two === '!=' || two === '||') end = i + 2;
+                // A run of operator characters is one symbol, up to a comment that starts within it.
+                var operator = /[-+*\/<>=~!@#%^&|?:]/;
+                if (operator.test(c)) {
+                    while (end < length && operator.test(input.charAt(end)) && !/^(--|\/\*)/.test(input.substr(end, 2))) end++;
+                }
                 type = 'symbol';
             }
 

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using SQLPro.Core.Preferences;
 using SQLPro.Core.QueryFormatter;
 using Xunit;
@@ -15,6 +16,20 @@ namespace SQLPro.Tests.Core
             Assert.Equal(
                 "select\n\ta,\n\tcount(*)\nfrom\n\tt\njoin\n\tu on t.id = u.id\nwhere\n\ta between 1 and 2\n\tand b in (\n\t\tselect\n\t\t\tc\n\t\tfrom\n\t\t\tv\n\t)\ngroup by\n\ta;\n\ndelete from\n\tt",
                 formatted);
+        }
+
+        [Fact]
+        public void PrefixedLiteralsAndOperatorsKeepTheirCharactersTogether()
+        {
+            string query = "select id,data->>'name',tags @> '{a}',make_interval(days => 3) from lib.book where title like N'D%' and id>=1 and x <> E'\\n' order by 2";
+
+            string formatted = SQLProQueryFormatter.PrettyPrintQuery(query, null);
+
+            Assert.Contains("N'D%'", formatted);
+            Assert.Equal(Regex.Replace(query, @"\s", ""), Regex.Replace(formatted, @"\s", ""));
+            Assert.DoesNotContain("- >", formatted);
+            Assert.DoesNotContain("@ >", formatted);
+            Assert.DoesNotContain("= >", formatted);
         }
 
         [Fact]
