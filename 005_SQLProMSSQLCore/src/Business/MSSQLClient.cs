@@ -260,6 +260,7 @@ namespace SQLPro.MSSQLCore.Business
             catch (Exception e)
             {
                 HSLogHelper.LogError("Error running query.", e);
+                errorMessage = e.Message;
                 return false;
             }
         }

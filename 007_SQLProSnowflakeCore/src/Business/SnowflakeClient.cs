@@ -164,6 +164,7 @@ namespace SQLPro.SnowflakeCore.Business
             catch(Exception e)
             {
                 Jalsanix.Core.HSLogHelper.LogError("Error running query.", e);
+                errorMessage = e.Message;
                 return false;
             }
         }

@@ -209,6 +209,24 @@ namespace SQLPro.Tests.Postgres
         }
 
         [Fact]
+        public void EditsInTwoRowsGiveEachRowAnUpdateOfItsOwnEditedColumns()
+        {
+            var dbc = server.CreateDBC();
+            string error = string.Empty;
+            var resultSet = RunScript(dbc, "SELECT id, name, note FROM sales.customer ORDER BY id", ref error).Single();
+
+            // As the results grid records edits: name in the first row, note in the second.
+            var updateHelper = new SQLPro.Core.Business.EditResults.HSResultSetUpdateValueHelper(resultSet, dbc, new List<string> { "sales", "customer" });
+            updateHelper.SetCellValue("Anna", "Ann", 1, 0);
+            updateHelper.SetCellValue("renewed", null, 2, 1);
+
+            string update = updateHelper.GenerateUpdateStatement(ref error);
+            Assert.True(string.IsNullOrEmpty(error), error);
+            Assert.Equal("UPDATE\r\n\tsales.customer\r\nSET\r\n\tname = 'Anna'\r\nWHERE\r\n\tid = 1;\r\n\r\n" +
+                "UPDATE\r\n\tsales.customer\r\nSET\r\n\tnote = 'renewed'\r\nWHERE\r\n\tid = 2;", update);
+        }
+
+        [Fact]
         public void AnUpdateOfATableWithoutPrimaryKeyMatchesEveryColumn()
         {
             var dbc = server.CreateDBC();

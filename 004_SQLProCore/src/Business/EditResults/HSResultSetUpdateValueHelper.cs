@@ -487,6 +487,12 @@ namespace SQLPro.Core.Business.EditResults
 			// Prevent thread racing
 			System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(0.1));
 
+			// Only this row's edits are marked
+			foreach (HSEditRowColumn tableColumn in editRowHelper.TableColumns)
+			{
+				tableColumn.HasBeenModified = false;
+			}
+
 			// Walk each column and assign the updated value
 			for (int i = 0; i < updatedRow.Values.Count; i++)
 			{

@@ -733,11 +733,7 @@ namespace SQLPro.Core.UI.Datagrid
         #region GetRowIndex
         public int GetRowIndex(DataGrid dataGrid, DataGridCellInfo dataGridCellInfo)
         {
-            var row = dataGrid.ItemContainerGenerator.ContainerFromItem(dataGridCellInfo.Item) as DataGridRow;
-            if (row == null)
-                return -1;
-
-            return row.GetIndex();
+            return dataGrid.Items.IndexOf(dataGridCellInfo.Item);
         }
         #endregion
 
