@@ -47,7 +47,8 @@ namespace SQLPro
                 new SnowflakeConnectionRegistationModel(),
             });
 
-            MainWindow = new SQLProMainWindow();
+            // A path on the command line (a jump-list entry) opens in a query tab once the main window is ready.
+            MainWindow = new SQLProMainWindow() { FileToOpen = e.Args.Length > 0 ? e.Args[0] : null };
             MainWindow.Show();
         }
 

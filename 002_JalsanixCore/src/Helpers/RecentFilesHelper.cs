@@ -5,7 +5,6 @@
  */
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Shell;
 
@@ -27,9 +26,9 @@ namespace Jalsanix.Core.Helpers
                 return;
 
             string dispName = Path.GetFileName(path);
-            // The calling assembly's location serves as both the program the task launches and its
-            // icon source, with the file path passed as the command-line argument.
-            string exe = Assembly.GetCallingAssembly().Location;
+            // The running program serves as both the program the task launches and its icon source,
+            // with the file path passed as the command-line argument.
+            string exe = System.Environment.ProcessPath;
             JumpList.AddToRecentCategory(new JumpTask()
             {
                 ApplicationPath = exe,

@@ -23,6 +23,11 @@ namespace SQLPro.Core.UI
     {
         private bool _shown = false;
 
+        /// <summary>
+        /// A query file to open once the licence/trial gate and the connection screen have passed.
+        /// </summary>
+        public string FileToOpen { get; set; }
+
         public SQLProMainWindow()
         {
             InitializeComponent();
@@ -128,6 +133,9 @@ namespace SQLPro.Core.UI
             {
                 DisplayConnectWindow();
             }
+
+            if (!string.IsNullOrEmpty(FileToOpen))
+                SQLProDocument.OpenQueryFile(FileToOpen);
         }
 
         private void DisplayConnectWindow()
