@@ -12,6 +12,10 @@ var SQLProFormatterUtils = {
         return /[A-Za-z0-9_\u00C0-\uFFFF@#$]/.test(c);
     },
 
+    isOperatorPart: function (c) {
+        return /[-+*\/<>=~!@#%^&|?:]/.test(c);
+    },
+
     isDigit: function (c) {
         return c >= '0' && c <= '9';
     },
@@ -81,9 +85,8 @@ var SQLProFormatterUtils = {
                 type = 'word';
             } else {
                 // A run of operator characters is one symbol, up to a comment that starts within it.
-                var operator = /[-+*\/<>=~!@#%^&|?:]/;
-                if (operator.test(c)) {
-                    while (end < length && operator.test(input.charAt(end)) && !/^(--|\/\*)/.test(input.substr(end, 2))) end++;
+                if (this.isOperatorPart(c)) {
+                    while (end < length && this.isOperatorPart(input.charAt(end)) && !/^(--|\/\*)/.test(input.substr(end, 2))) end++;
                 }
                 type = 'symbol';
             }
