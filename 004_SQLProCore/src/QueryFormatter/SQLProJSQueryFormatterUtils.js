@@ -74,7 +74,8 @@ var SQLProFormatterUtils = {
                 end = (end === -1) ? length : end + tag.length;
                 type = 'string';
             } else if (this.isDigit(c) || (c === '.' && this.isDigit(next))) {
-                while (end < length && /[0-9A-Za-z_.]/.test(input.charAt(end))) end++;
+                // An exponent keeps its sign (1e-5, 2E+3).
+                while (end < length && (/[0-9A-Za-z_.]/.test(input.charAt(end)) || /^[0-9.]+[eE][-+][0-9]$/.test(input.substring(i, end + 2)))) end++;
                 type = 'number';
             } else if (/^(?:[NnEeBbXx]|[Uu]&)'/.test(input.substr(i, 3))) {
                 // A string prefix (N'', E'', B'', X'', U&'') stays with its string.
@@ -84,9 +85,9 @@ var SQLProFormatterUtils = {
                 while (end < length && this.isWordPart(input.charAt(end))) end++;
                 type = 'word';
             } else {
-                // A run of operator characters is one symbol, up to a comment that starts within it.
+                // A run of operator characters is one symbol, up to a comment or a name (@id, #tmp) that starts within it.
                 if (this.isOperatorPart(c)) {
-                    while (end < length && this.isOperatorPart(input.charAt(end)) && !/^(--|\/\*)/.test(input.substr(end, 2))) end++;
+                    while (end < length && this.isOperatorPart(input.charAt(end)) && !/^(--|\/\*|[@#][A-Za-z0-9_\u00C0-\uFFFF@])/.test(input.substr(end, 2))) end++;
                 }
                 type = 'symbol';
             }
