@@ -87,7 +87,7 @@ var SQLProFormatterUtils = {
             } else {
                 // A run of operator characters is one symbol, up to a comment or a name (@id, #tmp) that starts within it.
                 if (this.isOperatorPart(c)) {
-                    while (end < length && this.isOperatorPart(input.charAt(end)) && !/^(--|\/\*|[@#][A-Za-z0-9_\u00C0-\uFFFF@])/.test(input.substr(end, 2))) end++;
+                    while (end < length && this.isOperatorPart(input.charAt(end)) && !/^(--|\/\*)/.test(input.substr(end, 2)) && !(/[@#]/.test(input.charAt(end)) && this.isWordPart(input.charAt(end + 1)))) end++;
                 }
                 type = 'symbol';
             }

@@ -21,12 +21,13 @@ namespace SQLPro.Tests.Core
         [Fact]
         public void PrefixedLiteralsAndOperatorsKeepTheirCharactersTogether()
         {
-            string query = "select id,data->>'name',tags @> '{a}',make_interval(days => 3),1e-5,2E+3 from lib.book where title like N'D%' and id>=1 and id=@id and x <> E'\\n' order by 2";
+            string query = "select id,data->>'name',tags @> '{a}',make_interval(days => 3),1e-5,2E+3 from lib.book where title like N'D%' and id>=1 and id=@id and id=##g.id and x <> E'\\n' order by 2";
 
             string formatted = SQLProQueryFormatter.PrettyPrintQuery(query, null);
 
             Assert.Contains("N'D%'", formatted);
             Assert.Contains("= @id", formatted);
+            Assert.Contains("= ##g.id", formatted);
             Assert.Contains("1e-5", formatted);
             Assert.Contains("2E+3", formatted);
             Assert.Equal(Regex.Replace(query, @"\s", ""), Regex.Replace(formatted, @"\s", ""));
