@@ -118,8 +118,8 @@ namespace SQLPro.SnowflakeCore.AlterTable
           var columnMap = new SnowflakeForeignKeyColumnMapModel();
 
           // It wants the local column here... So will need to select that.
-          columnMap.LocalColumn = resultSet.StringForColumn("REFERENCED_COLUMN_NAME");
-          columnMap.TargetColumn = resultSet.StringForColumn("COLUMN_NAME");
+          columnMap.LocalColumn = resultSet.StringForColumn("COLUMN_NAME");
+          columnMap.TargetColumn = resultSet.StringForColumn("REFERENCED_COLUMN_NAME");
 
           List<SnowflakeForeignKeyColumnMapModel> columnMapping;
 
