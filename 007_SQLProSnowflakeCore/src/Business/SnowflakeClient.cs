@@ -64,8 +64,7 @@ namespace SQLPro.SnowflakeCore.Business
 
             if (sshTunnel != null)
             {
-                var _ = sshTunnel.LocalPort;
-                host = "127.0.0.1";
+                port = (uint)sshTunnel.LocalPort;
             }
 
             if (host.EndsWith(".snowflakecomputing.com", StringComparison.OrdinalIgnoreCase))
@@ -75,36 +74,48 @@ namespace SQLPro.SnowflakeCore.Business
 
             SnowflakeDatabaseConnectionDetails sdbc = (SnowflakeDatabaseConnectionDetails)DatabaseConnectionDetails;
 
-            string connectionString = string.Format("account={0}", host);
+            var connectionString = new DbConnectionStringBuilder();
+            connectionString["account"] = host;
+            if (sshTunnel != null)
+            {
+                // The account stays the server's; the connection goes through the tunnel's local end
+                connectionString["host"] = "127.0.0.1";
+            }
+
+            if (DefaultPort != port)
+            {
+                connectionString["port"] = port;
+            }
+
             if (false == string.IsNullOrEmpty(sdbc.Username))
             {
-                connectionString += ";user=" + sdbc.Username;
+                connectionString["user"] = sdbc.Username;
             }
 
             if (false == string.IsNullOrEmpty(sdbc.Password))
             {
-                connectionString += ";password=" + sdbc.Password;
+                connectionString["password"] = sdbc.Password;
             }
 
             if (false == string.IsNullOrEmpty(sdbc.Database))
             {
-                connectionString += ";db=" + sdbc.Database;
+                connectionString["db"] = sdbc.Database;
             }
 
             if (false == string.IsNullOrEmpty(sdbc.Role))
             {
-                connectionString += ";role=" + sdbc.Role;
+                connectionString["role"] = sdbc.Role;
             }
 
             if (false == string.IsNullOrEmpty(sdbc.Warehouse))
             {
-                connectionString += ";warehouse=" + sdbc.Warehouse;
+                connectionString["warehouse"] = sdbc.Warehouse;
             }
 
             try
             {
                 snowflakeConnection = new SnowflakeDbConnection();
-                snowflakeConnection.ConnectionString = connectionString;
+                snowflakeConnection.ConnectionString = connectionString.ConnectionString;
                 snowflakeConnection.Open();
             }
             catch (Exception e)
@@ -174,7 +185,8 @@ namespace SQLPro.SnowflakeCore.Business
             if (null == snowflakeConnection)
             {
                 Jalsanix.Core.HSLogHelper.LogInfo("snowflakeConnection is closed. Not executing query.");
-                return null;
+                errorMessage = "The connection is closed.";
+                return new SQLProEmptyResultSet();
             }
 
             using (var command = snowflakeConnection.CreateCommand())
