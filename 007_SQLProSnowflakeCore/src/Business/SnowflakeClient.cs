@@ -372,6 +372,12 @@ namespace SQLPro.SnowflakeCore.Business
 
                             resultSet.NumberOfRowsAffected = resultSet2.numberOfAffectedRows;
 
+                            if (false == string.IsNullOrEmpty(errorMessage))
+                            {
+                                // Reading the rows failed
+                                resultSet.Messages = new string[] {errorMessage}.ToList();
+                            }
+
                             if (null == resultSet.Messages || 0 == resultSet.Messages.Count)
                             {
                                 string message = "Command completed successfully.";

@@ -1,5 +1,7 @@
 using System.Linq;
+using SQLPro.Core.Business;
 using SQLPro.SnowflakeCore.Business;
+using SQLPro.Tests.Core;
 using Xunit;
 
 namespace SQLPro.Tests.Snowflake
@@ -21,6 +23,20 @@ namespace SQLPro.Tests.Snowflake
         public void NoTablePathWhereRowsCannotBeTracedToOneTable(string query)
         {
             Assert.Null(new SnowflakeResultSetQueryDetailsHelper().TablePathFromQuery(query, null));
+        }
+
+        // A statement run without a connection is reported, in the error and in its result's messages.
+        [Fact]
+        public void StatementWithoutAConnectionIsReported()
+        {
+            var client = new SnowflakeClient(null) { DatabaseConnectionDetails = new TestConnection() };
+            var resultSetHelper = new HSDatabaseResultSetHelper();
+            string errorMessage = null;
+
+            client.ExecuteQueryDetails(new[] { new HSQueryDetails() { TargetQuery = "SELECT 1" } }, ref resultSetHelper, null, ref errorMessage);
+
+            Assert.NotEmpty(errorMessage);
+            Assert.Equal(new[] { errorMessage }, resultSetHelper.ResultSets.Single().Messages);
         }
     }
 }
