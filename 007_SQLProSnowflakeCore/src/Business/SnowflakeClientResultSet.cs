@@ -102,6 +102,11 @@ namespace SQLPro.SnowflakeCore.Business
 
         public override sealed decimal NumberForColumnIndex(uint columnIndex)
         {
+            if (this.reader.IsDBNull((int)columnIndex))
+            {
+                return 0;
+            }
+
             return decimal.Parse(reader.GetValue((int)columnIndex).ToString());
         }
 
