@@ -49,7 +49,7 @@ namespace SQLPro.SnowflakeCore.Business
 
     public sealed override void UpdateDBC(SQLProDBC dbc)
     {
-      var previousDBCs = DBCs() as IEnumerable<SnowflakeDatabaseConnectionDetails>;
+      var previousDBCs = DBCs().Cast<SnowflakeDatabaseConnectionDetails>().ToList();
 
       var found = false;
 
@@ -71,7 +71,7 @@ namespace SQLPro.SnowflakeCore.Business
 
     public sealed override void RemoveDBCByID(string connectionId)
     {
-      var previousDBCs = (DBCs() as IEnumerable<SnowflakeDatabaseConnectionDetails>).ToList();
+      var previousDBCs = DBCs().Cast<SnowflakeDatabaseConnectionDetails>().ToList();
 
       var found = previousDBCs.Where(dbc => dbc.ConnectionId.Equals(connectionId)).FirstOrDefault();
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SQLPro.SnowflakeCore.Business;
+using SQLPro.Tests.Core;
 using Xunit;
 
 namespace SQLPro.Tests.Snowflake
@@ -48,6 +49,18 @@ namespace SQLPro.Tests.Snowflake
             {
                 File.Delete(path);
             }
+        }
+
+        // Before any connection is saved, removing or updating one changes nothing.
+        [Fact]
+        public void RemoveAndUpdateWithNoSavedFile()
+        {
+            var helper = new SnowflakeRecentConnectionHelper();
+
+            helper.RemoveDBCByID("c1");
+            helper.UpdateDBC(new TestConnection() { ConnectionId = "c1" });
+
+            Assert.Empty(helper.DBCs());
         }
     }
 }
