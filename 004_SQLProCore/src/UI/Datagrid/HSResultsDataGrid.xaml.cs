@@ -810,6 +810,8 @@ namespace SQLPro.Core.UI.Datagrid
                 }
 
                 Exception exportException = null;
+                // The export runs off the UI thread, where the grid's properties cannot be read
+                var itemsSource = this.ActualDataGrid.ItemsSource;
                 Parago.Windows.ProgressDialog.Execute(owner, "Exporting. Please wait.", () =>
                 {
                     try
@@ -817,7 +819,7 @@ namespace SQLPro.Core.UI.Datagrid
                         List<object[]> asDbRecordSet =
                             new List<object[]>();
 
-                        foreach (HSDatabaseResultSetRow row in this.ActualDataGrid.ItemsSource)
+                        foreach (HSDatabaseResultSetRow row in itemsSource)
                         {
                             object[] dbRow = row.Values.ToArray();
                             asDbRecordSet.Add(dbRow);
