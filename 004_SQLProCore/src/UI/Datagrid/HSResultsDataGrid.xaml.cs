@@ -225,7 +225,7 @@ namespace SQLPro.Core.UI.Datagrid
             }
 
             var rowIndex = e.Row.GetIndex();
-            var columnIndex = e.Column.DisplayIndex;
+            var columnIndex = Columns.IndexOf(e.Column);
 
             this.editingRowValues = new List<object>(((HSDatabaseResultSetRow)ActualDataGrid.CurrentCell.Item).Values);
 
