@@ -83,6 +83,9 @@ namespace SQLPro.Core.UI.Datagrid
         // To determine whether the actual dataGrid.Loaded event
         // was properly fired.
         bool loadedEventFired = false;
+
+        // The theme when the grid was last unloaded, to show a change made while it was away
+        Jalsanix.Core.ApplicationTheme unloadedTheme;
         #endregion
 
         #region Constructor
@@ -92,6 +95,7 @@ namespace SQLPro.Core.UI.Datagrid
             InitializeComponent();
             this.DBC = dbc;
             this.Loaded += HSResultsDataGrid_Loaded;
+            this.Unloaded += HSResultsDataGrid_Unloaded;
 
             MouseHorizontalWheel.MouseHorizontalWheelEnabler.AddMouseHorizontalWheelHandler(this, MouseHorizontalWheel_Scroll);
 
@@ -465,6 +469,23 @@ namespace SQLPro.Core.UI.Datagrid
         {
             if (this.loadedEventFired)
             {
+                // Shown again: take back what HSResultsDataGrid_Unloaded released, ask again for
+                // keys that may have come meanwhile and show a theme that may have changed
+                SQLProResultSetQueryDetailsHelper.OnForeignkeysLoaded += SQLProResultSetQueryDetailsHelper_OnForeignkeysLoaded;
+                SQLProResultSetQueryDetailsHelper.OnPrimaryKeysLoaded += SQLProResultSetQueryDetailsHelper_OnPrimaryKeysLoaded;
+                Jalsanix.Core.ApplicationPrefereces.Instance.OnApplicationThemeUpdated += Instance_OnApplicationThemeUpdated;
+                foreach (var col in this.Columns)
+                {
+                    DependencyPropertyDescriptor.FromProperty(DataGridColumn.WidthProperty, typeof(DataGridColumn)).AddValueChanged(col, ColumnWidthPropertyChanged);
+                }
+                if (null == this.updateHelper)
+                {
+                    SQLProResultSetQueryDetailsHelper.BeginLoadingQueryDetails(this.ResultSetHelper, this.ResultSet, this.DBC);
+                }
+                if (this.unloadedTheme != Jalsanix.Core.ApplicationPrefereces.Instance.ApplicationTheme)
+                {
+                    RefreshWithSelection();
+                }
                 return;
             }
 
@@ -521,6 +542,22 @@ namespace SQLPro.Core.UI.Datagrid
         }
         #endregion
         
+        #region HSResultsDataGrid_Unloaded
+        // The static notifications, the preferences and the width descriptor would otherwise keep
+        // a closed grid alive; HSResultsDataGrid_Loaded takes them back if the grid is shown again.
+        void HSResultsDataGrid_Unloaded(object sender, RoutedEventArgs e)
+        {
+            SQLProResultSetQueryDetailsHelper.OnForeignkeysLoaded -= SQLProResultSetQueryDetailsHelper_OnForeignkeysLoaded;
+            SQLProResultSetQueryDetailsHelper.OnPrimaryKeysLoaded -= SQLProResultSetQueryDetailsHelper_OnPrimaryKeysLoaded;
+            Jalsanix.Core.ApplicationPrefereces.Instance.OnApplicationThemeUpdated -= Instance_OnApplicationThemeUpdated;
+            this.unloadedTheme = Jalsanix.Core.ApplicationPrefereces.Instance.ApplicationTheme;
+            foreach (var col in this.Columns)
+            {
+                DependencyPropertyDescriptor.FromProperty(DataGridColumn.WidthProperty, typeof(DataGridColumn)).RemoveValueChanged(col, ColumnWidthPropertyChanged);
+            }
+        }
+        #endregion
+
         #region ColumnWidthPropertyChanged
         void ColumnWidthPropertyChanged(object sender, EventArgs e)
         {
