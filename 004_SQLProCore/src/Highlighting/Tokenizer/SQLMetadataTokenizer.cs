@@ -156,6 +156,11 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 
 									finishedTokenBlock(currentStringType);
 									state = StateFromCharacter(previousCharacter, currentCharacter, nextCharacter);
+									if (SQLParsingState.SQLParsingStateMultlineComment == state)
+									{
+										commentLevel++;
+										nextIndexWeCareAbout = index + 2;
+									}
 									currentStringType = new SQLParserTokenizerToken();
 									currentStringType.Type = state;
 									currentStringType.Range = new NSRange(index, UInt32.MaxValue);
@@ -172,6 +177,11 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 									index - currentStringType.Range.Location);
 								finishedTokenBlock(currentStringType);
 								state = StateFromCharacter(previousCharacter, currentCharacter, nextCharacter);
+								if (SQLParsingState.SQLParsingStateMultlineComment == state)
+								{
+									commentLevel++;
+									nextIndexWeCareAbout = index + 2;
+								}
 
 								currentStringType = new SQLParserTokenizerToken();
 								currentStringType.Type = state;
