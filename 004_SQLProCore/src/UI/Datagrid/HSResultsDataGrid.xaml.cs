@@ -1336,8 +1336,8 @@ namespace SQLPro.Core.UI.Datagrid
                         waitHandle.Set();
                     }, (string failureMessage) =>
                     {
-                        waitHandle.Set();
                         exception = new Exception(failureMessage);
+                        waitHandle.Set();
                     });
                 }
                 catch (Exception ex)
