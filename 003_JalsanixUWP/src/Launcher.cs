@@ -21,15 +21,24 @@ namespace Jalsanix.UWP
         public static async void LaunchExplorereAndSelectFiles(string folder,
             IEnumerable<string> selectedItems)
         {
-            var options = new FolderLauncherOptions();
-            foreach (var selectedItem in selectedItems)
+            // Nothing awaits this method, so a path that is gone or out of reach is caught here
+            // rather than ending the program.
+            try
             {
-                var file = await StorageFile.GetFileFromPathAsync(selectedItem);
-                options.ItemsToSelect.Add(file);
-            }
+                var options = new FolderLauncherOptions();
+                foreach (var selectedItem in selectedItems)
+                {
+                    var file = await StorageFile.GetFileFromPathAsync(selectedItem);
+                    options.ItemsToSelect.Add(file);
+                }
 
-            StorageFolder rootFolder = await StorageFolder.GetFolderFromPathAsync(folder);
-            await Windows.System.Launcher.LaunchFolderAsync(rootFolder, options);
+                StorageFolder rootFolder = await StorageFolder.GetFolderFromPathAsync(folder);
+                await Windows.System.Launcher.LaunchFolderAsync(rootFolder, options);
+            }
+            catch (Exception)
+            {
+                // Explorer is not opened.
+            }
         }
 
     }
