@@ -272,7 +272,8 @@ namespace SQLPro.MSSQLCore.Business
             if (null == sqlConnection)
             {
                 HSLogHelper.LogInfo("mySQLConnection is closed. Not executing query.");
-                return null;
+                errorMessage = "Not connected to the server.";
+                return new SQLProEmptyResultSet();
             }
 
             var myDatabaseResultSet = sqlConnection.CreateCommand();

@@ -111,6 +111,10 @@ namespace SQLPro.MSSQLCore.Business
 
         public sealed override decimal NumberForColumnIndex(uint columnIndex)
         {
+            if (reader.IsDBNull((int)columnIndex))
+            {
+                return 0;
+            }
             return decimal.Parse(reader.GetValue((int) columnIndex).ToString());
         }
 

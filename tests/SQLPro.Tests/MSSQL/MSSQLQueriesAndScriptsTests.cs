@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using SQLPro.Core.Business;
 using SQLPro.Core.Business.EditResults;
 using SQLPro.MSSQLCore.Business;
+using SQLPro.Tests.Core;
 using Xunit;
 
 namespace SQLPro.Tests.MSSQL
@@ -120,6 +121,22 @@ namespace SQLPro.Tests.MSSQL
             var path = new MSSQLResultSetQueryDetailsHelper().TablePathFromQuery(query, null);
 
             Assert.Equal(tablePath, path == null ? null : string.Join(",", path));
+        }
+
+        [Fact]
+        public void AStatementRunWithoutAConnectionDropsItsDelimiterAndReportsTheMissingConnection()
+        {
+            // The client is never connected; TestConnection stands in for its details.
+            var client = new MSSQLClient(null) { DatabaseConnectionDetails = new TestConnection() };
+            var statement = new HSQueryDetails { TargetQuery = "SELECT 1;" };
+            var results = new HSDatabaseResultSetHelper();
+            string error = null;
+
+            client.ExecuteQueryDetails(new[] { statement }, ref results, null, ref error);
+
+            Assert.Equal("SELECT 1", statement.TargetQuery);
+            Assert.False(string.IsNullOrEmpty(error));
+            Assert.Equal(new[] { error }, Assert.Single(results.ResultSets).Messages);
         }
 
         [Theory]
