@@ -9,6 +9,9 @@ namespace SQLPro.MSSQLCore.Business
 {
     public class MSSQLRecentConnectionHelper : SQLProRecentConnectionHelper
     {
+        // Set while the connections file is there but cannot be read, so that it is not written over.
+        private bool connectionsFileUnreadable;
+
         protected sealed override string ConnectionsFilename
         {
             get
@@ -23,6 +26,7 @@ namespace SQLPro.MSSQLCore.Business
 
             // Obtain the default base path.
             path = Path.Combine(path, ConnectionsFilename);
+            connectionsFileUnreadable = false;
             if (File.Exists(path))
             {
                 try
@@ -32,6 +36,7 @@ namespace SQLPro.MSSQLCore.Business
                 catch (System.Exception ex)
                 {
                     HSLogHelper.LogError("MSSQLRecentConnectionHelper failed to load connections from file.", ex);
+                    connectionsFileUnreadable = true;
                 }
             }
 
@@ -44,6 +49,10 @@ namespace SQLPro.MSSQLCore.Business
             dbc.ConnectionId = System.Guid.NewGuid().ToString();
 
             List<MSSQLDatabaseConnectionDetails> dbcs = DBCs().Cast<MSSQLDatabaseConnectionDetails>().ToList();
+            if (connectionsFileUnreadable)
+            {
+                return;
+            }
             dbcs.Add(dbc as MSSQLDatabaseConnectionDetails);
 
              SaveDBCs(MSSQLConnectionDetails.FromDBCs(dbcs), ConnectionsFilename);

@@ -12,6 +12,7 @@ using ICSharpCode.AvalonEdit.Highlighting.Xshd;
 using Jalsanix.Core.Helpers;
 using Newtonsoft.Json.Linq;
 using SQLPro.MSSQLCore.Business;
+using SQLPro.Tests.Core;
 using Xunit;
 
 namespace SQLPro.Tests.MSSQL
@@ -46,6 +47,19 @@ namespace SQLPro.Tests.MSSQL
             var loaded = connections.Load().ToList();
             Assert.Equal(new[] { MSSQLDatabaseAuthenticationType.SQLAuthentication, MSSQLDatabaseAuthenticationType.WindowsAuthentication }, loaded.Select(c => c.AuthenticationType));
             Assert.Equal((@"db\SQLEXPRESS", 1533u, "s3cret!"), (loaded[0].Host, loaded[0].Port, loaded[0].Password));
+        }
+
+        [Fact]
+        public void AddingAConnectionLeavesAnUnreadableConnectionsFileAsItIs()
+        {
+            var connections = new SavedConnections();
+            File.WriteAllText(connections.FilePath, "not the saved connections");
+
+            // The stand-in is no SQL Server connection: the add must stop before it is looked at.
+            connections.AddNewDBC(new TestConnection());
+
+            Assert.Equal("not the saved connections", File.ReadAllText(connections.FilePath));
+            File.Delete(connections.FilePath);
         }
 
         // A named instance's port comes from the SQL Server Browser's reply (UDP 1434), here a
