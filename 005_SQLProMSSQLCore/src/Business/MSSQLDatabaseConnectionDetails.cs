@@ -168,7 +168,7 @@ namespace SQLPro.MSSQLCore.Business
 		{
 			return new SQLMetaDataTokenizerOptions()
 			{
-				HashMarksAreComments = true,
+				HashMarksAreComments = false,
             	AllowNestedMultilineComments = false,
                 IncludeMSSQLVariables = false
 			};

@@ -3,7 +3,7 @@
  * grid binds alias, server, login, remember-password, port and database directly to
  * ConnectionDetails, while this class handles the authentication type, the password box and the
  * SSH tunnel. Text, password and authentication changes all go through UpdateCanSave, which
- * enables Save only when CanSave holds. Class-level keyboard handlers save on Return once CanSave
+ * enables Save only when CanSave holds. The window's keyboard handlers save on Return once CanSave
  * passes, and select a field's text when it is reached with Tab. The tunnel is edited on a
  * separate SSHTunnelModel property and reaches the details only in SaveAndClose, together with
  * DialogResult = true.
@@ -101,10 +101,8 @@ namespace SQLPro.MSSQLCore.UI
 
             this.PasswordTextBox.Password = this.connectionDetails.Password ?? string.Empty;
 
-            EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
-            EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
-            EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
-            EventManager.RegisterClassHandler(typeof(MSSQLConnectionWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
+            this.AddHandler(UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
+            this.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
 
             this.Title = !String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
                 "Edit Connection" : "New Connection";
