@@ -39,12 +39,15 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                 return new SQLProStaticQueryLoader($"SELECT * FROM {PostgresEscaper.Instance.EscapeTablePath(TablePath)} LIMIT 1000;");
             }
         }
+
+        private SQLProStaticQueryLoader DropQueryLoader => new SQLProStaticQueryLoader($"DROP VIEW {PostgresEscaper.Instance.EscapeTablePath(TablePath)};");
+
         public override sealed ContextMenu ContextMenu
         {
             get
             {
                 var scriptCreateQuery = new PostgresScriptCreateTableQueryLoader(TablePath);
-                var scriptDropQuery = new PostgresScriptDropTableQueryLoader(TablePath);
+                var scriptDropQuery = DropQueryLoader;
                 var scriptDropAndCreateQuery = new PostgresScriptDropAndCreateTableQueryLoader(TablePath);
 
                 var selectTopMenu = new MenuItem
@@ -97,7 +100,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                 });
                 var cm = new SQLProPreviewQueryModel
                 {
-                    QueryLoader = new PostgresScriptDropTableQueryLoader(TablePath),
+                    QueryLoader = DropQueryLoader,
                     Title = "Drop table",
                     InformationText = $"Are you sure that you would like to drop the table `{String.Join(".", TablePath)}`? Once it has been dropped, it cannot be recovered.",
                     AcceptTitle = "Drop table",
