@@ -12,11 +12,15 @@ namespace SQLPro.PostgresCore.Business
     {
         protected override sealed string ConnectionsFilename => "PostgresConnections.json";
 
+        // Set while the connections file is there but does not load; saving then would overwrite it.
+        private bool connectionsFileUnreadable;
+
         public override sealed IEnumerable<SQLProDBC> DBCs()
         {
             string filePath = BasePath;
             filePath = Path.Combine(filePath, ConnectionsFilename);
 
+            connectionsFileUnreadable = false;
             if (File.Exists(filePath))
             {
                 try
@@ -26,6 +30,7 @@ namespace SQLPro.PostgresCore.Business
                 catch (Exception ex)
                 {
                     HSLogHelper.LogError("PostgresRecentConnectionHelper failed to load connections from file.", ex);
+                    connectionsFileUnreadable = true;
                 }
             }
 
@@ -37,12 +42,17 @@ namespace SQLPro.PostgresCore.Business
             dbc.ConnectionId = System.Guid.NewGuid().ToString();
             var dbcList = DBCs().Cast<PostgresDatabaseConnectionDetails>().ToList();
             dbcList.Add((dbc as PostgresDatabaseConnectionDetails));
+            if (connectionsFileUnreadable)
+            {
+                return;
+            }
+
             SaveDBCs(PostgresConnectionDetails.FromDBCs(dbcList), ConnectionsFilename);
         }
 
         public override sealed void UpdateDBC(SQLProDBC dbc)
         {
-            var dbcs = DBCs() as IEnumerable<PostgresDatabaseConnectionDetails>;
+            var dbcs = DBCs().Cast<PostgresDatabaseConnectionDetails>();
             bool found = false;
             foreach (var mssqlDbc in dbcs)
             {
@@ -62,7 +72,7 @@ namespace SQLPro.PostgresCore.Business
 
         public override sealed void RemoveDBCByID(string connectionId)
         {
-            var dbcList = (DBCs() as IEnumerable<PostgresDatabaseConnectionDetails>).ToList();
+            var dbcList = DBCs().Cast<PostgresDatabaseConnectionDetails>().ToList();
             var thisDBC = dbcList.Where(dbc => dbc.ConnectionId.Equals(connectionId)).FirstOrDefault();
             if (thisDBC != null)
             {

@@ -302,6 +302,27 @@ namespace SQLPro.Tests.Postgres
         }
 
         [Fact]
+        public void WithoutAReadableConnectionsFileNothingIsOverwritten()
+        {
+            var recentConnections = new PostgresRecentConnectionHelper();
+            string path = Path.Combine(SQLProRecentConnectionHelper.BasePath, "PostgresConnections.json");
+            var dbc = server.CreateDBC();
+            dbc.ConnectionId = "none";
+
+            // No file: nothing to update or remove.
+            File.Delete(path);
+            recentConnections.UpdateDBC(dbc);
+            recentConnections.RemoveDBCByID("none");
+            Assert.False(File.Exists(path));
+
+            // A file that does not load keeps the connections it holds.
+            File.WriteAllText(path, "not a connections file");
+            recentConnections.AddNewDBC(dbc);
+            Assert.Equal("not a connections file", File.ReadAllText(path));
+            File.Delete(path);
+        }
+
+        [Fact]
         public void TheSampleConnectionIsOfferedAsASampleConnection()
         {
             var sampleHelper = new PostgresSampleHelper();
