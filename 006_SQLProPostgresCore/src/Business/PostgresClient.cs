@@ -56,20 +56,22 @@ namespace SQLPro.PostgresCore.Business
                 host = "127.0.0.1";
             }
 
-            string connectionString = string.Format("Host={0};Port={1};Username={2};Password={3}",
-                host,
-                localPortToUse.ToString(),
-                DatabaseConnectionDetails.Username ?? string.Empty,
-                DatabaseConnectionDetails.Password ?? string.Empty);
+            var connectionString = new NpgsqlConnectionStringBuilder()
+            {
+                Host = host,
+                Port = (int)localPortToUse,
+                Username = DatabaseConnectionDetails.Username ?? string.Empty,
+                Password = DatabaseConnectionDetails.Password ?? string.Empty
+            };
 
             if (!string.IsNullOrEmpty(DatabaseConnectionDetails.Database))
             {
-                connectionString += ";Database=" + DatabaseConnectionDetails.Database;
+                connectionString.Database = DatabaseConnectionDetails.Database;
             }
 
             try
             {
-                connection = new NpgsqlConnection(connectionString);
+                connection = new NpgsqlConnection(connectionString.ConnectionString);
                 connection.Open();
             }
             catch (Exception ex)

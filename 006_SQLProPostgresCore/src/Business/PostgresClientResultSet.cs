@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Npgsql;
 using SQLPro.Core.Business;
@@ -156,8 +157,13 @@ namespace SQLPro.PostgresCore.Business
 
         public sealed override decimal NumberForColumnIndex(uint columnIndex)
         {
+            if (reader.IsDBNull((int)columnIndex))
+            {
+                return 0;
+            }
+
             var value = reader.GetValue((int)columnIndex);
-            return decimal.Parse(value.ToString());
+            return decimal.Parse(value.ToString(), CultureInfo.InvariantCulture);
         }
 
         public sealed override object ObjectForColumn(string columnName)

@@ -81,6 +81,7 @@ namespace SQLPro.PostgresCore.Business
 
             string loadError = string.Empty;
             SQLProDatabaseConnectionPool.ExecuteQuery(executeQueryBlock, dbc, ref loadError, true, false);
+            outerErrorMessage = loadError;
 
             return results;
         }

@@ -172,7 +172,8 @@ namespace SQLPro.PostgresCore.Business
 
                 if (!string.IsNullOrEmpty(rowColumn.ColumnType))
                 {
-                    if (-1 != rowColumn.ColumnType.IndexOf("int", System.StringComparison.OrdinalIgnoreCase) ||
+                    // Whole-number types by their full name: interval, point and integer[] hold "int" too.
+                    if (new[] { "smallint", "integer", "bigint" }.Contains(rowColumn.ColumnType, System.StringComparer.OrdinalIgnoreCase) ||
                            -1 != rowColumn.ColumnType.IndexOf("serial", System.StringComparison.OrdinalIgnoreCase))
                     {
                         escaperObjectType = SQLEscaperObjectType.Number;

@@ -42,7 +42,7 @@ namespace SQLPro.PostgresCore.Business
             if (objectToEscape is byte[])
             {
                 var value = (byte[])objectToEscape;
-                return string.Format("encode('{0}','hex')", BitConverter.ToString(value).Replace("-", string.Empty));
+                return string.Format("decode('{0}','hex')", BitConverter.ToString(value).Replace("-", string.Empty));
             }
 
             // If its not a string - just call to string

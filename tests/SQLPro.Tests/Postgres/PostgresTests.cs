@@ -115,6 +115,66 @@ namespace SQLPro.Tests.Postgres
         }
 
         [Fact]
+        public async Task TheColumnsOfAMissingTableReportTheServersError()
+        {
+            var dbc = server.CreateDBC();
+            string error = string.Empty;
+            Assert.Empty(new PostgresColumnsLoader(dbc).LoadColumns(new[] { "sales", "missing" }, false, ref error));
+            Assert.Contains("does not exist", error);
+
+            var failure = await Assert.ThrowsAsync<Exception>(() => Load(new PostgresScriptCreateTableQueryLoader(new[] { "sales", "missing" }), dbc));
+            Assert.Contains("does not exist", failure.Message);
+        }
+
+        [Fact]
+        public void ValuesAreReadAndWrittenAsTheirTypesNeed()
+        {
+            var dbc = server.CreateDBC();
+            string bytes = PostgresEscaper.Instance.EscapeColumnValue(new byte[] { 0xDE, 0xAD, 0x01 });
+            Assert.Equal(@"\xdead01", Query(dbc, "SELECT " + bytes, 1).Single()[0]);
+
+            string error = string.Empty;
+            var numbers = new List<decimal>();
+            SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
+            {
+                // The server writes numbers the same way whatever the user's language.
+                var culture = System.Globalization.CultureInfo.CurrentCulture;
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                using (var resultSet = client.ExecuteQuery("SELECT NULL::numeric, 1.5::numeric", ref errorMessage))
+                {
+                    resultSet.Next(ref errorMessage);
+                    numbers.Add(resultSet.NumberForColumnIndex(0));
+                    numbers.Add(resultSet.NumberForColumnIndex(1));
+                    System.Globalization.CultureInfo.CurrentCulture = culture;
+                }
+            }, dbc, ref error);
+            Assert.Equal(string.Empty, error);
+            Assert.Equal(new[] { 0m, 1.5m }, numbers);
+        }
+
+        [Fact]
+        public void APasswordWithASemicolonAndQuotesConnects()
+        {
+            var dbc = server.CreateDBC();
+            string role = "sqlpro_role_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string error = string.Empty;
+            RunScript(dbc, "CREATE ROLE " + role + " LOGIN PASSWORD 'a;b''c\"d'", ref error);
+            Assert.Equal(string.Empty, error);
+            try
+            {
+                dbc.Username = role;
+                dbc.Password = "a;b'c\"d";
+                var client = dbc.CreateNewClient();
+                Assert.True(client.Connect(ref error), error);
+                client.Disconnect();
+            }
+            finally
+            {
+                RunScript(server.CreateDBC(), "DROP ROLE " + role, ref error);
+            }
+        }
+
+        [Fact]
         public void InheritedTablesAreListedUnderTheirParent_AndNotKnownBefore94()
         {
             var dbc = server.CreateDBC();
@@ -243,6 +303,11 @@ namespace SQLPro.Tests.Postgres
             }
 
             Assert.Equal("UPDATE\r\n\tsales.\"Big Orders\"\r\nSET\r\n\tqty = 21\r\nWHERE\r\n\tid = 2 AND qty IS NULL;", editRowHelper.GenerateUpdate());
+
+            // Only whole-number types are written without quotes.
+            editRowHelper.TableColumns = new[] { ("id", "integer", "3"), ("every", "interval", "1 day"), ("place", "point", "(1,2)"), ("ids", "integer[]", "{1,2}") }
+                .Select(c => new SQLPro.Core.Business.EditResults.HSEditRowColumn { ColumnName = c.Item1, ColumnType = c.Item2, InitialColumnValue = c.Item3, ColumnCurrentValue = c.Item3, HasBeenModified = c.Item1 != "id", IsPrimaryKey = c.Item1 == "id" }).ToList();
+            Assert.Equal("UPDATE\r\n\tsales.\"Big Orders\"\r\nSET\r\n\tevery = '1 day',\r\n\tplace = '(1,2)',\r\n\tids = '{1,2}'\r\nWHERE\r\n\tid = 3;", editRowHelper.GenerateUpdate());
         }
 
         [Fact]

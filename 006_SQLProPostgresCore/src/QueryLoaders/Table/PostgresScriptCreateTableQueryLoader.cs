@@ -15,6 +15,10 @@ namespace SQLPro.PostgresCore.QueryLoaders.Table
         {
             string errorMessage = string.Empty;
             var columns = new PostgresColumnsLoader(dbc).LoadColumns(tablePath, false, ref errorMessage);
+            if (!string.IsNullOrEmpty(errorMessage))
+            {
+                throw new Exception(errorMessage);
+            }
 
             var columnEntries = new List<string>();
             foreach (var column in columns)
