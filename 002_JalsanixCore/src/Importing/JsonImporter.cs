@@ -59,11 +59,11 @@ namespace Jalsanix.Core.Importing
                 for (int columnNameIndex = 0; columnNameIndex < columnNames.Count(); columnNameIndex++)
                 {
                     string headerName = columnNames[columnNameIndex];
-                    var propertyValue = jObject.Property(headerName);
+                    var propertyValue = jObject.Property(headerName, StringComparison.OrdinalIgnoreCase);
                     if (null == propertyValue)
                         result.Add(null);
                     else
-                        result.Add(propertyValue.Value.ToObject<string>());
+                        result.Add(propertyValue.Value is JValue ? propertyValue.Value.ToObject<string>() : propertyValue.Value.ToString(Formatting.None));
                 }
 
                 resultSetRows.Add(result.ToArray());

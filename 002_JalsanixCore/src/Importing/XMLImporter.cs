@@ -31,7 +31,7 @@ namespace Jalsanix.Core.Importing
             // Each row can have custom headers..
             // So first we build up our headers based on the rows themselves.
             var xmlDocument = XElement.Parse(fileContents);
-            foreach (var node in xmlDocument.Nodes())
+            foreach (var node in xmlDocument.Elements())
             {
                 var xElement = (XElement)node;
                 foreach (var attribute in xElement.Attributes())
@@ -45,7 +45,7 @@ namespace Jalsanix.Core.Importing
 
             // Now that we have our headers, iterate the column names
             // Then we need to seek each column from our row.
-            foreach (XElement node in xmlDocument.Nodes())
+            foreach (XElement node in xmlDocument.Elements())
             {
                 var result = new List<string>(columnNames.Count);
 
@@ -53,7 +53,7 @@ namespace Jalsanix.Core.Importing
                 {
                     string headerName = columnNames[columnNameIndex];
 
-                    var att = node.Attribute(headerName);
+                    var att = node.Attributes().FirstOrDefault(a => a.Name.LocalName.Equals(headerName, StringComparison.OrdinalIgnoreCase));
 
                     if (null != att)
                     {

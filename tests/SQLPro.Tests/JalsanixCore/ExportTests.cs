@@ -54,6 +54,21 @@ namespace SQLPro.Tests.JalsanixCore
             Assert.Equal(new[] { new[] { "1", "a & b" }, new[] { "2", null } }, rows);
         }
 
+        // Rows may spell a key in other letters' case or hold nested values; XML may hold comments.
+        [Fact]
+        public void ImportersReadKeysInAnyCaseNestedValuesAndSkipComments()
+        {
+            var json = new JsonImporter().ReadJsonFile(out string[] jsonColumns,
+                new StringReader("[{\"id\": 1, \"tags\": [\"a\"]}, {\"ID\": 2, \"tags\": {\"b\": null}}]"), null);
+            var xml = new XMLImporter().ReadXMLFile(out string[] xmlColumns,
+                new StringReader("<rows><!-- made by hand --><row id=\"1\"/> <row ID=\"2\"/></rows>"), null);
+
+            Assert.Equal(new[] { "id", "tags" }, jsonColumns);
+            Assert.Equal(new[] { new[] { "1", "[\"a\"]" }, new[] { "2", "{\"b\":null}" } }, json);
+            Assert.Equal(new[] { "id" }, xmlColumns);
+            Assert.Equal(new[] { new[] { "1" }, new[] { "2" } }, xml);
+        }
+
         [Fact]
         public void ImportersRefuseMalformedFiles()
         {
