@@ -27,7 +27,7 @@ namespace Jalsanix.Core.AvalonEdit
             }
             else
             {
-                string pattern = string.Format("(^|\\s|\\.|)({0})(?=$|;|\\.|\\s)", string.Join("|", tableNames));
+                string pattern = string.Format("(^|\\s|\\.|)({0})(?=$|;|\\.|\\s)", string.Join("|", tableNames.Select(Regex.Escape)));
 
                 Regex = new Regex(pattern, RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant);
             }

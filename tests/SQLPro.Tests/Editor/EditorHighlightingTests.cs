@@ -63,6 +63,17 @@ namespace SQLPro.Tests.Editor
                 rule.Regex.Matches("select SALES.x, order(2), a+b, aab, salesman from t").Select(m => m.Value));
         }
 
+        // The table rule takes a name after a space or a dot, and names may hold pattern characters.
+        [Fact]
+        public void TableRuleMatchesNamesWithPatternCharacters()
+        {
+            var rule = (TableHighlightingRule)RuntimeHelpers.GetUninitializedObject(typeof(TableHighlightingRule));
+            rule.SetTableNames(new[] { "order(2)", "a+b", "[t" });
+
+            Assert.Equal(new[] { "order(2)", "a+b", "[t" },
+                rule.Regex.Matches("select * from dbo.order(2) join a+b join [t; aab").Select(m => m.Value.Trim().TrimStart('.')));
+        }
+
         private static string ColourOf(IHighlightingDefinition definition, string text)
         {
             return definition.MainRuleSet.Rules
