@@ -27,6 +27,7 @@ namespace Jalsanix.Core.MacOSCompatibility
         public void AddRange(IEnumerable<uint> range)
         {
             base.AddRange(range.Where(x => !this.Contains(x)));
+            base.Sort();
         }
     }
 }

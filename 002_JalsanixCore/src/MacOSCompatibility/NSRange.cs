@@ -34,7 +34,7 @@ namespace Jalsanix.Core.MacOSCompatibility
             if (position < Location) return false;
 
             uint maxPosition = (Location + Length);
-            if (position > maxPosition) return false;
+            if (position >= maxPosition) return false;
 
             return true;
         }
