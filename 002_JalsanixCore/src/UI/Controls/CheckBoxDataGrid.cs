@@ -22,16 +22,16 @@ namespace Jalsanix.Core.UI.Controls
         public CheckboxDataGrid()
         {
             canDoubleClick = true;
-            EventManager.RegisterClassHandler(typeof(CheckboxDataGrid), UIElement.PreviewMouseLeftButtonDownEvent, new RoutedEventHandler(this.OnPreviewMouseLeftButtonDown));
+            AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, new RoutedEventHandler(this.OnPreviewMouseLeftButtonDown));
         }
 
         /// <summary>
-        /// Acts only when the sender is a DataGridCell that is neither editing nor read-only and
-        /// has a CheckBox somewhere in its visual tree.
+        /// Acts only when the press is inside a DataGridCell that is neither editing nor read-only
+        /// and has a CheckBox somewhere in its visual tree.
         /// </summary>
         void OnPreviewMouseLeftButtonDown(object sender, RoutedEventArgs e)
         {
-            var dep = sender as DataGridCell;
+            var dep = VisualTreeHelpers.FindAncestor<DataGridCell>((DependencyObject)e.OriginalSource);
             if (dep != null && !dep.IsEditing && !dep.IsReadOnly)
             {
                 CurrentCell = new DataGridCellInfo(dep);
@@ -57,10 +57,10 @@ namespace Jalsanix.Core.UI.Controls
 
                     doubleClickTimer = new Timer();
                     doubleClickTimer.Interval = 1000;
-                    // The tick does not stop the timer, so it keeps setting the flag every second
-                    // until the next checkbox click replaces it.
+                    // The tick stops the timer, so a running timer does not keep the grid alive.
                     doubleClickTimer.Tick += (timerSender, timerArgs) =>
                     {
+                        ((Timer)timerSender).Stop();
                         canDoubleClick = true;
                     };
                     doubleClickTimer.Start();
