@@ -9,8 +9,8 @@ namespace Jalsanix.Core.UI.Controls
 {
     public class HSPasswordBox : HSTextBox
     {
-        public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register("Password", typeof(SecureString), typeof(HSPasswordBox), new UIPropertyMetadata(new SecureString()));
-        public static readonly DependencyProperty PasswordStringProperty = DependencyProperty.Register("PasswordString", typeof(string), typeof(HSPasswordBox), new UIPropertyMetadata(string.Empty));
+        public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register("Password", typeof(SecureString), typeof(HSPasswordBox), new UIPropertyMetadata((SecureString)null));
+        public static readonly DependencyProperty PasswordStringProperty = DependencyProperty.Register("PasswordString", typeof(string), typeof(HSPasswordBox), new UIPropertyMetadata(string.Empty, OnPasswordStringChanged));
         public static readonly DependencyProperty AllowDisplayLastCharacterProperty = DependencyProperty.Register("AllowDisplayLastCharacter", typeof(bool), typeof(HSPasswordBox), new UIPropertyMetadata(false));
 
         private readonly DispatcherTimer _maskTimer;
@@ -50,6 +50,23 @@ namespace Jalsanix.Core.UI.Controls
                 Text = string.Empty.PadRight(value.Length, '●');
                 MaskAllDisplayText();
             }
+        }
+
+        // A value set through the property system, as by a binding, becomes the password unless
+        // it already is; the text changing sets the property back to the password.
+        private static void OnPasswordStringChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var passwordBox = (HSPasswordBox)d;
+            if ((string)e.NewValue != passwordBox.PasswordString)
+            {
+                passwordBox.PasswordString = (string)e.NewValue;
+            }
+        }
+
+        protected override void OnTextChanged(System.Windows.Controls.TextChangedEventArgs e)
+        {
+            base.OnTextChanged(e);
+            SetCurrentValue(PasswordStringProperty, PasswordString);
         }
 
         public SecureString Password
