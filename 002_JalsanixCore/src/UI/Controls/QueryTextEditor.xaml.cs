@@ -68,11 +68,15 @@ namespace Jalsanix.Core.UI.Controls
             avalonTextEditor.TextArea.SelectionChanged += TextArea_SelectionChanged;
             avalonTextEditor.TextChanged += AvalonTextEditor_TextChanged;
 
-            ApplicationPrefereces.Instance.OnPreferencesChanged +=
-                delegate (ApplicationPrefereces sender)
-                {
-                    PreferencesChanged();
-                };
+            // Only a shown editor listens, so a closed one is not kept alive by the preferences;
+            // textEditor_Loaded applies what changed while it was away.
+            Loaded += delegate { ApplicationPrefereces.Instance.OnPreferencesChanged += ApplicationPreferencesChanged; };
+            Unloaded += delegate { ApplicationPrefereces.Instance.OnPreferencesChanged -= ApplicationPreferencesChanged; };
+        }
+
+        private void ApplicationPreferencesChanged(ApplicationPrefereces sender)
+        {
+            PreferencesChanged();
         }
 
         public static void RegisterHighlighter(XDocument doc, string registerAs, ref IList<string> IntellisenseData)
