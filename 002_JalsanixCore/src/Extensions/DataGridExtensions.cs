@@ -56,11 +56,12 @@ namespace Jalsanix.Core.Extensions
             if (row != null)
             {
                 var cellsPresenter = Jalsanix.Core.UI.VisualTreeHelpers.FindChild<DataGridCellsPresenter>(row, null);
-                // The row's presenter may not exist until the row is shown; scrolling to the row
-                // and column gives the grid a chance to build it before the second search.
+                // The row's presenter may not exist until the row is shown; scrolling to the row's
+                // item and column and laying the grid out build it before the second search.
                 if (cellsPresenter == null)
                 {
-                    grid.ScrollIntoView(row, grid.Columns[columnIndex]);
+                    grid.ScrollIntoView(row.Item, grid.Columns[columnIndex]);
+                    grid.UpdateLayout();
                     cellsPresenter = Jalsanix.Core.UI.VisualTreeHelpers.FindChild<DataGridCellsPresenter>(row, null);
                 }
                 return (DataGridCell) cellsPresenter.ItemContainerGenerator.ContainerFromIndex(columnIndex);

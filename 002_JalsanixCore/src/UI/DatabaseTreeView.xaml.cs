@@ -38,7 +38,8 @@ namespace Jalsanix.Core.UI
 			DependencyProperty.Register("ContextMenuCommandTarget", typeof(IInputElement), typeof(DatabaseTreeView));
 
 		public static readonly DependencyProperty BlankSpaceContextMenuProperty =
-			DependencyProperty.Register("BlankSpaceContextMenu", typeof(ContextMenu), typeof(DatabaseTreeView));
+			DependencyProperty.Register("BlankSpaceContextMenu", typeof(ContextMenu), typeof(DatabaseTreeView),
+				new PropertyMetadata(null, (d, e) => ((DatabaseTreeView)d).databaseTreeView.ContextMenu = (ContextMenu)e.NewValue));
 
 		/// <summary>
 		/// Identifiers are added in depth-first order, so an entry that is both selected and
@@ -299,7 +300,7 @@ namespace Jalsanix.Core.UI
 
 		private void NewColumnCommandExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
-			(this.databaseTreeView.SelectedItem as SQLProDatabaseTreeBaseEntry).Children.Add((SQLProDatabaseTreeBaseEntry)new SQLProTableTreeColumnEntry("New column", "int, not null"));
+			(this.databaseTreeView.SelectedItem as SQLProDatabaseTreeBaseEntry)?.Children.Add((SQLProDatabaseTreeBaseEntry)new SQLProTableTreeColumnEntry("New column", "int, not null"));
 		}
 
 		/// <summary>

@@ -58,6 +58,10 @@ namespace Jalsanix.Core.UI
             {
                 ofn.hwndOwner = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
             }
+            else
+            {
+                ofn.hwndOwner = windowPtr;
+            }
             m_ActiveScreen = Screen.FromHandle(windowPtr);
 
             ofn.Flags = 0x00090000 | 0x00000020 | 0x00000004 | 0x00000002 | 0x00000800;

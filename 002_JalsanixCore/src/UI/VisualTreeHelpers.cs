@@ -74,6 +74,10 @@ namespace Jalsanix.Core.UI
                         foundChild = (T)child;
                         break;
                     }
+
+                    // A differently named element of the same type may hold the named one.
+                    foundChild = FindChild<T>(child, childName);
+                    if (foundChild != null) break;
                 }
                 else
                 {

@@ -71,7 +71,7 @@ namespace Jalsanix.Core.UI.Controls
 
             if(queryRange.Location + queryRange.Length > textEditor.Text.Length)
             {
-                length = textEditor.Text.Length - (int)queryRange.Location;
+                length = Math.Max(0, textEditor.Text.Length - (int)queryRange.Location);
             }
 
             TextSegment textSegment = new TextSegment()

@@ -483,8 +483,8 @@ namespace Jalsanix.Core.UI.Controls
                 caption.MouseLeftButtonDown += (sender, e) =>
                 {
                     // Recorded on every press, including the first click of a double-click, before
-                    // any state change.
-                    restoreTop = e.GetPosition(this).Y;
+                    // any state change: the press's height on the screen, in the window's units.
+                    restoreTop = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(PointToScreen(e.GetPosition(this))).Y;
                     // Double-click toggles only when the window can maximize: ResizeMode
                     // CanMinimize or NoResize, or IsFixedDimension, blocks it. The margin is set
                     // here so the shadow changes at once, and SizeChanged sets the same values
@@ -512,9 +512,9 @@ namespace Jalsanix.Core.UI.Controls
                     // the open-menu flag stops a drag from starting while the caption menu is up.
                     if (e.LeftButton == MouseButtonState.Pressed && caption.IsMouseOver && !borderContextMenuOpened)
                     {
-                        // Dragging a maximized window first restores it and sets Top to the press
-                        // height less 10 (a press at Y 15 gives Top 5); DragMove then follows the
-                        // pointer from there.
+                        // Dragging a maximized window first restores it and sets Top to the press's
+                        // screen height less 10 (a press at Y 15 gives Top 5); DragMove then follows
+                        // the pointer from there.
                         if (WindowState == WindowState.Maximized)
                         {
                             windowShadowGrid.Margin = new Thickness(0);

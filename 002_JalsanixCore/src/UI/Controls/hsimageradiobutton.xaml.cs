@@ -16,7 +16,7 @@ namespace Jalsanix.Core.UI.Controls
         public static readonly DependencyProperty ImageSizeProperty = DependencyProperty.Register("ImageSize", typeof(int), typeof(HSImageRadioButton), new PropertyMetadata(30));
 
         public static readonly DependencyProperty BorderCornerRadiusProperty = DependencyProperty.Register(
-            "BorderCornerRadiusProperty"
+            "BorderCornerRadius"
             , typeof(CornerRadius)
             , typeof(HSImageRadioButton)
             , new PropertyMetadata(new CornerRadius(0)));

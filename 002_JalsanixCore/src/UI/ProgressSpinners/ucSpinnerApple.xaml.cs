@@ -101,7 +101,7 @@ namespace Jalsanix.Core.UI.ProgressSpinners
 
     private void _this_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-      if (this.Visibility == Visibility.Visible)
+      if (this.IsVisible)
         this.spinnerStoryboard.Begin();
       else
         this.spinnerStoryboard.Stop();
