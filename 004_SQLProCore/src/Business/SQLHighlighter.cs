@@ -14,7 +14,7 @@ namespace SQLPro.Core.Business
             private static readonly Regex dollarQuoteRegularExpression = new Regex(@"(\$\$)|(\$[^$]+\$)");
             private static readonly Regex MySQLDelimiterRegularExpression = new Regex(@"DELIMITER\s+([^\r|\n]+)", RegexOptions.IgnoreCase);
             private static readonly Regex beginRegularExpression = new Regex(@"(^|\s)(BEGIN|UNTIL|CASE)\s", RegexOptions.IgnoreCase);
-            private static readonly Regex endRegularExpression = new Regex(@"\s+END(\s+IF)?", RegexOptions.IgnoreCase);
+            private static readonly Regex endRegularExpression = new Regex(@"\s+END\b(\s+IF)?", RegexOptions.IgnoreCase);
             private static readonly Regex mssqlNewlineRegexSplitter = new Regex(@"(^|\n)(GO)($|\s)", RegexOptions.IgnoreCase);
 
             private string query;
@@ -77,12 +77,12 @@ namespace SQLPro.Core.Business
                 // Begin
                 if (uint.MaxValue != this.nextBeginLocation && this.nextBeginLocation < processRange.Location)
                     this.nextBeginLocation = (uint)this.query.IndexOf("BEGIN", (int)processRange.Location,
-                        this.query.Length - (int)processRange.Location);
+                        this.query.Length - (int)processRange.Location, StringComparison.OrdinalIgnoreCase);
 
                 // Delimiter
                 if (uint.MaxValue != this.nextDelimiterLocation && this.nextDelimiterLocation < processRange.Location)
                     this.nextDelimiterLocation = (uint)this.query.IndexOf("DELIMITER", (int)processRange.Location,
-                        this.query.Length - (int)processRange.Location);
+                        this.query.Length - (int)processRange.Location, StringComparison.OrdinalIgnoreCase);
 
                 // Begin .. end
                 if (";".Equals(this.currentDelimiter) && null == this.dollarQuoteString)
