@@ -51,6 +51,8 @@ namespace SQLPro.Core.SQLHelpers
                 }
             };
 
+            bool stopped = false;
+
             // Enumerate the query character by character
             this.stringToSplit.EnumerateCharactersWithBlock((char previousCharacter, char currentCharacter,
             char nextCharacter, uint index, ref bool stop) =>
@@ -63,13 +65,21 @@ namespace SQLPro.Core.SQLHelpers
                     {
                         NSRange tokenRange = calculateRangeBlock(index, lastCharacterStart);
                         finishedTokenBlock(tokenRange, ref stop);
-                        lastCharacterStart = -1;
                     }
 
                     // Then the symbol
                     finishedTokenBlock(new NSRange(index, 1), ref stop);
+
+                    // The next word starts after it
+                    lastCharacterStart = (int)index + 1;
                 }
+
+                stopped = stop;
             });
+
+            // The last word has no split symbol after it
+            if (!stopped)
+                finishedTokenBlock(calculateRangeBlock((uint)this.stringToSplit.Length, lastCharacterStart), ref stopped);
         }
     }
 }

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using Jalsanix.Core.MacOSCompatibility;
 using SQLPro.Core.Business;
+using SQLPro.Core.Highlighting.Tokenizer;
+using SQLPro.Core.SQLHelpers;
 using Xunit;
 
 namespace SQLPro.Tests.Core
@@ -33,9 +36,23 @@ namespace SQLPro.Tests.Core
         [InlineData("SELECT 'a;b'; SELECT \"c;d\";", 2)]
         [InlineData("CREATE PROCEDURE p AS\nBEGIN\n  SELECT 1;\n  SELECT 2;\nEND;\nSELECT 3;", 2)]
         [InlineData("  \n ", 0)]
+        [InlineData("CREATE PROCEDURE p AS\nBEGIN\n  SELECT end_time FROM t;\nEND;\nSELECT 1;\nSELECT 2;", 3)]
+        [InlineData("SELECT 'BEGIN';\ncreate procedure p as\nbegin\n  select 1;\n  select 2;\nend;", 2)]
+        [InlineData("SELECT 'DELIMITER';\ndelimiter //\nSELECT 1; SELECT 2 //", 2)]
         public void DelimitersInsideBodiesAndCommentsDoNotSplit(string script, int statements)
         {
             Assert.Equal(statements, Split(script).Count);
+        }
+
+        [Fact]
+        public void TheWordsBetweenAndAfterSplitSymbolsAreTokens()
+        {
+            string text = "a.bc(d)ef";
+            var tokens = new List<string>();
+            new HSWhitespaceTokenizer(text, ".()").EnumerateTokensWithBlock((HSTokenizerToken token, uint index, ref bool stop) =>
+                tokens.Add(text.Substring((int)token.Range.Location, (int)token.Range.Length)), new NSRange(0, text.Length));
+
+            Assert.Equal(new[] { "a", ".", "bc", "(", "d", ")", "ef" }, tokens);
         }
     }
 }
