@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using SQLPro.Core.Business;
+using SQLPro.Core.Business.EditResults;
 using Xunit;
 
 namespace SQLPro.Tests.Core
@@ -23,6 +24,18 @@ namespace SQLPro.Tests.Core
                 foreignKey.AddColumnMapping("customer_id", "id");
                 return new List<SQLProResultsForeignKeyModel> { foreignKey };
             }
+        }
+
+        [Fact]
+        public void RemovingRowsMovesAnEditUpByTheRemovedRowsAboveIt()
+        {
+            var edits = new HSResultSetUpdateValueHelper(new HSDatabaseResultSet(), null, new List<string> { "t" });
+            edits.SetCellValue("new", "old", 0, 3);
+
+            edits.RemoveRows(new List<uint> { 1, 5 });
+
+            Assert.Equal(2u, Assert.Single(edits.Entries).Row);
+            Assert.True(edits.IsRowModified(2));
         }
 
         [Fact]

@@ -88,10 +88,10 @@ namespace SQLPro.Core.Business.EditResults
 					entriesToRemove.Add(indexPath);
 				}
 				// If its greater than the first row we are removing, then alter it 
-				// down by how many row indexes we are removing (because its sliding up in row number)
+				// down by how many removed rows come before it (because its sliding up in row number)
 				if (indexPath.Row > rowsToRemoveIndexSet.First())
 				{
-					indexPath.Row -= (uint)rowsToRemoveIndexSet.Count;
+					indexPath.Row -= (uint)rowsToRemoveIndexSet.Count(removedRow => removedRow < indexPath.Row);
 				}
 			}
 
