@@ -36,7 +36,8 @@ namespace SQLPro.Core.Business
                 if (File.Exists(RateDetailsPath))
                 {
                     var loadValue = File.ReadAllText(RateDetailsPath);
-                    this.rateModel = JsonConvert.DeserializeObject<RateModel>(loadValue);
+                    // An empty file or a JSON null reads as null: keep the fresh model then
+                    this.rateModel = JsonConvert.DeserializeObject<RateModel>(loadValue) ?? this.rateModel;
                 }
             }
             catch (Exception)

@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
+using Jalsanix.Core;
+using SQLPro.Core.Business;
 using SQLPro.Core.Favorites;
 using SQLPro.Core.History;
 using Xunit;
@@ -19,6 +23,16 @@ namespace SQLPro.Tests.Core
 
             Assert.Equal(new[] { "SELECT 1;", "SELECT 2;" }, history.QueryHistoryForConnection(connection).Select(e => e.Query));
             Assert.Null(history.QueryHistoryForConnection(new TestConnection() { ConnectionId = "other" }));
+        }
+
+        [Fact]
+        public void AnEmptyRateFileReadsAsNoRatingYet()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppHelper.AppName);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "RateHelper.json"), "");
+
+            Assert.False(SQLProRateHelper.Instance.ShouldRate);
         }
 
         [Fact]
