@@ -78,8 +78,11 @@ namespace SQLPro.Core.Favorites
                         // Could have been initialized before
                         if (_sharedInstance == null)
                         {
-                            _sharedInstance = new SQLProFavoriteQueryManager();
-                            _sharedInstance.LoadFavorites();
+                            // Published only once loaded, so the unlocked check never sees an
+                            // instance without its favourites.
+                            var instance = new SQLProFavoriteQueryManager();
+                            instance.LoadFavorites();
+                            _sharedInstance = instance;
                         }
                     }
                 }
@@ -206,10 +209,10 @@ namespace SQLPro.Core.Favorites
 
             // Now remove those not written
             var filesPresent = System.IO.Directory.GetFiles(favoritesPath);
-            // Deletes every .fav file whose name is not exactly one just written, because
-            // List.Contains compares case-sensitively. Example: saving A and B with A.fav, B.fav,
-            // C.fav and notes.txt present deletes only C.fav. A failed delete is logged and the
-            // loop goes on.
+            // Deletes every .fav file whose name is not one just written, ignoring case as the file
+            // system does: writing "Orders.fav" over "orders.fav" keeps the old casing. Example:
+            // saving A and B with A.fav, B.fav, C.fav and notes.txt present deletes only C.fav. A
+            // failed delete is logged and the loop goes on.
             foreach (var file in filesPresent)
             {
                 var filename = System.IO.Path.GetFileName(file);
@@ -217,7 +220,7 @@ namespace SQLPro.Core.Favorites
                 if (!filename.EndsWith(".fav", StringComparison.OrdinalIgnoreCase))
                     continue;
                 // Was this updated?
-                if (customFilesToSave.Contains(filename))
+                if (customFilesToSave.Contains(filename, StringComparer.OrdinalIgnoreCase))
                 {
                     // This was updated
                     continue;
