@@ -48,11 +48,12 @@ namespace SQLPro.Core.Chilkat
 
             if (retVal == null)
             {
-                // errorMessage is written only when Connect fails.
+                // errorMessage is written only when Connect fails; a failed helper is not recorded.
                 retVal = CreateNewSSHHelper(dbc, sshDelegate, ref errorMessage);
                 lock (entriesLookup)
                 {
-                    entriesLookup[connectionId].Add(retVal);
+                    if (retVal != null)
+                        entriesLookup[connectionId].Add(retVal);
                 }
             }
 
