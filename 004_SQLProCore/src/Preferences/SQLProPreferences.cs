@@ -269,6 +269,10 @@ namespace SQLPro.Core.Preferences
                 CSVPreferences.FieldSeparator = TryLoadPreference(applicationPreferences, "CopyAsCSVFieldSeparator", ",");
                 CSVPreferences.FieldQualifier =
                     TryLoadPreference(applicationPreferences, "CopyAsCSVFieldQualifier", "\"");
+                if (string.IsNullOrEmpty(CSVPreferences.FieldSeparator))
+                    CSVPreferences.FieldSeparator = ",";
+                if (string.IsNullOrEmpty(CSVPreferences.FieldQualifier))
+                    CSVPreferences.FieldQualifier = "\"";
 
                 // Query formatting
                 QueryFormatterKeywordsAction = TryLoadPreference(applicationPreferences,
