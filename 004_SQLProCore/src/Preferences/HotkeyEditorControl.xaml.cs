@@ -9,7 +9,8 @@ namespace SQLPro.Core.Preferences
     {
         public static readonly DependencyProperty HotkeyProperty =
             DependencyProperty.Register(nameof(Hotkey), typeof(HSKeyboardShortcut), typeof(HotkeyEditorControl),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                    (sender, e) => ((HotkeyEditorControl) sender).UpdateUIState()));
 
         public HSKeyboardShortcut Hotkey
         {

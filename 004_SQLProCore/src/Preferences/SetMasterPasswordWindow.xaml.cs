@@ -58,6 +58,7 @@ namespace SQLPro.Core.Preferences
             SQLProPreferences.Instance.MasterPassword = NewMasterPasswordBox1.Password;
             SQLProPreferences.Instance.SaveAndUpdate();
 
+            this.DialogResult = true;
             this.Close();
         }
     }
