@@ -296,6 +296,8 @@ namespace SQLPro.Core.UI
                     // Passes the block to the pool for the selected entry's DBC; the block runs
                     // with a client for that connection.
                     SQLProDatabaseConnectionPool.ExecuteQuery(executeBlock, selectedTreeEntry.DBC, ref errorOut, true, false);
+                    if (!string.IsNullOrEmpty(errorOut))
+                        throw new Exception(errorOut);
 
                     CSVExporter csvExporter = new CSVExporter();
                     // Column names are handed over only when the user ticked IncludeColumnNames;

@@ -128,7 +128,7 @@ namespace SQLPro.Core.UI
 
       var newTab = new SQLProMainTabItem() { Header = tabName };
 
-      var queryTab = InitializeQueryTabViewController(dbc, newTab, null, null);
+      var queryTab = InitializeQueryTabViewController(dbc, newTab, filePath, null);
       newTab.Content = queryTab;
 
       Tabs.Add(newTab);
@@ -160,7 +160,9 @@ namespace SQLPro.Core.UI
 
     private void Image_MouseDown(object sender, MouseButtonEventArgs e)
     {
-      this.Tabs.RemoveAt(this.tabControl.SelectedIndex);
+      // The image sits in its tab's header: close that tab, asking first if it has unsaved changes
+      this.tabControl.SelectedItem = (sender as FrameworkElement).DataContext;
+      this.CloseCurrentTab();
     }
 
     public void ShowServerDatabasePicker()

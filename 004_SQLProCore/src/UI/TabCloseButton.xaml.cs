@@ -24,7 +24,7 @@ namespace SQLPro.Core.UI
         static void OnMouseOutImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
 
-            (sender as TabCloseButton).MouseOutImageSource = e.NewValue as BitmapImage;
+            (sender as TabCloseButton).MouseOutImageSource = e.NewValue as ImageSource;
         }
 
         ImageSource mouseOutImageSource;

@@ -50,7 +50,7 @@ namespace SQLPro.Core.UI.ConnectionScreen
         public SQLProEditSSHTunnelWindowController()
         {
             InitializeComponent();
-            EventManager.RegisterClassHandler(typeof(SQLProEditSSHTunnelWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
+            this.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
         }
         #endregion
 

@@ -12,16 +12,21 @@ namespace SQLPro.Core.UI.Datagrid
     {
         private bool IsUpdatingInline;
 
+        // Our text on change event, set once for the type so it keeps no text block alive
+        static HSResultsDataGridTextBlock()
+        {
+            TextBlock.TextProperty.OverrideMetadata(typeof(HSResultsDataGridTextBlock), new FrameworkPropertyMetadata((sender, args) => {
+
+                HSResultsDataGridTextBlock textBlock = (HSResultsDataGridTextBlock)sender;
+                if (textBlock.IsUpdatingInline) return;
+
+                textBlock.UpdateTextDrawing();
+            }));
+        }
+
         public HSResultsDataGridTextBlock()
             : base()
         {
-            // Subscribe to our text on change even
-            DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock)).AddValueChanged(this, (sender, args) => {
-
-                if (IsUpdatingInline) return;
-
-                UpdateTextDrawing();
-            });
         }
 
         public void UpdateTextDrawing()
