@@ -168,7 +168,8 @@ namespace SQLPro.PostgresCore.Business
             if (connection == null)
             {
                 HSLogHelper.LogInfo("Postgres connection is closed. Not executing query.");
-                return null;
+                errorMessage = "Not connected to the server.";
+                return new SQLProEmptyResultSet();
             }
 
             var command = connection.CreateCommand();

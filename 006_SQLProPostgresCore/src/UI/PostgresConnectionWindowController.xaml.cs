@@ -68,8 +68,8 @@ namespace SQLPro.PostgresCore.UI
 
             InitializeComponent();
 
-            EventManager.RegisterClassHandler(typeof(PostgresConnectionWindowController), UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
-            EventManager.RegisterClassHandler(typeof(PostgresConnectionWindowController), UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
+            this.AddHandler(UIElement.GotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus));
+            this.AddHandler(UIElement.KeyUpEvent, new KeyEventHandler(OnKeyUp));
 
             this.Title = !String.IsNullOrEmpty(this.connectionDetails.ConnectionId) ?
                 "Edit Connection" : "New Connection";

@@ -12,6 +12,9 @@ namespace SQLPro.SnowflakeCore.Business
   {
     protected override sealed string ConnectionsFilename => "SnowflakeConnections.json";
 
+    // Set while the connections file is there but does not load; saving then would overwrite it.
+    private bool connectionsFileUnreadable;
+
     /// <summary>
     /// Load the saved connections.
     /// </summary>
@@ -22,6 +25,7 @@ namespace SQLPro.SnowflakeCore.Business
 
       path = System.IO.Path.Combine(path, ConnectionsFilename);
 
+      connectionsFileUnreadable = false;
       if (File.Exists(path))
       {
         try
@@ -31,6 +35,7 @@ namespace SQLPro.SnowflakeCore.Business
         catch (Exception e)
         {
           HSLogHelper.LogError("SnowflakeRecentConnectionHelper failed to load connections from file.", e);
+          connectionsFileUnreadable = true;
         }
       }
 
@@ -43,6 +48,10 @@ namespace SQLPro.SnowflakeCore.Business
 
       var previousDBCs = DBCs().Cast<SnowflakeDatabaseConnectionDetails>().ToList();
       previousDBCs.Add(dbc as SnowflakeDatabaseConnectionDetails);
+      if (connectionsFileUnreadable)
+      {
+        return;
+      }
 
       SaveDBCs( SnowflakeConnectionDetails.FromDBCs(previousDBCs), ConnectionsFilename);
     }

@@ -388,6 +388,19 @@ namespace SQLPro.Tests.Postgres
         }
 
         [Fact]
+        public void AStatementRunWithoutAConnectionReportsTheMissingConnection()
+        {
+            var client = new PostgresClient(server.CreateDBC());
+            var results = new HSDatabaseResultSetHelper();
+            string error = null;
+
+            client.ExecuteQueryDetails(new[] { new HSQueryDetails { TargetQuery = "SELECT 1" } }, ref results, null, ref error);
+
+            Assert.False(string.IsNullOrEmpty(error));
+            Assert.Equal(new[] { error }, Assert.Single(results.ResultSets).Messages);
+        }
+
+        [Fact]
         public void TheSampleConnectionIsOfferedAsASampleConnection()
         {
             var sampleHelper = new PostgresSampleHelper();

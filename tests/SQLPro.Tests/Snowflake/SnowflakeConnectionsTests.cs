@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using SQLPro.Core.Business;
 using SQLPro.SnowflakeCore.Business;
 using SQLPro.Tests.Core;
 using Xunit;
@@ -51,7 +52,8 @@ namespace SQLPro.Tests.Snowflake
             }
         }
 
-        // Before any connection is saved, removing or updating one changes nothing.
+        // Before any connection is saved, removing or updating one changes nothing; a saved file
+        // that does not load is not written over by an add.
         [Fact]
         public void RemoveAndUpdateWithNoSavedFile()
         {
@@ -61,6 +63,12 @@ namespace SQLPro.Tests.Snowflake
             helper.UpdateDBC(new TestConnection() { ConnectionId = "c1" });
 
             Assert.Empty(helper.DBCs());
+
+            string path = Path.Combine(SQLProRecentConnectionHelper.BasePath, "SnowflakeConnections.json");
+            File.WriteAllText(path, "not the saved connections");
+            helper.AddNewDBC(new TestConnection());
+            Assert.Equal("not the saved connections", File.ReadAllText(path));
+            File.Delete(path);
         }
     }
 }
