@@ -58,6 +58,12 @@ namespace SQLPro.Core.Business
         public abstract void UpdateDBC(SQLProDBC dbc);
         public abstract void RemoveDBCByID(string connectionId);
 
+        /// <summary>
+        /// Set by a subclass's DBCs() while the connections file is there but does not load, so that
+        /// adding a connection does not write over it.
+        /// </summary>
+        protected bool connectionsFileUnreadable;
+
         protected SQLProRecentConnectionHelper()
         {
         }

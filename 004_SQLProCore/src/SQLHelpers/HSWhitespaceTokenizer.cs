@@ -61,11 +61,8 @@ namespace SQLPro.Core.SQLHelpers
                 if (this.splitSymbols != null && -1 != this.splitSymbols.IndexOf(currentCharacter))
                 {
                     // Save and finish property down here.
-                    if (-1 != lastCharacterStart)
-                    {
-                        NSRange tokenRange = calculateRangeBlock(index, lastCharacterStart);
-                        finishedTokenBlock(tokenRange, ref stop);
-                    }
+                    NSRange tokenRange = calculateRangeBlock(index, lastCharacterStart);
+                    finishedTokenBlock(tokenRange, ref stop);
 
                     // Then the symbol
                     finishedTokenBlock(new NSRange(index, 1), ref stop);

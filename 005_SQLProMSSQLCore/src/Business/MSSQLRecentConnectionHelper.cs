@@ -9,9 +9,6 @@ namespace SQLPro.MSSQLCore.Business
 {
     public class MSSQLRecentConnectionHelper : SQLProRecentConnectionHelper
     {
-        // Set while the connections file is there but cannot be read, so that it is not written over.
-        private bool connectionsFileUnreadable;
-
         protected sealed override string ConnectionsFilename
         {
             get

@@ -12,9 +12,6 @@ namespace SQLPro.PostgresCore.Business
     {
         protected override sealed string ConnectionsFilename => "PostgresConnections.json";
 
-        // Set while the connections file is there but does not load; saving then would overwrite it.
-        private bool connectionsFileUnreadable;
-
         public override sealed IEnumerable<SQLProDBC> DBCs()
         {
             string filePath = BasePath;

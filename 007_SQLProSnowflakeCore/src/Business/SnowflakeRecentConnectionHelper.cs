@@ -12,9 +12,6 @@ namespace SQLPro.SnowflakeCore.Business
   {
     protected override sealed string ConnectionsFilename => "SnowflakeConnections.json";
 
-    // Set while the connections file is there but does not load; saving then would overwrite it.
-    private bool connectionsFileUnreadable;
-
     /// <summary>
     /// Load the saved connections.
     /// </summary>
