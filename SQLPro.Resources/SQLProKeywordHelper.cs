@@ -33,7 +33,6 @@ namespace SQLPro.Resources
                         JArray item = JArray.Parse(jsonString);
                         defaultKeywords.AddRange(item.ToObject<string[]>().Distinct());
                         defaultKeywords.Sort(StringComparer.OrdinalIgnoreCase);
-                        return;
                     }
                     catch (Exception ex)
                     {
