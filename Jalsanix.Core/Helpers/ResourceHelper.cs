@@ -49,7 +49,7 @@ namespace Jalsanix.Core.Helpers
         /// <param name="assembly">The assembly.</param>
         public static IEnumerable<object> GetResourcePaths(Assembly assembly)
         {
-            System.Globalization.CultureInfo CurrentCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Globalization.CultureInfo currentCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Resources.ResourceManager manager = new System.Resources.ResourceManager(assembly.GetName().Name + ".g", assembly);
             var resourcePaths = new List<object>();
 
@@ -59,9 +59,9 @@ namespace Jalsanix.Core.Helpers
             {
                 // With tryParents true the lookup falls back from the current thread culture
                 // through its parent cultures to the neutral set.
-                foreach (System.Collections.DictionaryEntry de in manager.GetResourceSet(CurrentCulture, true, true))
+                foreach (System.Collections.DictionaryEntry entry in manager.GetResourceSet(currentCulture, true, true))
                 {
-                    resourcePaths.Add(de.Key);
+                    resourcePaths.Add(entry.Key);
                 }
             }
             catch (Exception) { return null; }
@@ -129,12 +129,12 @@ namespace Jalsanix.Core.Helpers
                 // Suffix match: searching "logo.png" hits "images/logo.png" but also
                 // "images/biglogo.png"; the first hit in assembly order wins, and a null path list
                 // skips the assembly.
-                var resourceName_local = GetResourcePaths(assembly)?.Where(_ => _.ToString().EndsWith(resourceName.ToLower())).FirstOrDefault();
+                var resourcePath = GetResourcePaths(assembly)?.Where(path => path.ToString().EndsWith(resourceName.ToLower())).FirstOrDefault();
 
-                if (resourceName_local != null)
+                if (resourcePath != null)
                 {
                     assemblyName = assembly.GetName().Name;
-                    return resourceName_local.ToString();
+                    return resourcePath.ToString();
                 }
             }
 
@@ -188,31 +188,31 @@ namespace Jalsanix.Core.Helpers
 
                 // First try to find it in the WPF resources.
 
-                string assemblyName = string.Empty;
+                string resourcePath = string.Empty;
                 // The variable first holds the matched resource path, then the pack URI built from
                 // it, and later a manifest resource name.
-                assemblyName = (GetResourcePaths(assembly)?.Where(_ => _.ToString().EndsWith(resourceName.ToLower())).FirstOrDefault() ?? string.Empty).ToString();
+                resourcePath = (GetResourcePaths(assembly)?.Where(path => path.ToString().EndsWith(resourceName.ToLower())).FirstOrDefault() ?? string.Empty).ToString();
 
                 // Project resource?
-                if (!string.IsNullOrEmpty(assemblyName))
+                if (!string.IsNullOrEmpty(resourcePath))
                 {
-                    assemblyName = $"pack://application:,,,/{assembly.GetName().Name};component/{assemblyName}";
+                    resourcePath = $"pack://application:,,,/{assembly.GetName().Name};component/{resourcePath}";
 
                     // A null result falls through to the manifest search in the same assembly.
-                    var stream = Application.GetResourceStream(new Uri(assemblyName));
+                    var stream = Application.GetResourceStream(new Uri(resourcePath));
 
                     if (null != stream)
                         return stream.Stream;
                 }
 
                 // Then try the manifest resources.
-                assemblyName = GetManifestResourcePaths(assembly)?.Where(_ => _.ToLower().ToString().EndsWith(resourceName.ToLower())).FirstOrDefault();
+                resourcePath = GetManifestResourcePaths(assembly)?.Where(path => path.ToLower().EndsWith(resourceName.ToLower())).FirstOrDefault();
 
                 // The manifest search lower-cases both sides, so names match case-insensitively,
                 // unlike the resource-set search above.
-                if (!string.IsNullOrEmpty(assemblyName))
+                if (!string.IsNullOrEmpty(resourcePath))
                 {
-                    return assembly.GetManifestResourceStream(assemblyName);
+                    return assembly.GetManifestResourceStream(resourcePath);
                 }
 
             }
