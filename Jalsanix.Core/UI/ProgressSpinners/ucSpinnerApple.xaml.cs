@@ -34,12 +34,12 @@ namespace Jalsanix.Core.UI.ProgressSpinners
     public ucSpinnerApple()
     {
       this.InitializeComponent();
-      this.spinnerStoryboard = this.TryFindResource((object) "spinner") as Storyboard;
+      this.spinnerStoryboard = this.TryFindResource("spinner") as Storyboard;
     }
 
     private void SpinnerColorChanged()
     {
-      this.NotifyPropertyChanged<Brush>((Expression<Func<Brush>>) (() => this.SpinnerColor));
+      this.NotifyPropertyChanged<Brush>(() => this.SpinnerColor);
     }
 
     private static readonly DependencyProperty SpinnerColorProperty = DependencyProperty.Register(
@@ -64,7 +64,7 @@ namespace Jalsanix.Core.UI.ProgressSpinners
       }
       set
       {
-        this.SetValue(ucSpinnerApple.SpinnerColorProperty, (object) value);
+        this.SetValue(ucSpinnerApple.SpinnerColorProperty, value);
         this.SpinnerColorChanged();
       }
     }
@@ -73,7 +73,7 @@ namespace Jalsanix.Core.UI.ProgressSpinners
 
     public void NotifyPropertyChanged<TProperty>(Expression<Func<TProperty>> property)
     {
-      LambdaExpression lambdaExpression = (LambdaExpression) property;
+      LambdaExpression lambdaExpression = property;
       MemberExpression memberExpression;
       if (lambdaExpression.Body is UnaryExpression)
         memberExpression = (MemberExpression) ((UnaryExpression) lambdaExpression.Body).Operand;
@@ -92,7 +92,7 @@ namespace Jalsanix.Core.UI.ProgressSpinners
       {
         if (this.PropertyChanged == null)
           return;
-        this.PropertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+        this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
       }
       catch
       {
@@ -114,7 +114,7 @@ namespace Jalsanix.Core.UI.ProgressSpinners
       if (this._contentLoaded)
         return;
       this._contentLoaded = true;
-      Application.LoadComponent((object) this, new Uri("/Jalsanix.Core;component/ui/progressspinners/ucspinnerapple.xaml", UriKind.Relative));
+      Application.LoadComponent(this, new Uri("/Jalsanix.Core;component/ui/progressspinners/ucspinnerapple.xaml", UriKind.Relative));
     }
 
     [DebuggerNonUserCode]
