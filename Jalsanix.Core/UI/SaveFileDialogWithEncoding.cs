@@ -64,7 +64,7 @@ namespace Jalsanix.Core.UI
             }
             m_ActiveScreen = Screen.FromHandle(windowPtr);
 
-            ofn.Flags = 0x00090000 | 0x00000020 | 0x00000004 | 0x00000002 | 0x00000800;
+            ofn.Flags = OFN_EXPLORER | OFN_NOTESTFILECREATE | OFN_ENABLEHOOK | OFN_HIDEREADONLY | OFN_OVERWRITEPROMPT | OFN_PATHMUSTEXIST;
             ofn.lpfnHook = new OFNHookProcDelegate(HookProc);
 
             if (System.Environment.OSVersion.Platform != PlatformID.Win32NT)
