@@ -83,7 +83,7 @@ namespace Jalsanix.Core.UI.Controls
         Button minimizeButton;
         Button maximizeButton;
         Button closeButton;
-        Button restore;
+        Button restoreButton;
 
         /// <summary>
         /// Native window handle, only available once SourceInitialized has fired.
@@ -194,7 +194,7 @@ namespace Jalsanix.Core.UI.Controls
         private void RegisterButtons()
         {
             minimizeButton = (Button)GetTemplateChild("PART_WindowCaptionMinimizeButton");
-            restore = (Button)GetTemplateChild("PART_WindowCaptionRestoreButton");
+            restoreButton = (Button)GetTemplateChild("PART_WindowCaptionRestoreButton");
             maximizeButton = (Button)GetTemplateChild("PART_WindowCaptionMaximizeButton");
             closeButton = (Button)GetTemplateChild("PART_WindowCaptionCloseButton");
             captionText = (FrameworkElement)GetTemplateChild("PART_WindowCaptionText");
@@ -571,7 +571,7 @@ namespace Jalsanix.Core.UI.Controls
                             minimizeButton.Visibility = HidesMinimizeButton ? Visibility.Collapsed : Visibility.Visible;
                         }
 
-                        restore.Visibility = Visibility.Hidden;
+                        restoreButton.Visibility = Visibility.Hidden;
 
                         maximizeMenu.IsEnabled = true;
                         restoreMenu.IsEnabled = false;
@@ -579,7 +579,7 @@ namespace Jalsanix.Core.UI.Controls
                     else
                     {
                         maximizeButton.Visibility = Visibility.Hidden;
-                        restore.Visibility = Visibility.Hidden;
+                        restoreButton.Visibility = Visibility.Hidden;
                         captionContextMenu.Visibility = Visibility.Hidden;
                     }
 
@@ -629,7 +629,7 @@ namespace Jalsanix.Core.UI.Controls
                         borderBottomRight.Visibility = Visibility.Hidden;
 
                         maximizeButton.Visibility = Visibility.Hidden;
-                        restore.Visibility = Visibility.Visible;
+                        restoreButton.Visibility = Visibility.Visible;
 
                         maximizeMenu.IsEnabled = false;
                         restoreMenu.IsEnabled = true;
@@ -638,7 +638,7 @@ namespace Jalsanix.Core.UI.Controls
                     else
                     {
                         maximizeButton.Visibility = Visibility.Hidden;
-                        restore.Visibility = Visibility.Hidden;
+                        restoreButton.Visibility = Visibility.Hidden;
                         captionContextMenu.Visibility = Visibility.Hidden;
                     }
                 }
@@ -698,8 +698,8 @@ namespace Jalsanix.Core.UI.Controls
         /// </summary>
         private void RegisterRestoreButton()
         {
-            if (restore != null)
-                restore.Click += (sender, e) =>
+            if (restoreButton != null)
+                restoreButton.Click += (sender, e) =>
                 {
                     if (WindowState == WindowState.Normal)
                         WindowState = WindowState.Maximized;
@@ -779,7 +779,7 @@ namespace Jalsanix.Core.UI.Controls
                     break;
             }
 
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
     }
 }
