@@ -38,20 +38,20 @@ namespace Jalsanix.Core.Converters
 
                 // The cell's position as currently displayed selects the value from the row's
                 // Values sequence.
-                int nColumn = dataGridCell.Column.DisplayIndex;
+                int columnIndex = dataGridCell.Column.DisplayIndex;
 
                 // Values is copied into a new list on every call so that it can be counted and
                 // indexed.
-                List<object> derpList = row.Values.ToList();
+                List<object> rowValues = row.Values.ToList();
 
-                if (nColumn >= (int)(derpList.Count))
+                if (columnIndex >= rowValues.Count)
                     return DependencyProperty.UnsetValue;
 
-                object val = derpList[nColumn];
+                object cellValue = rowValues[columnIndex];
 
                 // Only null values are greyed; any non-null value falls through to UnsetValue
                 // below.
-                if (val == null)
+                if (cellValue == null)
                     return Brushes.Gray;
             }
             catch (Exception)

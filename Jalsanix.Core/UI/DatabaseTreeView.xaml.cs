@@ -300,7 +300,7 @@ namespace Jalsanix.Core.UI
 
 		private void NewColumnCommandExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
-			(this.databaseTreeView.SelectedItem as SQLProDatabaseTreeBaseEntry)?.Children.Add((SQLProDatabaseTreeBaseEntry)new SQLProTableTreeColumnEntry("New column", "int, not null"));
+			(this.databaseTreeView.SelectedItem as SQLProDatabaseTreeBaseEntry)?.Children.Add(new SQLProTableTreeColumnEntry("New column", "int, not null"));
 		}
 
 		/// <summary>
@@ -397,11 +397,11 @@ namespace Jalsanix.Core.UI
 				{
 					// Only direct MenuItems get the target. Separators and submenu items are left
 					// as they are.
-					foreach (var x in contextmenu.Items)
+					foreach (var menuEntry in contextmenu.Items)
 					{
-						if (x is MenuItem)
+						if (menuEntry is MenuItem)
 						{
-							(x as MenuItem).CommandTarget = this.ContextMenuCommandTarget;
+							(menuEntry as MenuItem).CommandTarget = this.ContextMenuCommandTarget;
 						}
 					}
 				}
@@ -429,20 +429,20 @@ namespace Jalsanix.Core.UI
 					break;
 				else
 				{
-					DependencyObject tmp = null;
+					DependencyObject nextParent = null;
 					try
 					{
-						tmp = VisualTreeHelper.GetParent(parent);
+						nextParent = VisualTreeHelper.GetParent(parent);
 					}
 					catch (Exception ex)
 					{
 						Console.Write(ex.ToString());
 					}
 
-					if (tmp == null)
+					if (nextParent == null)
 						break;
 					else
-						parent = tmp;
+						parent = nextParent;
 				}
 			}
 			return parent;

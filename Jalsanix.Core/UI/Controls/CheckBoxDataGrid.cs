@@ -31,12 +31,12 @@ namespace Jalsanix.Core.UI.Controls
         /// </summary>
         void OnPreviewMouseLeftButtonDown(object sender, RoutedEventArgs e)
         {
-            var dep = VisualTreeHelpers.FindAncestor<DataGridCell>((DependencyObject)e.OriginalSource);
-            if (dep != null && !dep.IsEditing && !dep.IsReadOnly)
+            var cell = VisualTreeHelpers.FindAncestor<DataGridCell>((DependencyObject)e.OriginalSource);
+            if (cell != null && !cell.IsEditing && !cell.IsReadOnly)
             {
-                CurrentCell = new DataGridCellInfo(dep);
-                var obj = FindVisualChild<CheckBox>(dep);
-                if (obj != null)
+                CurrentCell = new DataGridCellInfo(cell);
+                var checkBox = FindVisualChild<CheckBox>(cell);
+                if (checkBox != null)
                 {
                     // The previous timer is stopped so its tick cannot re-enable double-clicks
                     // early. With clicks at 0 and 700 ms, the old timer would fire at 1000 ms,
