@@ -83,10 +83,10 @@ namespace Jalsanix.Core
 
             logHierarchy.Root.AddAppender(fileAppender);
 
-            int DevMode = 0;
+            int devMode = 0;
             Environment.GetCommandLineArgs();
 
-            if (DevMode != 0)
+            if (devMode != 0)
             {
                 var consoleAppender = new ConsoleAppender
                 {
@@ -108,11 +108,9 @@ namespace Jalsanix.Core
 
         #region "Public Static Functions"
 
-        public static ILog GetLogger(Type t)
+        public static ILog GetLogger(Type type)
         {
-            ILog Returner = LogManager.GetLogger(t);
-
-            return Returner;
+            return LogManager.GetLogger(type);
         }
 
         public static void SetLogBlock(Action<string, Dictionary<string, string>> _logBlock)

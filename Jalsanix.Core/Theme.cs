@@ -30,7 +30,7 @@ namespace Jalsanix.Core
 
 		private static void ReloadAllThemes()
 		{
-			IDictionary<string, Theme> _themes = new Dictionary<string, Theme>();
+			IDictionary<string, Theme> themes = new Dictionary<string, Theme>();
 			var assembly = Assembly.GetExecutingAssembly();
 
 			foreach (string resourceName in assembly.GetManifestResourceNames())
@@ -41,47 +41,47 @@ namespace Jalsanix.Core
 					using (StreamReader reader = new StreamReader(stream))
 					{
 						Theme theme = ThemeFromJSONString(reader.ReadToEnd());
-						_themes[theme.DisplayName] = theme;
+						themes[theme.DisplayName] = theme;
 					}
 				}
 			}
 
-			HSLogHelper.LogInfo(string.Format("Loaded {0} themes.", _themes.Count));
-			_allThemes = _themes;
+			HSLogHelper.LogInfo(string.Format("Loaded {0} themes.", themes.Count));
+			_allThemes = themes;
 		}
 
 		public static Theme ThemeFromJSONString(string themeString)
 		{
 			var theme = new Theme();
-			dynamic o = JsonConvert.DeserializeObject(themeString);
-			theme.DisplayName = o["displayName"].Value;
-			theme.Version = (ulong)o["version"].Value;
+			dynamic themeJson = JsonConvert.DeserializeObject(themeString);
+			theme.DisplayName = themeJson["displayName"].Value;
+			theme.Version = (ulong)themeJson["version"].Value;
 
 			var converter = new System.Drawing.ColorConverter();
-			theme.CommentColor = ProcessColorString(o["commentColor"].Value);
-			theme.FunctionColor = ProcessColorString(o["functionColor"].Value);
-			theme.SchemaNameColor = ProcessColorString(o, "schemaColor", (Color)converter.ConvertFromString("#f8f8f8"));
-			theme.TableNameColor = ProcessColorString(o["tableColor"].Value);
-			theme.ColumnNameColor = ProcessColorString(o["columnColor"].Value);
-			theme.KeywordColor = ProcessColorString(o["keywordColor"].Value);
-			theme.NumberColor = ProcessColorString(o["numberColor"].Value);
-			theme.StringColor = ProcessColorString(o["stringColor"].Value);
-			theme.VariableColor = ProcessColorString(o["variableColor"].Value);
-			theme.PlainTextColor = ProcessColorString(o["plainTextColor"].Value);
-			theme.BackgroundColor = ProcessColorString(o["backgroundColor"].Value);
-			theme.SelectionColor = ProcessColorString(o["selectionColor"].Value);
-			string fontName = o["fontName"].Value;
-			float fontSize = (float)o["fontSize"].Value;
+			theme.CommentColor = ProcessColorString(themeJson["commentColor"].Value);
+			theme.FunctionColor = ProcessColorString(themeJson["functionColor"].Value);
+			theme.SchemaNameColor = ProcessColorString(themeJson, "schemaColor", (Color)converter.ConvertFromString("#f8f8f8"));
+			theme.TableNameColor = ProcessColorString(themeJson["tableColor"].Value);
+			theme.ColumnNameColor = ProcessColorString(themeJson["columnColor"].Value);
+			theme.KeywordColor = ProcessColorString(themeJson["keywordColor"].Value);
+			theme.NumberColor = ProcessColorString(themeJson["numberColor"].Value);
+			theme.StringColor = ProcessColorString(themeJson["stringColor"].Value);
+			theme.VariableColor = ProcessColorString(themeJson["variableColor"].Value);
+			theme.PlainTextColor = ProcessColorString(themeJson["plainTextColor"].Value);
+			theme.BackgroundColor = ProcessColorString(themeJson["backgroundColor"].Value);
+			theme.SelectionColor = ProcessColorString(themeJson["selectionColor"].Value);
+			string fontName = themeJson["fontName"].Value;
+			float fontSize = (float)themeJson["fontSize"].Value;
 			Font font = null;
 
-			System.Drawing.Font tmpFont = new Font(fontName, fontSize);
-			if (String.Compare(fontName, tmpFont.Name, StringComparison.InvariantCultureIgnoreCase) == 0)
+			System.Drawing.Font requestedFont = new Font(fontName, fontSize);
+			if (String.Compare(fontName, requestedFont.Name, StringComparison.InvariantCultureIgnoreCase) == 0)
 			{
-				font = tmpFont;
+				font = requestedFont;
 			}
 			else
 			{
-				tmpFont.Dispose();
+				requestedFont.Dispose();
 			}
 			if (font == null)
 			{
