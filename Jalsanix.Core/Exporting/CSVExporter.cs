@@ -40,7 +40,7 @@ namespace Jalsanix.Core.Exporting
 
                 foreach (object[] row in data)
                 {
-                    foreach (global::System.Object cell in row)
+                    foreach (object cell in row)
                     {
                         // A null cell and a string cell holding "NULL" produce identical output.
                         if (cell == null)
@@ -52,8 +52,7 @@ namespace Jalsanix.Core.Exporting
                             // ToString follows the current culture, so 1.5 may be written as "1,5"
                             // in some locales. The delimiter should differ from that decimal
                             // separator.
-                            var aString = cell.ToString();
-                            csv.WriteField(aString);
+                            csv.WriteField(cell.ToString());
                         }
 
                     }

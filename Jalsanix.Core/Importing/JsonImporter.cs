@@ -11,9 +11,9 @@ namespace Jalsanix.Core.Importing
     {
         public delegate void JsonReadProgress(double progress);
 
-        public IList<string[]> ReadJsonFile(out string[] columnNames, string csvFile, JsonReadProgress readProgressBlock)
+        public IList<string[]> ReadJsonFile(out string[] columnNames, string jsonFile, JsonReadProgress readProgressBlock)
         {
-            using (TextReader textReader = File.OpenText(csvFile))
+            using (TextReader textReader = File.OpenText(jsonFile))
             {
                 return ReadJsonFile(out columnNames, textReader, readProgressBlock);
             }
@@ -69,7 +69,7 @@ namespace Jalsanix.Core.Importing
                 resultSetRows.Add(result.ToArray());
             }
 
-            outColumnNames = columnNames.Select(cn => cn).ToArray();
+            outColumnNames = columnNames.ToArray();
             return resultSetRows;
         }
     }

@@ -11,9 +11,9 @@ namespace Jalsanix.Core.Importing
     {
         public delegate void XMLReadProgress(double progress);
 
-        public IList<string[]> ReadXMLFile(out string[] columnNames, string csvFile, XMLReadProgress readProgressBlock)
+        public IList<string[]> ReadXMLFile(out string[] columnNames, string xmlFile, XMLReadProgress readProgressBlock)
         {
-            using (TextReader textReader = File.OpenText(csvFile))
+            using (TextReader textReader = File.OpenText(xmlFile))
             {
                 return ReadXMLFile(out columnNames, textReader, readProgressBlock);
             }
@@ -31,9 +31,8 @@ namespace Jalsanix.Core.Importing
             // Each row can have custom headers..
             // So first we build up our headers based on the rows themselves.
             var xmlDocument = XElement.Parse(fileContents);
-            foreach (var node in xmlDocument.Elements())
+            foreach (var xElement in xmlDocument.Elements())
             {
-                var xElement = (XElement)node;
                 foreach (var attribute in xElement.Attributes())
                 {
                     if (-1 == columnNames.FindIndex(cn => cn.Equals(attribute.Name.LocalName, StringComparison.OrdinalIgnoreCase)))
@@ -53,11 +52,11 @@ namespace Jalsanix.Core.Importing
                 {
                     string headerName = columnNames[columnNameIndex];
 
-                    var att = node.Attributes().FirstOrDefault(a => a.Name.LocalName.Equals(headerName, StringComparison.OrdinalIgnoreCase));
+                    var attribute = node.Attributes().FirstOrDefault(a => a.Name.LocalName.Equals(headerName, StringComparison.OrdinalIgnoreCase));
 
-                    if (null != att)
+                    if (null != attribute)
                     {
-                        result.Add(att.Value);
+                        result.Add(attribute.Value);
                     }
                     else
                     {
