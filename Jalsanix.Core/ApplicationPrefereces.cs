@@ -59,19 +59,19 @@ namespace Jalsanix.Core
         {
             get
             {
-                string queryEditorBackgroundName = "";
+                string themeName = "";
 
                 switch (ApplicationTheme)
                 {
                     case ApplicationTheme.Light:
-                        queryEditorBackgroundName = "Default";
+                        themeName = "Default";
                         break;
                     default:
-                        queryEditorBackgroundName = "Dark";
+                        themeName = "Dark";
                         break;
                 }
 
-                return queryEditorBackgroundName;
+                return themeName;
             }
             set
             {
@@ -136,19 +136,19 @@ namespace Jalsanix.Core
 
         public void UpdateApplicationThemeDisplay()
         {
-            var appthemename = "Light";
+            var appThemeName = "Light";
 
             switch (ApplicationTheme)
             {
                 case ApplicationTheme.Light:
-                    appthemename = "Light";
+                    appThemeName = "Light";
                     break;
                 case ApplicationTheme.Dark:
-                    appthemename = "Dark";
+                    appThemeName = "Dark";
                     break;
             }
 
-            var file = "HSWPFTheme" + appthemename + ".xaml";
+            var file = "HSWPFTheme" + appThemeName + ".xaml";
 
             var uri = Jalsanix.Core.Helpers.ResourceHelper.UriForResourceNamed(file);
 

@@ -58,12 +58,12 @@ namespace Jalsanix.Core
             if (!(obj is HSKeyboardShortcut))
                 return false;
 
-            HSKeyboardShortcut temp = obj as HSKeyboardShortcut;
+            HSKeyboardShortcut other = obj as HSKeyboardShortcut;
 
-            if (!temp.Key.Equals(Key))
+            if (!other.Key.Equals(Key))
                 return false;
 
-            if (!temp.Modifiers.Equals(Modifiers))
+            if (!other.Modifiers.Equals(Modifiers))
                 return false;
 
             return true;
@@ -94,11 +94,11 @@ namespace Jalsanix.Core
 
             builder.Append(Key);
 
-            string returner = builder.ToString();
+            string text = builder.ToString();
             if (!includeSpace)
-                returner = Regex.Replace(returner, @"\s+", "");
+                text = Regex.Replace(text, @"\s+", "");
 
-            return returner;
+            return text;
         }
     }
 }

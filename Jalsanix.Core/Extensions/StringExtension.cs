@@ -55,8 +55,8 @@ namespace Jalsanix.Core.Extensions
             // invariant culture: "$1,234.50" becomes 1234.5. An empty string throws from Substring
             // before parsing.
             price = price.Substring(1);
-            if (decimal.TryParse(price, NumberStyles.Currency, CultureInfo.InvariantCulture, out decimal d))
-                return (double) d;
+            if (decimal.TryParse(price, NumberStyles.Currency, CultureInfo.InvariantCulture, out decimal amount))
+                return (double) amount;
             throw new FormatException("Unable to parse value as currency: " + price);
         }
 
@@ -67,9 +67,9 @@ namespace Jalsanix.Core.Extensions
 
             // Only index 0 changes, using the current culture's uppercase rules, so "élan" becomes
             // "Élan" and the rest keeps its case.
-            char[] a = s.ToCharArray();
-            a[0] = char.ToUpper(a[0]);
-            return new string(a);
+            char[] characters = s.ToCharArray();
+            characters[0] = char.ToUpper(characters[0]);
+            return new string(characters);
         }
 
         /// <summary>
@@ -129,7 +129,6 @@ namespace Jalsanix.Core.Extensions
 
         public static uint InstancesOfCharacter(this string inputString, char characterToCount)
         {
-            int length = inputString.Length;
             uint count = 0;
 
             // Matching is exact char equality, so case differs: 'a' is not counted for 'A'. An

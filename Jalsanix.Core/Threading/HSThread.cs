@@ -10,9 +10,9 @@ namespace Jalsanix.Core.Threading
     {
         public static void RunOnBackgroundThread(Action task)
         {
-            BackgroundWorker bg = new BackgroundWorker();
-            bg.DoWork += delegate { task(); };
-            bg.RunWorkerAsync();
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += delegate { task(); };
+            worker.RunWorkerAsync();
         }
 
         public static void RunOnMainThread(Action task)

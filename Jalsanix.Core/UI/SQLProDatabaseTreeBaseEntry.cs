@@ -17,7 +17,7 @@ namespace Jalsanix.Core.UI
 
         protected string PathForImageName(string imageName, string packPath)
         {
-            var imagePath = packPath + imageName.ToString();
+            var imagePath = packPath + imageName;
 
             // PngBitmapDecoder requires the file itself contain a .png extension
             if (!imagePath.EndsWith(".png", StringComparison.OrdinalIgnoreCase))
