@@ -241,28 +241,28 @@ namespace Jalsanix.Core.UI.Controls
                 this.highlighterName = highlighterName;
                 this.avalonTextEditor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition(highlighterName);
 
-                HighlightingRule rule = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => (x) is SchemaHighlightingRule).FirstOrDefault();
-                if (rule != null)
+                HighlightingRule schemaRule = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => x is SchemaHighlightingRule).FirstOrDefault();
+                if (schemaRule != null)
                 {
-                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(rule);
+                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(schemaRule);
                 }
 
-                HighlightingRule rule2 = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => (x) is TableHighlightingRule).FirstOrDefault();
-                if (rule2 != null)
+                HighlightingRule tableRule = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => x is TableHighlightingRule).FirstOrDefault();
+                if (tableRule != null)
                 {
-                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(rule2);
+                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(tableRule);
                 }
 
-                HighlightingRule rule3 = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => (x) is ColumnHighlightingRule).FirstOrDefault();
-                if (rule3 != null)
+                HighlightingRule columnRule = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => x is ColumnHighlightingRule).FirstOrDefault();
+                if (columnRule != null)
                 {
-                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(rule3);
+                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(columnRule);
                 }
 
-                HighlightingRule rule4 = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => (x) is KeywordHighlightingRule).FirstOrDefault();
-                if (rule4 != null)
+                HighlightingRule keywordRule = this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Where(x => x is KeywordHighlightingRule).FirstOrDefault();
+                if (keywordRule != null)
                 {
-                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(rule4);
+                    this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Remove(keywordRule);
                 }
 
                 this.avalonTextEditor.SyntaxHighlighting.MainRuleSet.Rules.Add(this.columnHighlightingRule);
@@ -578,10 +578,10 @@ namespace Jalsanix.Core.UI.Controls
                 {
                     if (String.IsNullOrEmpty(suggestion.Title) == false)
                     {
-                        IntellisenseData myData = new IntellisenseData(suggestion.Title, suggestion.CompletionValue);
-                        myData.Image = suggestion.Image;
+                        IntellisenseData completionData = new IntellisenseData(suggestion.Title, suggestion.CompletionValue);
+                        completionData.Image = suggestion.Image;
 
-                        completionWindow.CompletionList.CompletionData.Add(myData);
+                        completionWindow.CompletionList.CompletionData.Add(completionData);
                     }
                 }
 
