@@ -58,7 +58,7 @@ namespace Jalsanix.Core.UI.Controls
                 return;
             }
 
-            if (uint.MaxValue == queryRange.Location)
+            if (NSRange.NotFound == queryRange.Location)
             {
                 return;
             }

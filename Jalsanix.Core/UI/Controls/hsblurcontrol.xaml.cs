@@ -33,11 +33,11 @@ namespace Jalsanix.Core.UI.Controls
 
             // BLur settings
             int gap = 40; // This is the gap for each line..
-            int maxBlurCount = -10;
-            while (gap * maxBlurCount <= this.ActualWidth)
+            int lineIndex = -10;
+            while (gap * lineIndex <= this.ActualWidth)
             {
                 Line line = new Line();
-                line.X1 = gap * maxBlurCount;
+                line.X1 = gap * lineIndex;
                 line.X2 = line.X1 + 190;
                 line.Y1 = -5;
                 line.Y2 = this.ActualHeight + 5;
@@ -48,7 +48,7 @@ namespace Jalsanix.Core.UI.Controls
 
                 // Add the line
                 LinesCanvas.Children.Add(line);
-                ++maxBlurCount;
+                ++lineIndex;
             }
         }
     }
