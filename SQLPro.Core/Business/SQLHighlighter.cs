@@ -41,17 +41,17 @@ namespace SQLPro.Core.Business
 
             }
 
-            public void ProcessToken(HSTokenizerToken parser, uint index, ref bool stop)
+            public void ProcessToken(HSTokenizerToken token, uint index, ref bool stop)
             {
-                SpliteQueriesBySemiQuiteProcessTokenBlock(parser, ref stop);
+                SplitQueriesBySemiQuoteProcessTokenBlock(token, ref stop);
             }
 
-            private void SpliteQueriesBySemiQuiteProcessTokenBlock(HSTokenizerToken parser, ref bool stop)
+            private void SplitQueriesBySemiQuoteProcessTokenBlock(HSTokenizerToken token, ref bool stop)
             {
-                if ((uint)SQLParsingState.SQLParsingStateUnknown != parser.Type)
+                if ((uint)SQLParsingState.SQLParsingStateUnknown != token.Type)
                     return;
 
-                NSRange processRange = new NSRange(parser.Range.Location, parser.Range.Length);
+                NSRange processRange = new NSRange(token.Range.Location, token.Range.Length);
 
                 // If we have skipped ahead. Make sure we are within range.
                 if (uint.MaxValue != this.skipToLocation)
@@ -90,7 +90,7 @@ namespace SQLPro.Core.Business
                     if ((uint.MaxValue != this.nextBeginLocation && this.nextBeginLocation >= processRange.Location &&
                          this.nextBeginLocation < processRange.MaxRange) || 0 != this.beginCount)
                     {
-                        this.ProcessSplitBeginEnd(ref processRange, parser);
+                        this.ProcessSplitBeginEnd(ref processRange, token);
                     }
                 }
 
@@ -101,7 +101,7 @@ namespace SQLPro.Core.Business
                 if (null == this.dollarQuoteString && uint.MaxValue != this.nextDelimiterLocation &&
                     this.nextDelimiterLocation >= processRange.Location && this.nextDelimiterLocation < processRange.MaxRange)
                 {
-                    ProcessMySQLDelimiter(ref processRange, parser);
+                    ProcessMySQLDelimiter(ref processRange, token);
 
                     this.nextDelimiterLocation = (uint)this.query.IndexOf("DELIMITER", (int)processRange.Location,
                         this.query.Length - (int)processRange.Location, StringComparison.OrdinalIgnoreCase);
@@ -109,12 +109,12 @@ namespace SQLPro.Core.Business
 
                 // Dollar quotes ... Only process dollar quotes if we are working with a ; as the delimiter.
                 if (";".Equals(this.currentDelimiter))
-                    this.ProcessDollarQuote(ref processRange, parser);
+                    this.ProcessDollarQuote(ref processRange, token);
 
                 if (null == this.dollarQuoteString)
                 {
                     uint queriesExecuted = (uint)this.queriesToExecute.Count;
-                    SplitByDelimiter(ref processRange, parser);
+                    SplitByDelimiter(ref processRange, token);
 
                     // We executed something. Time to reset our skipTo
                     if (this.queriesToExecute.Count != queriesExecuted)
@@ -124,12 +124,12 @@ namespace SQLPro.Core.Business
                     if (uint.MaxValue != this.nextDelimiterLocation &&
                         this.nextDelimiterLocation >= processRange.Location && this.nextDelimiterLocation < processRange.MaxRange)
                     {
-                        ProcessMySQLDelimiter(ref processRange, parser);
+                        ProcessMySQLDelimiter(ref processRange, token);
                     }
                 }
             }
 
-            private void ProcessDollarQuote(ref NSRange searchRange, HSTokenizerToken parserStringType)
+            private void ProcessDollarQuote(ref NSRange searchRange, HSTokenizerToken token)
             {
                 if (string.IsNullOrEmpty(this.dollarQuoteString) && -1 != this.query.IndexOf("$", (int)searchRange.Location, (int)searchRange.Length))
                 {
@@ -141,10 +141,10 @@ namespace SQLPro.Core.Business
                         // Split for what we have
                         searchRange = new NSRange(searchRange.Location, replaceRange.Location - searchRange.Location);
                         if (searchRange.Length != 0)
-                            SplitByDelimiter(ref searchRange, parserStringType);
+                            SplitByDelimiter(ref searchRange, token);
 
                         this.dollarQuoteString = this.query.SubstringWithRange(replaceRange);
-                        searchRange = new NSRange(replaceRange.MaxRange, parserStringType.Range.MaxRange - replaceRange.MaxRange);
+                        searchRange = new NSRange(replaceRange.MaxRange, token.Range.MaxRange - replaceRange.MaxRange);
                     }
                 }
 
@@ -155,7 +155,7 @@ namespace SQLPro.Core.Business
                     if (uint.MaxValue != nextLocation)
                     {
                         NSRange endDollarQuoteRange = new NSRange(nextLocation, (uint)this.dollarQuoteString.Length);
-                        searchRange = new NSRange(endDollarQuoteRange.MaxRange, parserStringType.Range.MaxRange - endDollarQuoteRange.MaxRange);
+                        searchRange = new NSRange(endDollarQuoteRange.MaxRange, token.Range.MaxRange - endDollarQuoteRange.MaxRange);
                         this.dollarQuoteString = null;
 
                         // Skip ahead
@@ -164,7 +164,7 @@ namespace SQLPro.Core.Business
                 }
             }
 
-            private void ProcessMySQLDelimiter(ref NSRange searchRange, HSTokenizerToken parserStringType)
+            private void ProcessMySQLDelimiter(ref NSRange searchRange, HSTokenizerToken token)
             {
                 Match match = MySQLDelimiterRegularExpression.Match(this.query, (int)searchRange.Location, (int)searchRange.Length);
                 if (match.Success)
@@ -174,14 +174,14 @@ namespace SQLPro.Core.Business
                     // Split for what we have
                     searchRange = new NSRange(searchRange.Location, replaceRange.Location - searchRange.Location);
                     if (searchRange.Length != 0)
-                        SplitByDelimiter(ref searchRange, parserStringType);
+                        SplitByDelimiter(ref searchRange, token);
 
                     this.currentDelimiter = this.query.Substring(match.Groups[1].Index, match.Groups[1].Length);
-                    searchRange = new NSRange(replaceRange.MaxRange, parserStringType.Range.MaxRange - replaceRange.MaxRange);
+                    searchRange = new NSRange(replaceRange.MaxRange, token.Range.MaxRange - replaceRange.MaxRange);
                 }
             }
 
-            private void SplitByDelimiter(ref NSRange searchRange, HSTokenizerToken parserStringType)
+            private void SplitByDelimiter(ref NSRange searchRange, HSTokenizerToken token)
             {
                 if (searchRange.Length == 0)
                     return;
@@ -201,7 +201,7 @@ namespace SQLPro.Core.Business
                     uint newSearchRangeStart = this.lastSemiQuote + 1;
 
                     // Out of range ...
-                    if (parserStringType.Range.MaxRange < newSearchRangeStart)
+                    if (token.Range.MaxRange < newSearchRangeStart)
                         break;
 
                     // Update search range
@@ -209,7 +209,7 @@ namespace SQLPro.Core.Business
                 }
             }
 
-            private void ProcessSplitBeginEnd(ref NSRange searchRange, HSTokenizerToken parserStringType)
+            private void ProcessSplitBeginEnd(ref NSRange searchRange, HSTokenizerToken token)
             {
                 do
                 {
@@ -223,14 +223,14 @@ namespace SQLPro.Core.Business
                         beginRange = new NSRange(match.Groups[2].Index, match.Groups[2].Length);
                     }
 
-                    for (Match enumerator = endRegularExpression.Match(this.query, (int)searchRange.Location,
+                    for (Match endMatch = endRegularExpression.Match(this.query, (int)searchRange.Location,
                             (int)searchRange.Length);
-                        enumerator != null && enumerator.Success;
-                        enumerator = enumerator.NextMatch())
+                        endMatch != null && endMatch.Success;
+                        endMatch = endMatch.NextMatch())
                     {
-                        if (-1 != enumerator.Index && 0 == enumerator.Groups[1].Length)
+                        if (-1 != endMatch.Index && 0 == endMatch.Groups[1].Length)
                         {
-                            endRange = new NSRange(enumerator.Index, enumerator.Length);
+                            endRange = new NSRange(endMatch.Index, endMatch.Length);
                             break;
                         }
 
@@ -266,10 +266,10 @@ namespace SQLPro.Core.Business
                             searchRange = new NSRange(searchRange.Location,
                                 beginRange.Location - searchRange.Location);
                             if (0 != searchRange.Length && 0 == this.beginCount)
-                                SplitByDelimiter(ref searchRange, parserStringType);
+                                SplitByDelimiter(ref searchRange, token);
 
                             searchRange = new NSRange(beginRange.MaxRange,
-                                parserStringType.Range.MaxRange - beginRange.MaxRange);
+                                token.Range.MaxRange - beginRange.MaxRange);
                             this.beginCount++;
                             continue;
                         }
@@ -278,7 +278,7 @@ namespace SQLPro.Core.Business
                     if (uint.MaxValue != endRange.Location)
                     {
                         searchRange = new NSRange(endRange.MaxRange,
-                            parserStringType.Range.MaxRange - endRange.MaxRange);
+                            token.Range.MaxRange - endRange.MaxRange);
                         this.beginCount--;
                     }
 
@@ -289,11 +289,11 @@ namespace SQLPro.Core.Business
 
         public static List<string> SplitQueriesBySemiQuote(string query, SQLMetaDataTokenizerOptions tokenizerOptions, ref bool cancelled)
         {
-            SQLMetadataTokenizer parser = new SQLMetadataTokenizer(query, tokenizerOptions);
+            SQLMetadataTokenizer tokenizer = new SQLMetadataTokenizer(query, tokenizerOptions);
 
             SQLHighlighterProcessor processor = new SQLHighlighterProcessor(query);
 
-            parser.EnumerateTokensWithBlock(processor.ProcessToken, new NSRange(0, query.Length));
+            tokenizer.EnumerateTokensWithBlock(processor.ProcessToken, new NSRange(0, query.Length));
 
             if (cancelled) return processor.queriesToExecute;
 
@@ -301,8 +301,8 @@ namespace SQLPro.Core.Business
             if (processor.lastSemiQuote != (uint)query.Length)
             {
                 NSRange findRange = new NSRange(processor.lastSemiQuote, (uint)query.Length - processor.lastSemiQuote);
-                string query2 = query.Substring((int)findRange.Location, (int)findRange.Length);
-                processor.queriesToExecute.Add(query2);
+                string remainingQuery = query.Substring((int)findRange.Location, (int)findRange.Length);
+                processor.queriesToExecute.Add(remainingQuery);
             }
 
             // If the last element is empty/whitespace and we have elements .. remove it

@@ -17,11 +17,11 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 			this.tokenizerOptions = tokenizerOptions;
 		}
 
-		private bool IsHexCharacter(char characater)
+		private bool IsHexCharacter(char character)
 		{
-			if ('a' == characater || 'b' == characater || 'c' == characater || 'd' == characater || 'e' == characater ||
-				 'f' == characater || 'A' == characater || 'B' == characater || 'C' == characater || 'D' == characater ||
-				 'E' == characater || 'F' == characater)
+			if ('a' == character || 'b' == character || 'c' == character || 'd' == character || 'e' == character ||
+				 'f' == character || 'A' == character || 'B' == character || 'C' == character || 'D' == character ||
+				 'E' == character || 'F' == character)
 			{
 				return true;
 			}
@@ -85,13 +85,13 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 
 			var state = SQLParsingState.SQLParsingStateUnknown;
 
-			SQLParserTokenizerToken currentStringType = new SQLParserTokenizerToken();
-			currentStringType.Type = SQLParsingState.SQLParsingStateUnknown;
-			currentStringType.Range = new NSRange(0, UInt32.MaxValue);
+			SQLParserTokenizerToken currentToken = new SQLParserTokenizerToken();
+			currentToken.Type = SQLParsingState.SQLParsingStateUnknown;
+			currentToken.Range = new NSRange(0, UInt32.MaxValue);
 			int commentLevel = 0;
 
 			var possiblyHex = false;
-			uint consecutiveForwardSlash = 0;
+			uint consecutiveBackslashes = 0;
 			uint nextIndexWeCareAbout = 0;
 
 			var finishedTokenBlock = new FinishedTokenBlock((token) =>
@@ -100,10 +100,10 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 				 {
 					 return;
 				 }
-				 bool stopEmnuration = false;
-				 tokenEnumerationBlock(token, 0, ref stopEmnuration);
+				 bool stopEnumeration = false;
+				 tokenEnumerationBlock(token, 0, ref stopEnumeration);
 
-				 if (stopEmnuration)
+				 if (stopEnumeration)
 				 {
 					 tokenizerOptions.Cancelled = true;
 				 }
@@ -123,7 +123,7 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 					}
 
 					// No need to do analysis on something we already know
-					if (index < currentStringType.Range.Location || index < nextIndexWeCareAbout)
+					if (index < currentToken.Range.Location || index < nextIndexWeCareAbout)
 					{
 						return;
 					}
@@ -132,9 +132,9 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 					{
 						case SQLParsingState.SQLParsingStateNumeric:
 							{
-								var numberWithSpaceSoFar = index - currentStringType.Range.Location;
+								var numberLengthSoFar = index - currentToken.Range.Location;
 								var shouldContinue = false;
-								if (numberWithSpaceSoFar == 1 && 'x' == currentCharacter
+								if (numberLengthSoFar == 1 && 'x' == currentCharacter
 									&& (Char.IsNumber(nextCharacter) || IsHexCharacter(nextCharacter) || nextCharacter == '\0'))
 								{
 									possiblyHex = true;
@@ -151,31 +151,31 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 
 								if (shouldContinue == false)
 								{
-									currentStringType.Range = new NSRange(currentStringType.Range.Location,
-									index - currentStringType.Range.Location);
+									currentToken.Range = new NSRange(currentToken.Range.Location,
+									index - currentToken.Range.Location);
 
-									finishedTokenBlock(currentStringType);
+									finishedTokenBlock(currentToken);
 									state = StateFromCharacter(previousCharacter, currentCharacter, nextCharacter);
 									if (SQLParsingState.SQLParsingStateMultlineComment == state)
 									{
 										commentLevel++;
 										nextIndexWeCareAbout = index + 2;
 									}
-									currentStringType = new SQLParserTokenizerToken();
-									currentStringType.Type = state;
-									currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+									currentToken = new SQLParserTokenizerToken();
+									currentToken.Type = state;
+									currentToken.Range = new NSRange(index, UInt32.MaxValue);
 								}
 							}
 							break;
 						case SQLParsingState.SQLParsingStateVariable:
-							var stateCondition =
+							var isVariableCharacter =
 							(Char.IsNumber(currentCharacter) || Char.IsLower(currentCharacter) || Char.IsUpper(currentCharacter)
 							 || '_' == currentCharacter | '@' == currentCharacter);
-							if (stateCondition == false)
+							if (isVariableCharacter == false)
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-									index - currentStringType.Range.Location);
-								finishedTokenBlock(currentStringType);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+									index - currentToken.Range.Location);
+								finishedTokenBlock(currentToken);
 								state = StateFromCharacter(previousCharacter, currentCharacter, nextCharacter);
 								if (SQLParsingState.SQLParsingStateMultlineComment == state)
 								{
@@ -183,42 +183,42 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 									nextIndexWeCareAbout = index + 2;
 								}
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index, UInt32.MaxValue);
 							}
 							break;
 						case SQLParsingState.SQLParsingStateUnknown:
 							if ('\'' == currentCharacter)
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location);
 
 								var newIndex = index;
 								if (previousCharacter == 'N' || previousCharacter == 'n')
 								{
-									currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location - 1);
+									currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location - 1);
 									newIndex--;
 								}
 
-								finishedTokenBlock(currentStringType);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateSingleQuoteString;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(newIndex, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(newIndex, UInt32.MaxValue);
 							}
 							else if ('"' == currentCharacter)
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location);
-								finishedTokenBlock(currentStringType);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateDoubleQuoteString;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index, UInt32.MaxValue);
 							}
 							else if (tokenizerOptions.IncludeMSSQLVariables && currentCharacter == '@')
 							{
@@ -229,117 +229,117 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 									  || '(' == previousCharacter || ',' == previousCharacter
 									  || index == 0)
 								{
-									currentStringType.Range = new NSRange(currentStringType.Range.Location,
-												 index - currentStringType.Range.Location);
-									finishedTokenBlock(currentStringType);
+									currentToken.Range = new NSRange(currentToken.Range.Location,
+												 index - currentToken.Range.Location);
+									finishedTokenBlock(currentToken);
 									state = SQLParsingState.SQLParsingStateVariable;
 
-									currentStringType = new SQLParserTokenizerToken();
-									currentStringType.Type = state;
-									currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+									currentToken = new SQLParserTokenizerToken();
+									currentToken.Type = state;
+									currentToken.Range = new NSRange(index, UInt32.MaxValue);
 								}
 							}
 							else if (IsCurrentStateNumeric(previousCharacter, currentCharacter))
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location);
 
-								finishedTokenBlock(currentStringType);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateNumeric;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index, UInt32.MaxValue);
 								possiblyHex = false;
 							}
 							else if (currentCharacter == '/' && nextCharacter == '*')
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location);
 
-								finishedTokenBlock(currentStringType);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateMultlineComment;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index, UInt32.MaxValue);
 								commentLevel++;
 								nextIndexWeCareAbout = index + 2;
 							}
 							else if (currentCharacter == '-' && nextCharacter == '-')
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location);
 
-								finishedTokenBlock(currentStringType);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateSingleLineComment;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index, UInt32.MaxValue);
 							}
 							else if (currentCharacter == '#' && tokenizerOptions.HashMarksAreComments)
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location);
 
-								finishedTokenBlock(currentStringType);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateSingleLineComment;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index, UInt32.MaxValue);
 							}
 							break;
 						case SQLParsingState.SQLParsingStateDoubleQuoteString:
 							if (currentCharacter == '"' && previousCharacter != '\\')
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location + 1);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location + 1);
 
-								finishedTokenBlock(currentStringType);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateUnknown;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index + 1, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index + 1, UInt32.MaxValue);
 							}
 							break;
 						case SQLParsingState.SQLParsingStateSingleQuoteString:
 							if (currentCharacter == '\\')
 							{
-								consecutiveForwardSlash++;
+								consecutiveBackslashes++;
 							}
-							if (currentCharacter == '\'' && consecutiveForwardSlash % 2 == 0)
+							if (currentCharacter == '\'' && consecutiveBackslashes % 2 == 0)
 							{
-								currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location + 1);
+								currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location + 1);
 
-								finishedTokenBlock(currentStringType);
+								finishedTokenBlock(currentToken);
 								state = SQLParsingState.SQLParsingStateUnknown;
 
-								currentStringType = new SQLParserTokenizerToken();
-								currentStringType.Type = state;
-								currentStringType.Range = new NSRange(index + 1, UInt32.MaxValue);
+								currentToken = new SQLParserTokenizerToken();
+								currentToken.Type = state;
+								currentToken.Range = new NSRange(index + 1, UInt32.MaxValue);
 							}
 							if (currentCharacter != '\\')
 							{
-								consecutiveForwardSlash = 0;
+								consecutiveBackslashes = 0;
 							}
 							break;
 						case SQLParsingState.SQLParsingStateSingleLineComment:
 							{
 								if (currentCharacter == '\n' || (currentCharacter == '\r') && nextCharacter != '\n')
 								{
-									currentStringType.Range = new NSRange(currentStringType.Range.Location,
-												 index - currentStringType.Range.Location + 1);
+									currentToken.Range = new NSRange(currentToken.Range.Location,
+												 index - currentToken.Range.Location + 1);
 
-									finishedTokenBlock(currentStringType);
+									finishedTokenBlock(currentToken);
 									state = SQLParsingState.SQLParsingStateUnknown;
 
-									currentStringType = new SQLParserTokenizerToken();
-									currentStringType.Type = state;
-									currentStringType.Range = new NSRange(index + 1, UInt32.MaxValue);
+									currentToken = new SQLParserTokenizerToken();
+									currentToken.Type = state;
+									currentToken.Range = new NSRange(index + 1, UInt32.MaxValue);
 								}
 							}
 							break;
@@ -355,14 +355,14 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 								nextIndexWeCareAbout = index + 2;
 								if (!tokenizerOptions.AllowNestedMultilineComments || commentLevel == 0)
 								{
-									currentStringType.Range = new NSRange(currentStringType.Range.Location,
-											 index - currentStringType.Range.Location + 2);
-									finishedTokenBlock(currentStringType);
+									currentToken.Range = new NSRange(currentToken.Range.Location,
+											 index - currentToken.Range.Location + 2);
+									finishedTokenBlock(currentToken);
 									state = SQLParsingState.SQLParsingStateUnknown;
 
-									currentStringType = new SQLParserTokenizerToken();
-									currentStringType.Type = state;
-									currentStringType.Range = new NSRange(index + 2, UInt32.MaxValue);
+									currentToken = new SQLParserTokenizerToken();
+									currentToken.Type = state;
+									currentToken.Range = new NSRange(index + 2, UInt32.MaxValue);
 								}
 							}
 							break;
@@ -374,13 +374,13 @@ namespace SQLPro.Core.Highlighting.Tokenizer
 				return;
 			}
 
-			if (currentStringType != null)
+			if (currentToken != null)
 			{
-				if (-1 == (int)currentStringType.Range.Length)
+				if (-1 == (int)currentToken.Range.Length)
 				{
-					currentStringType.Range = new NSRange(currentStringType.Range.Location,
-							  (UInt32)stringToParse.Length - currentStringType.Range.Location);
-					finishedTokenBlock(currentStringType);
+					currentToken.Range = new NSRange(currentToken.Range.Location,
+							  (UInt32)stringToParse.Length - currentToken.Range.Location);
+					finishedTokenBlock(currentToken);
 				}
 			}
 		}

@@ -6,7 +6,7 @@ namespace SQLPro.Core.Highlighting.Tokenizer
     {
         public SQLParsingState Type
         {
-            get => (SQLParsingState)((uint)base.Type);
+            get => (SQLParsingState)base.Type;
             set => base.Type = (uint)value;
         }
 
