@@ -63,9 +63,9 @@ namespace SQLPro.Core.Business.EditResults
 
 		// Remove the rows associated with the given indexes
 		// NOTE: Rows must be in the same order as the row indexes inside the result set
-		public void RemoveRows(List<uint> tempRowsToRemoveIndexSet)
+		public void RemoveRows(List<uint> rowIndexesToRemove)
 		{
-			NSIndexSet rowsToRemoveIndexSet = new NSIndexSet(tempRowsToRemoveIndexSet);
+			NSIndexSet rowsToRemoveIndexSet = new NSIndexSet(rowIndexesToRemove);
 
 			// If we werent passed anything to do just bail
 			if(rowsToRemoveIndexSet.Count == 0)
@@ -80,18 +80,18 @@ namespace SQLPro.Core.Business.EditResults
 			// Also, get a count of the indexes which bleed threw
 			for (int i = 0; i < modifiedCells.Count; i++)
 			{
-				HSResultSetUpdateValueEntry indexPath = modifiedCells[i];
+				HSResultSetUpdateValueEntry cell = modifiedCells[i];
 
 				// Marked for removal
-				if (rowsToRemoveIndexSet.Contains(indexPath.Row))
+				if (rowsToRemoveIndexSet.Contains(cell.Row))
 				{
-					entriesToRemove.Add(indexPath);
+					entriesToRemove.Add(cell);
 				}
 				// If its greater than the first row we are removing, then alter it 
 				// down by how many removed rows come before it (because its sliding up in row number)
-				if (indexPath.Row > rowsToRemoveIndexSet.First())
+				if (cell.Row > rowsToRemoveIndexSet.First())
 				{
-					indexPath.Row -= (uint)rowsToRemoveIndexSet.Count(removedRow => removedRow < indexPath.Row);
+					cell.Row -= (uint)rowsToRemoveIndexSet.Count(removedRow => removedRow < cell.Row);
 				}
 			}
 
@@ -105,19 +105,19 @@ namespace SQLPro.Core.Business.EditResults
 			modifiedRows = UpdateIndexSet(modifiedRows, rowsToRemoveIndexSet);
 		}
 
-		public NSIndexSet UpdateIndexSet(NSIndexSet tempIndexSet, NSIndexSet rowsToRemoveIndexSet)
+		public NSIndexSet UpdateIndexSet(NSIndexSet indexSet, NSIndexSet rowsToRemoveIndexSet)
 		{
-			List<uint> tempIndexes = tempIndexSet.Select(a => a)
+			List<uint> remainingIndexes = indexSet.Select(a => a)
 				.OrderBy(a => a).ToList();
 
 			// Remove any indexes that we plan to remove 
 			// (they are about to be removed, so we dont need to update indices for them)
-			tempIndexes.RemoveAll(a => rowsToRemoveIndexSet.Contains(a));
+			remainingIndexes.RemoveAll(a => rowsToRemoveIndexSet.Contains(a));
 
 			// Finally actually construct the dang index set
 			NSIndexSet toReturn = new NSIndexSet();
 
-			foreach (uint index in tempIndexes)
+			foreach (uint index in remainingIndexes)
 			{
 				// If its less than the first one being updated then just skip it
 				if (index < rowsToRemoveIndexSet.First())
@@ -128,17 +128,17 @@ namespace SQLPro.Core.Business.EditResults
 
 				// We need to alter it down by the number of rows that are less than
 				// us. 
-				uint limitationsOnAlteration = 0;
+				uint removedRowsBefore = 0;
 
-				foreach (uint index2 in rowsToRemoveIndexSet)
+				foreach (uint removedIndex in rowsToRemoveIndexSet)
 				{
-					if (index > index2)
+					if (index > removedIndex)
 					{
-						limitationsOnAlteration += 1;
+						removedRowsBefore += 1;
 					}
 				}
 
-				toReturn.Add(index - limitationsOnAlteration);
+				toReturn.Add(index - removedRowsBefore);
 			}
 
 			return toReturn;
@@ -182,21 +182,21 @@ namespace SQLPro.Core.Business.EditResults
 
 				// This is a new row. We need to fill the row with empty values
 				// so that the value can be set correctly
-				HSDatabaseResultSetRow resultSetToUpdate = FindRowWithIndex(row);
+				HSDatabaseResultSetRow rowToUpdate = FindRowWithIndex(row);
 
-				if (null == resultSetToUpdate)
+				if (null == rowToUpdate)
 				{
 					HSLogHelper.LogWarning("setCellValue: could not find resultSetToUpdate");
 					return;
 				}
 
 				// Set the value of the cell to null
-				while (resultSetToUpdate.Values.Count <= column)
+				while (rowToUpdate.Values.Count <= column)
 				{
-					resultSetToUpdate.Add(null);
+					rowToUpdate.Add(null);
 				}
 
-				resultSetToUpdate.Values[(int)column] = newCellValue;
+				rowToUpdate.Values[(int)column] = newCellValue;
 				return;
 			}
 			else
@@ -210,7 +210,7 @@ namespace SQLPro.Core.Business.EditResults
 					possibleCellChange,
 					new HSResultSetUpdateValueEntryComparer());
 
-				bool shouldAddCell = false;
+				bool replacedExistingCell = false;
 
 				// If found, lets check it really
 				if (index >= 0 && index < modifiedCells.Count)
@@ -218,7 +218,7 @@ namespace SQLPro.Core.Business.EditResults
 					HSResultSetUpdateValueEntry existingCell = modifiedCells[index];
 					if (existingCell.Row == possibleCellChange.Row && existingCell.Column == possibleCellChange.Column)
 					{
-						shouldAddCell = true;
+						replacedExistingCell = true;
 
 						// This never changes - It always know what the true origional value is
 						possibleCellChange.OrigionalValue = existingCell.OrigionalValue;
@@ -226,7 +226,7 @@ namespace SQLPro.Core.Business.EditResults
 					}
 				}
 
-				if (false == shouldAddCell)
+				if (false == replacedExistingCell)
 				{
 					// The binary search returns the complement of the insertion point
 					// when the cell was not found
@@ -324,7 +324,7 @@ namespace SQLPro.Core.Business.EditResults
 			List<string> updatedEntries = new List<string>();
 
 			// List of generated entries which have already been processed
-			List<HSResultSetUpdateValueEntry> entiresProcessed = new List<HSResultSetUpdateValueEntry>();
+			List<HSResultSetUpdateValueEntry> entriesProcessed = new List<HSResultSetUpdateValueEntry>();
 
 			while (true)
 			{
@@ -334,7 +334,7 @@ namespace SQLPro.Core.Business.EditResults
 				foreach (HSResultSetUpdateValueEntry entry in modifiedCells)
 				{
 					// Has this entry been processed?
-					if (entiresProcessed.Contains(entry))
+					if (entriesProcessed.Contains(entry))
 					{
 						continue;
 					}
@@ -346,7 +346,7 @@ namespace SQLPro.Core.Business.EditResults
 				}
 
 				// Track those entries as processed
-				entiresProcessed.AddRange(batchOfEntries);
+				entriesProcessed.AddRange(batchOfEntries);
 
 				// Did we have any remaining to return
 				if (0 == batchOfEntries.Count)
