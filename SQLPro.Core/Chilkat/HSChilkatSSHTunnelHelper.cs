@@ -309,7 +309,7 @@ namespace SQLPro.Core.Chilkat
                     // Returns a comma-separated list, so "publickey, Password" becomes
                     // ["publickey", "password"], matching the lower-case names Authenticate looks
                     // for.
-                    string supportsAuthMethods = ssh.GetAuthMethods();
+                    string supportedAuthMethods = ssh.GetAuthMethods();
                     if (!ssh.LastMethodSuccess)
                     {
                         this.Error = new HSChilkatSSHTunnelHelperError(String.Format("Failed to get the authentication methods of {0}:{1}.",
@@ -322,9 +322,9 @@ namespace SQLPro.Core.Chilkat
                     ssh.Disconnect();
 
                     List<string> authModes = new List<string>();
-                    foreach (string s in supportsAuthMethods.Split(','))
+                    foreach (string authMethod in supportedAuthMethods.Split(','))
                     {
-                        var trimmedLowerCase = s.Trim().ToLower();
+                        var trimmedLowerCase = authMethod.Trim().ToLower();
 
                         // We might as well make this case insensitive
                         authModes.Add(trimmedLowerCase);
@@ -391,14 +391,14 @@ namespace SQLPro.Core.Chilkat
 
             // Authenticate
             // First check the host
-            HSChilkatSSHTunnelHelperError passedError = null;
+            HSChilkatSSHTunnelHelperError hostKeyError = null;
             // The host check runs before Authenticate, so no credentials are sent until the
             // fingerprint is stored or accepted, unless IgnoreHostKey is set.
-            if (!this.IgnoreHostKey && !this.CheckHostKey(this.TunnelModel.SSHHostName, port, out passedError))
+            if (!this.IgnoreHostKey && !this.CheckHostKey(this.TunnelModel.SSHHostName, port, out hostKeyError))
             {
-                if (passedError != null)
+                if (hostKeyError != null)
                 {
-                    this.Error = passedError;
+                    this.Error = hostKeyError;
                 }
                 else
                 {
@@ -531,21 +531,21 @@ namespace SQLPro.Core.Chilkat
             error = null;
             var fingerprintString = sshTunnel.HostKeyFingerprint;
             // UTF-8 bytes of the fingerprint string, used only in the error's UserInfo.
-            var keydata = UTF8Encoding.UTF8.GetBytes(fingerprintString);
+            var fingerprintBytes = UTF8Encoding.UTF8.GetBytes(fingerprintString);
 
-            string keyDataFromFingerprints = null;
+            string storedFingerprint = null;
 
             if (HSChilkatSSHTunnelHelper.FingerprintDelegate != null)
             {
-                keyDataFromFingerprints = HSChilkatSSHTunnelHelper.FingerprintDelegate.SSHTunnelKeyForHost(this, hostName, (uint)port);
+                storedFingerprint = HSChilkatSSHTunnelHelper.FingerprintDelegate.SSHTunnelKeyForHost(this, hostName, (uint)port);
             }
 
             // Check if the host key is the expected one.
-            if (!string.IsNullOrEmpty(keyDataFromFingerprints) && !string.IsNullOrEmpty(fingerprintString))
+            if (!string.IsNullOrEmpty(storedFingerprint) && !string.IsNullOrEmpty(fingerprintString))
             {
                 // String.Equals compares ordinally and case-sensitively, so any change in the
                 // fingerprint text fails the match.
-                if (keyDataFromFingerprints.Equals(fingerprintString))
+                if (storedFingerprint.Equals(fingerprintString))
                 {
                     Jalsanix.Core.HSLogHelper.LogInfo(String.Format("HSChilkatSSHTunnelHelper:CheckHostKey - keydata was found (user previously stored)"));
                     return true;
@@ -564,7 +564,7 @@ namespace SQLPro.Core.Chilkat
             }
 
             var errorUserInfo = new Dictionary<string, object>() {
-                        { HSChilkatSSHTunnelHelperError.SSHTunnelHostDataKey, keydata } ,
+                        { HSChilkatSSHTunnelHelperError.SSHTunnelHostDataKey, fingerprintBytes } ,
                         { HSChilkatSSHTunnelHelperError.SSHTunnelFingerprintKey, fingerprintString }
             };
 
