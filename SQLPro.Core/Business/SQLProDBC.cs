@@ -85,14 +85,14 @@ namespace SQLPro.Core.Business
         {
             get
             {
-                var hashCombined = string.Format("{0}{1}{2}{3}{4}{5}", this.GetType().Name, Username ?? "", Password ?? "", Host ?? "",
+                var description = string.Format("{0}{1}{2}{3}{4}{5}", this.GetType().Name, Username ?? "", Password ?? "", Host ?? "",
                     Port.ToString(), Database ?? "");
 
                 if (SSHTunnelModel != null)
                 {
-                    hashCombined += SSHTunnelModel.ToString();
+                    description += SSHTunnelModel.ToString();
                 }
-                return hashCombined;
+                return description;
             }
         }
 

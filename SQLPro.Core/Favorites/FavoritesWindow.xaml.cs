@@ -69,10 +69,10 @@ namespace SQLPro.Core.Favorites
 				}
 
 				// Check for dups
-				for (int index2 = index + 1; index2 < FavoriteQueries.Count; index2++)
+				for (int otherIndex = index + 1; otherIndex < FavoriteQueries.Count; otherIndex++)
 				{
-					SQLProFavoriteQuery currentFavorite2 = FavoriteQueries[index2];
-					if (currentFavorite.Name.Equals(currentFavorite2.Name, StringComparison.OrdinalIgnoreCase))
+					SQLProFavoriteQuery otherFavorite = FavoriteQueries[otherIndex];
+					if (currentFavorite.Name.Equals(otherFavorite.Name, StringComparison.OrdinalIgnoreCase))
 					{
 						MessageBox.Show(Window.GetWindow(this), "Two or more favorites cannot share the same name. Favorite names are not case specific.",
 							 "Unable to apply", MessageBoxButton.OK, MessageBoxImage.Hand);

@@ -135,7 +135,7 @@ namespace SQLPro.Core.Favorites
 
         public void LoadFavorites()
         {
-            string favoritesPath = System.IO.Path.Combine(BasePath);
+            string favoritesPath = BasePath;
 
             try
             {
@@ -178,7 +178,7 @@ namespace SQLPro.Core.Favorites
         /// </summary>
         public void SaveFavorites(IEnumerable<SQLProFavoriteQuery> favoritesToUpdate)
         {
-            string favoritesPath = System.IO.Path.Combine(BasePath);
+            string favoritesPath = BasePath;
 
             try
             {
@@ -285,13 +285,11 @@ namespace SQLPro.Core.Favorites
             // Decode it
             String decoded = SecureJSON.StringFromSecureJSON(favoriteQueryFileContents, SQLProFavoritesEncryptionKey);
 
-            var retVal = new SQLProFavoriteQuery()
+            return new SQLProFavoriteQuery()
             {
                 Name = filename,
                 Query = decoded
             };
-
-            return retVal;
         }
     }
 }

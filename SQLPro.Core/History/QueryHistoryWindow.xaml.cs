@@ -133,7 +133,7 @@ namespace SQLPro.Core.History
         {
             if (this.AllQueriesForDBC == null || this.AllQueriesForDBC.Count == 0 || this.Queries == null || this.Queries.Count == 0)
             {
-                this.textIndex.Content = "No history for this connection.";
+                this.QueryIndexLabel.Content = "No history for this connection.";
                 this.QueryTextEditor.Text = "";
                 if (this.AllQueriesForDBC == null || this.AllQueriesForDBC.Count == 0)
                 {
@@ -148,7 +148,7 @@ namespace SQLPro.Core.History
             {
                 this.SearchTextbox.IsEnabled = true;
 
-                this.textIndex.Content = "Query " + (QueryIndex + 1) + " of " + QueryCount + ".";
+                this.QueryIndexLabel.Content = "Query " + (QueryIndex + 1) + " of " + QueryCount + ".";
 
                 var query = this.Queries[QueryIndex];
 
@@ -221,7 +221,7 @@ namespace SQLPro.Core.History
             return;
         }
 
-        private void Button_Cancel_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void ClearSearchButton_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             this.SearchTextbox.Text = "";
             this.SearchTextbox.Focus();

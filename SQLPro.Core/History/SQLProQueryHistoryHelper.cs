@@ -135,8 +135,8 @@ namespace SQLPro.Core.History
                 return;
             }
 
-            const long _1MB_ = 1048576;
-            if (query.Length > _1MB_)
+            const long MaxQueryLength = 1048576;
+            if (query.Length > MaxQueryLength)
             {
                 return;
             }

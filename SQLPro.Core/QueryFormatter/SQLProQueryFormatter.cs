@@ -140,15 +140,13 @@ namespace SQLPro.Core.QueryFormatter
             engine.SetGlobalValue("global", engine.Global);
 
             engine.Execute(SQLProQueryFormatter.ReadResource("SQLProJSQueryFormatterUtils.js"));
-            var data = ReadResource("SQLProJSQueryFormatter.js");
-            engine.Execute(data);
+            engine.Execute(ReadResource("SQLProJSQueryFormatter.js"));
 
             engine.SetGlobalValue("input", targetQuery);
 
             engine.Evaluate("var result = formatQuery(input);");
 
-            string test = engine.GetGlobalValue<string>("result");
-            return test;
+            return engine.GetGlobalValue<string>("result");
         }
     }
 
