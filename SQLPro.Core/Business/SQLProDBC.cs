@@ -17,7 +17,7 @@ using System.Text.RegularExpressions;
 
 namespace SQLPro.Core.Business
 {
-    using IPAddress = Jalsanix.Core.Business.HSIPAddressHelper;
+    using Jalsanix.Core.Business;
 
     public abstract class SQLProDBC
     {
@@ -155,7 +155,7 @@ namespace SQLPro.Core.Business
             targetServer = targetServer.Trim();
 
             // If an IP address is provided let's process immediately.
-            if (IPAddress.IsValidIPAddress(targetServer))
+            if (HSIPAddressHelper.IsValidIPAddress(targetServer))
             {
                 // When the text is a valid IP address, it is taken whole as the host and never
                 // searched for a port.

@@ -14,7 +14,7 @@ namespace SQLPro.Core.Business
         public delegate void ExecuteQueryBlock(SQLProDatabaseClient client, ref string errorMessage);
         class SQLProConnectionEntry
         {
-            public SQLProDatabaseClient client { get; set; }
+            public SQLProDatabaseClient Client { get; set; }
             public DateTime LastUsed { get; set; }
         }
 
@@ -69,7 +69,7 @@ namespace SQLPro.Core.Business
                             pooledConnectionEntries.RemoveAt(0);
 
                             // Set our client to the client pool
-                            client = pooledConnectionEntry.client;
+                            client = pooledConnectionEntry.Client;
                             var lastUsed = pooledConnectionEntry.LastUsed;
 
                             // If the client is not connected .. just ignore it
@@ -168,9 +168,9 @@ namespace SQLPro.Core.Business
                     }
 
                     client.PrepareForPool(connectionDetails, isUserQuery);
-                    var cl = connectionDetailsDictionary[connectionDescription];
-                    cl.Add(new SQLProConnectionEntry() { client = client, LastUsed = DateTime.Now });
-                    HSLogHelper.LogInfoFormat("Pool {0} now has {1} entries.", connectionDescription, cl.Count.ToString());
+                    var pooledConnectionEntries = connectionDetailsDictionary[connectionDescription];
+                    pooledConnectionEntries.Add(new SQLProConnectionEntry() { Client = client, LastUsed = DateTime.Now });
+                    HSLogHelper.LogInfoFormat("Pool {0} now has {1} entries.", connectionDescription, pooledConnectionEntries.Count.ToString());
                 }
             }, TaskCreationOptions.LongRunning);
         }
@@ -189,7 +189,7 @@ namespace SQLPro.Core.Business
                     {
                         var task = Task.Factory.StartNew(() =>
                         {
-                            entry.client.Disconnect();
+                            entry.Client.Disconnect();
                         }, TaskCreationOptions.LongRunning);
 
                         tasks.Add(task);

@@ -270,13 +270,13 @@ namespace SQLPro.Core.Chilkat
             // host:port is probed once. A null host name with the default port keys as ":22".
             lock (hostAuthenticationModeCache)
             {
-                // Generate a hashKey
-                var hashKey = String.Format("{0}:{1}", this.TunnelModel.SSHHostName ?? String.Empty, port);
+                // Generate a cache key
+                var cacheKey = String.Format("{0}:{1}", this.TunnelModel.SSHHostName ?? String.Empty, port);
                 // Do we already have a cache for that host?
-                if (hostAuthenticationModeCache.ContainsKey(hashKey))
+                if (hostAuthenticationModeCache.ContainsKey(cacheKey))
                 // Yes - we know what host key to accept already
                 {
-                    possibleAuthenticationMethods = hostAuthenticationModeCache[hashKey];
+                    possibleAuthenticationMethods = hostAuthenticationModeCache[cacheKey];
                 }
 
                 // Did we not find an authentication mode?
@@ -335,7 +335,7 @@ namespace SQLPro.Core.Chilkat
                     possibleAuthenticationMethods = authModes;
 
                     // Now cache the possible authentication modes if we can
-                    hostAuthenticationModeCache[hashKey] = possibleAuthenticationMethods;
+                    hostAuthenticationModeCache[cacheKey] = possibleAuthenticationMethods;
 
                     // Log for debugging
                     Jalsanix.Core.HSLogHelper.LogInfoFormat("HSChilkatSSHTunnelHelper:connect - got auth methods from ssh server. ({0})",

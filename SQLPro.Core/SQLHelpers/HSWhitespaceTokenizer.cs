@@ -23,7 +23,7 @@ namespace SQLPro.Core.SQLHelpers
 
         public override void EnumerateTokensWithBlock(HSTokenizer.TokenEnumerationBlock tokenEnumerationBlock, NSRange range)
         {
-            int lastCharacterStart = 0;
+            int wordStart = 0;
             NSRange lastTokenRange = NSRange.NotFoundRange;
 
             FinishedTokenBlock finishedTokenBlock = (NSRange tokenRange, ref bool stop) =>
@@ -61,14 +61,14 @@ namespace SQLPro.Core.SQLHelpers
                 if (this.splitSymbols != null && -1 != this.splitSymbols.IndexOf(currentCharacter))
                 {
                     // Save and finish property down here.
-                    NSRange tokenRange = calculateRangeBlock(index, lastCharacterStart);
+                    NSRange tokenRange = calculateRangeBlock(index, wordStart);
                     finishedTokenBlock(tokenRange, ref stop);
 
                     // Then the symbol
                     finishedTokenBlock(new NSRange(index, 1), ref stop);
 
                     // The next word starts after it
-                    lastCharacterStart = (int)index + 1;
+                    wordStart = (int)index + 1;
                 }
 
                 stopped = stop;
@@ -76,7 +76,7 @@ namespace SQLPro.Core.SQLHelpers
 
             // The last word has no split symbol after it
             if (!stopped)
-                finishedTokenBlock(calculateRangeBlock((uint)this.stringToSplit.Length, lastCharacterStart), ref stopped);
+                finishedTokenBlock(calculateRangeBlock((uint)this.stringToSplit.Length, wordStart), ref stopped);
         }
     }
 }
