@@ -17,7 +17,7 @@ using System.Text.RegularExpressions;
 
 namespace SQLPro.Core.Business
 {
-    using IPAddress = Jalsanix.Core.Business.HSIPAddressHelper;
+    using Jalsanix.Core.Business;
 
     public abstract class SQLProDBC
     {
@@ -85,14 +85,14 @@ namespace SQLPro.Core.Business
         {
             get
             {
-                var hashCombined = string.Format("{0}{1}{2}{3}{4}{5}", this.GetType().Name, Username ?? "", Password ?? "", Host ?? "",
+                var description = string.Format("{0}{1}{2}{3}{4}{5}", this.GetType().Name, Username ?? "", Password ?? "", Host ?? "",
                     Port.ToString(), Database ?? "");
 
                 if (SSHTunnelModel != null)
                 {
-                    hashCombined += SSHTunnelModel.ToString();
+                    description += SSHTunnelModel.ToString();
                 }
-                return hashCombined;
+                return description;
             }
         }
 
@@ -155,7 +155,7 @@ namespace SQLPro.Core.Business
             targetServer = targetServer.Trim();
 
             // If an IP address is provided let's process immediately.
-            if (IPAddress.IsValidIPAddress(targetServer))
+            if (HSIPAddressHelper.IsValidIPAddress(targetServer))
             {
                 // When the text is a valid IP address, it is taken whole as the host and never
                 // searched for a port.
