@@ -130,7 +130,7 @@ namespace SQLPro.MSSQLCore.Business
         public override bool Connect(ref string errorMessage,
             HSChilkatSSHTunnelHelperDelegate sshDelegate = null)
         {
-            MSSQLDatabaseConnectionDetails myDBC = DatabaseConnectionDetails as MSSQLDatabaseConnectionDetails;
+            MSSQLDatabaseConnectionDetails mssqlDBC = DatabaseConnectionDetails as MSSQLDatabaseConnectionDetails;
 
             if (null != DatabaseConnectionDetails.SSHTunnelModel)
             {
@@ -142,15 +142,15 @@ namespace SQLPro.MSSQLCore.Business
                 }
             }
 
-			UInt32 localHostPort = DatabaseConnectionDetails.Port;
+			UInt32 serverPort = DatabaseConnectionDetails.Port;
 
 			// If the user did not specify the port, we set it to the default.
-			if (localHostPort == 0)
+			if (serverPort == 0)
 			{
-				localHostPort = DefaultMSSQLPort;
+				serverPort = DefaultMSSQLPort;
 			}
 
-			UInt32 port = localHostPort;
+			UInt32 port = serverPort;
 			string host = DatabaseConnectionDetails.Host;
 
 			if (host.Equals("localhost", StringComparison.OrdinalIgnoreCase)) host = "127.0.0.1";
@@ -176,9 +176,9 @@ namespace SQLPro.MSSQLCore.Business
             SqlConnectionStringBuilder connectionStringBuilder = new SqlConnectionStringBuilder();
             connectionStringBuilder.DataSource = String.Format("tcp:{0}", host);
 
-            if (myDBC.AuthenticationType == MSSQLDatabaseAuthenticationType.WindowsAuthentication)
+            if (mssqlDBC.AuthenticationType == MSSQLDatabaseAuthenticationType.WindowsAuthentication)
                 connectionStringBuilder.IntegratedSecurity = true;
-            else if (myDBC.AuthenticationType == MSSQLDatabaseAuthenticationType.SQLAuthentication)
+            else if (mssqlDBC.AuthenticationType == MSSQLDatabaseAuthenticationType.SQLAuthentication)
             {
                 connectionStringBuilder.UserID = DatabaseConnectionDetails.Username ?? string.Empty;
                 connectionStringBuilder.Password = DatabaseConnectionDetails.Password ?? string.Empty;
@@ -204,12 +204,11 @@ namespace SQLPro.MSSQLCore.Business
                 return false;
 			}
 
-            if(String.IsNullOrEmpty(myDBC.MSSQLServerVersion))
+            if(String.IsNullOrEmpty(mssqlDBC.MSSQLServerVersion))
             {
                 try
                 {
-                    string serverInformationSql;
-                    serverInformationSql = DatabaseConnectionDetails.QueryLoader.QueryByTitle("DatabaseTree_ServerVersion");
+                    string serverInformationSql = DatabaseConnectionDetails.QueryLoader.QueryByTitle("DatabaseTree_ServerVersion");
 
                     SqlCommand command = sqlConnection.CreateCommand();
 
@@ -252,9 +251,9 @@ namespace SQLPro.MSSQLCore.Business
         {
             try
             {
-                var myDatabaseResultSet = sqlConnection.CreateCommand();
-                myDatabaseResultSet.CommandText = queryToExecute;
-                return myDatabaseResultSet.ExecuteNonQuery() > 0;
+                var command = sqlConnection.CreateCommand();
+                command.CommandText = queryToExecute;
+                return command.ExecuteNonQuery() > 0;
             }
 
             catch (Exception e)
@@ -276,12 +275,12 @@ namespace SQLPro.MSSQLCore.Business
                 return new SQLProEmptyResultSet();
             }
 
-            var myDatabaseResultSet = sqlConnection.CreateCommand();
-            myDatabaseResultSet.CommandText = queryToExecute;
+            var command = sqlConnection.CreateCommand();
+            command.CommandText = queryToExecute;
 
             try
             {
-                return new MSSQLClientResultSet(myDatabaseResultSet.ExecuteReader());
+                return new MSSQLClientResultSet(command.ExecuteReader());
             }
             catch (Exception e)
             {
@@ -452,8 +451,7 @@ namespace SQLPro.MSSQLCore.Business
                                 HSDatabaseResultSetRow rowValues = new HSDatabaseResultSetRow();
                                 for (uint i = 0; i < columnCount; i++)
                                 {
-                                    var objectForColumnIndex = myDatabaseResultSet.ObjectForColumnIndex(i);
-                                    rowValues.Add(objectForColumnIndex);
+                                    rowValues.Add(myDatabaseResultSet.ObjectForColumnIndex(i));
                                 }
                                 batchRows.Add(rowValues);
                             }

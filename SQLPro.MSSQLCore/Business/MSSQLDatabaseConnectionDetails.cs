@@ -87,10 +87,10 @@ namespace SQLPro.MSSQLCore.Business
         public override void GetHostAndPortForServer(ref string outHost, ref uint outPort,
             string targetServer, uint userSpecifiedPort)
         {
-            string reference = null;
+            string ignoredInstanceName = null;
 
             GetHostAndPortForServer(ref outHost, ref outPort,
-                targetServer, userSpecifiedPort, ref reference);
+                targetServer, userSpecifiedPort, ref ignoredInstanceName);
         }
 
         public void GetHostAndPortForServer(ref string outHost, ref uint outPort,
@@ -99,10 +99,10 @@ namespace SQLPro.MSSQLCore.Business
             // SQLEXPRESS is the instance.
             if (-1 != targetServer.IndexOf('\\'))
             {
-                string internalServer = null;
+                string ignoredHost = null;
 
                 // Should just be the host in this case
-                base.GetHostAndPortForServer(ref internalServer, ref outPort,
+                base.GetHostAndPortForServer(ref ignoredHost, ref outPort,
                     targetServer, userSpecifiedPort);
 
                 string instanceName = targetServer.Substring(targetServer.IndexOf('\\') + 1);

@@ -19,7 +19,7 @@ namespace SQLPro.MSSQLCore.Business
 
         public string SchemaForClient(SQLProDatabaseClient client)
         {
-            string strDefaultSchema = "dbo";
+            string defaultSchema = "dbo";
 
             string query = client.DatabaseConnectionDetails.QueryLoader.QueryByTitle(
 				"General_FindDefaultUserSchema");
@@ -30,10 +30,10 @@ namespace SQLPro.MSSQLCore.Business
 
             while (resultSet.Next(ref error))
             {
-                strDefaultSchema = resultSet.StringForColumnIndex(0);
+                defaultSchema = resultSet.StringForColumnIndex(0);
             }
 
-            return strDefaultSchema;
+            return defaultSchema;
         }
     }
 }

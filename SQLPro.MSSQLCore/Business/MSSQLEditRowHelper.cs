@@ -15,7 +15,7 @@ namespace SQLPro.MSSQLCore.Business
             this.dbc = dbc;
         }
 
-        public override void LoadTableColumns(List<string> columnNamesWeCareAbout, ref string pError)
+        public override void LoadTableColumns(List<string> columnNamesWeCareAbout, ref string error)
         {
             if (TablePath == null || TablePath.Count == 0)
             {
@@ -23,7 +23,7 @@ namespace SQLPro.MSSQLCore.Business
                 return;
             }
 
-            List<HSEditRowColumn> _tableColumns = new List<HSEditRowColumn>();
+            List<HSEditRowColumn> tableColumns = new List<HSEditRowColumn>();
 
             // Now actually load the table columns
             SQLProDatabaseConnectionPool.ExecuteQuery(delegate (SQLProDatabaseClient client, ref string errorMessage)
@@ -58,10 +58,10 @@ namespace SQLPro.MSSQLCore.Business
                     }
 
                     // Ensure there is no duplicate... odd.
-                    if (0 == _tableColumns.Count(c => c.ColumnName.Equals(columnName)))
+                    if (0 == tableColumns.Count(c => c.ColumnName.Equals(columnName)))
                     {
                         HSEditRowColumn rowColumn = new HSEditRowColumn();
-                        _tableColumns.Add(rowColumn);
+                        tableColumns.Add(rowColumn);
 
                         rowColumn.ColumnName = columnName;
                         rowColumn.ColumnDefaultValue = resultSet.StringForColumnIndex(7);
@@ -77,9 +77,9 @@ namespace SQLPro.MSSQLCore.Business
                         rowColumn.HasBeenModified = false;
                     }
                 }
-            }, dbc, ref pError, true, false);
+            }, dbc, ref error, true, false);
 
-            TableColumns = _tableColumns;
+            TableColumns = tableColumns;
         }
 
         public override string GenerateUpdate()
@@ -118,10 +118,10 @@ namespace SQLPro.MSSQLCore.Business
 
                 if (rowColumn.HasBeenModified)
                 {
-                    object currentvalue = rowColumn.ColumnCurrentValue;
+                    object currentValue = rowColumn.ColumnCurrentValue;
 
                     string setComponent = ClauseForValueRowColumn(
-                        objectValue: currentvalue,
+                        objectValue: currentValue,
                         rowColumn: rowColumn,
                         isWhere: false);
                     setComponents.Add(setComponent);

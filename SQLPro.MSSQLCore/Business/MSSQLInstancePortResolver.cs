@@ -49,18 +49,18 @@ namespace SQLPro.MSSQLCore.Business
             // SVR_RESP Response Message
             try
             {
-                using (MemoryStream pingmsg = new MemoryStream())
+                using (MemoryStream pingStream = new MemoryStream())
                 {
                     // ping for broadcast
-                    byte[] instancenameBytes = Encoding.UTF8.GetBytes(instanceName);
-                    pingmsg.WriteByte(0x04);
-                    pingmsg.Write(instancenameBytes, 0, instancenameBytes.Length);
-                    pingmsg.WriteByte(0x00);
-                    byte[] pingmessage = pingmsg.ToArray();
+                    byte[] instanceNameBytes = Encoding.UTF8.GetBytes(instanceName);
+                    pingStream.WriteByte(0x04);
+                    pingStream.Write(instanceNameBytes, 0, instanceNameBytes.Length);
+                    pingStream.WriteByte(0x00);
+                    byte[] pingMessage = pingStream.ToArray();
                 
-                    byte[] response = SendUdp(hostName, 1434, pingmessage);
+                    byte[] response = SendUdp(hostName, 1434, pingMessage);
                 
-                    port = GetInstanceFromMessage(instanceName, response);
+                    port = GetPortFromMessage(instanceName, response);
                 }
             }
             catch (Exception ex)
@@ -80,15 +80,15 @@ namespace SQLPro.MSSQLCore.Business
             return port;
         }
 
-        private static byte[] SendUdp(string dstIp, int dstPort, byte[] data)
+        private static byte[] SendUdp(string hostName, int port, byte[] data)
         {
-            using (UdpClient c = new UdpClient())
+            using (UdpClient udpClient = new UdpClient())
             {
-                c.Client.SendTimeout = 1000;
-                c.Client.ReceiveTimeout = 1000;
+                udpClient.Client.SendTimeout = 1000;
+                udpClient.Client.ReceiveTimeout = 1000;
 
-                c.Send(data, data.Length, dstIp, dstPort);
-                IPEndPoint dummy = null;
+                udpClient.Send(data, data.Length, hostName, port);
+                IPEndPoint remoteEndPoint = null;
 
                 using (MemoryStream stream = new MemoryStream())
                 {
@@ -96,7 +96,7 @@ namespace SQLPro.MSSQLCore.Business
                     {
                         try
                         {
-                            byte[] received = c.Receive(ref dummy);
+                            byte[] received = udpClient.Receive(ref remoteEndPoint);
                             stream.Write(received, 0, received.Length);
                         }
                         catch (Exception) { break; }
@@ -107,7 +107,7 @@ namespace SQLPro.MSSQLCore.Business
             }
         }
 
-        private static int GetInstanceFromMessage(string instanceName, byte[] message)
+        private static int GetPortFromMessage(string instanceName, byte[] message)
         {
             if (message.Length <= 3) return 0;
 

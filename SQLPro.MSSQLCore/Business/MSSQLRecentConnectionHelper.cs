@@ -57,7 +57,7 @@ namespace SQLPro.MSSQLCore.Business
 
         public sealed override void UpdateDBC(SQLProDBC dbc)
         {
-            MSSQLDatabaseConnectionDetails dbc2 = (MSSQLDatabaseConnectionDetails)dbc;
+            MSSQLDatabaseConnectionDetails mssqlDBC = (MSSQLDatabaseConnectionDetails)dbc;
 
             IEnumerable<MSSQLDatabaseConnectionDetails> dbcs = DBCs().Cast<MSSQLDatabaseConnectionDetails>();
 
@@ -68,7 +68,7 @@ namespace SQLPro.MSSQLCore.Business
                 if (dbc.ConnectionId.Equals(existingDBC.ConnectionId))
                 {
                     existingDBC.CopyFrom(dbc);
-                    existingDBC.AuthenticationType = dbc2.AuthenticationType;
+                    existingDBC.AuthenticationType = mssqlDBC.AuthenticationType;
                     saveDBCs = true;
                     break;
                 }
@@ -84,7 +84,7 @@ namespace SQLPro.MSSQLCore.Business
         {
             List<MSSQLDatabaseConnectionDetails> dbcs = DBCs().Cast<MSSQLDatabaseConnectionDetails>().ToList();
 
-            MSSQLDatabaseConnectionDetails dbc = dbcs.Where(dbc1 => dbc1.ConnectionId.Equals(connectionId)).FirstOrDefault();
+            MSSQLDatabaseConnectionDetails dbc = dbcs.Where(existingDBC => existingDBC.ConnectionId.Equals(connectionId)).FirstOrDefault();
             if (null != dbc)
             {
                 dbcs.Remove(dbc);

@@ -17,11 +17,11 @@ namespace SQLPro.MSSQLCore.Business
         {
             queryLookup = new Dictionary<string, string>();
 
-            string ksBackingQueries = string.Empty;
+            string backingQueries = string.Empty;
             using (Stream stream = typeof(MSSQLSystemDatabaseQueries).Assembly.GetManifestResourceStream("SQLPro.MSSQLCore.Assets.MSSQLBackingQueries.plist"))
             using (StreamReader reader = new StreamReader(stream))
             {
-                ksBackingQueries = reader.ReadToEnd();
+                backingQueries = reader.ReadToEnd();
             }
 
             try
@@ -34,7 +34,7 @@ namespace SQLPro.MSSQLCore.Business
 
                 string currentKey = string.Empty;
 
-                using (XmlReader reader = XmlReader.Create(new StringReader(ksBackingQueries), settings))
+                using (XmlReader reader = XmlReader.Create(new StringReader(backingQueries), settings))
                 {
                     while (reader.Read())
                     {
