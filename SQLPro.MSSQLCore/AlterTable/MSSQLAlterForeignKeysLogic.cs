@@ -37,8 +37,8 @@ namespace SQLPro.MSSQLCore.AlterTable
                 tableSchema = TablePath[0];
             }
 
-            var connection = dbc.Clone();
-            connection.Database = database;
+            var queryDbc = dbc.Clone();
+            queryDbc.Database = database;
 
             SQLProDatabaseConnectionPool.ExecuteQuery(
                 delegate (SQLProDatabaseClient client, ref string errorMessage)
@@ -47,14 +47,7 @@ namespace SQLPro.MSSQLCore.AlterTable
 
                 var query = dbc.QueryLoader.QueryByTitle("List_ForeignKeysForTable");
 
-                if (string.IsNullOrEmpty(tableSchema))
-                {
-                    query = query.Replace("{SCHEMA_NAME}", tableSchema);
-                }
-                else
-                {
-                    query = query.Replace("{SCHEMA_NAME}", tableSchema);                    
-                }
+                query = query.Replace("{SCHEMA_NAME}", tableSchema);
 
                 query = query.Replace("{TABLE_NAME}", tableName);
 
@@ -82,11 +75,11 @@ namespace SQLPro.MSSQLCore.AlterTable
 
                         keyModel.TargetTable = new List<string>() { referencedSchema, referencedTable };
 
-                        var updated = (uint)rs.NumberForColumn("update_referential_action");
-                        var deleted = (uint)rs.NumberForColumn("delete_referential_action");
+                        var updateAction = (uint)rs.NumberForColumn("update_referential_action");
+                        var deleteAction = (uint)rs.NumberForColumn("delete_referential_action");
 
-                        keyModel.OnUpdate = Actions[updated];
-                        keyModel.OnDelete = Actions[deleted];
+                        keyModel.OnUpdate = Actions[updateAction];
+                        keyModel.OnDelete = Actions[deleteAction];
                     }
 
                     var columnMapModel = new MSSQLForeignKeyColumnMapModel();
@@ -94,17 +87,17 @@ namespace SQLPro.MSSQLCore.AlterTable
                     columnMapModel.LocalColumn = rs.StringForColumn("localColumnName");
                     columnMapModel.TargetColumn = rs.StringForColumn("referencedColumnName"); 
 
-                    keyModel.ColumnMapping = (keyModel.ColumnMapping?.Select(c => c.Clone())?.ToList() ?? null) ?? new List<MSSQLForeignKeyColumnMapModel>();
+                    keyModel.ColumnMapping = keyModel.ColumnMapping?.Select(c => c.Clone()).ToList() ?? new List<MSSQLForeignKeyColumnMapModel>();
 
                     keyModel.ColumnMapping.Add(columnMapModel);
                 }
             }
-            , connection
+            , queryDbc
             , ref error
             , true
             , false);
 
-            return (IList<MSSQLForeignKeyModel>)results.Values.ToList();
+            return results.Values.ToList();
         }
     }
 

@@ -40,12 +40,12 @@ namespace SQLPro.MSSQLCore.QueryLoaders.StoredProcedures
 
             StringBuilder outQuery = new StringBuilder();
             string errorMessage = string.Empty;
-            SQLPro.Core.Business.SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage2) =>
+            SQLPro.Core.Business.SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string queryError) =>
                 {
-                    DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage2);
+                    DatabaseResultSet resultSet = client.ExecuteQuery(query, ref queryError);
                     // Columns 0 and 1 are each followed by a GO batch separator. Column 2, the
                     // creation text, is trimmed and appended with no separator after it.
-                    while (resultSet.Next(ref errorMessage2))
+                    while (resultSet.Next(ref queryError))
                     {
                         outQuery.AppendFormat("{0}\r\nGO\r\n", resultSet.StringForColumnIndex(0));
                         outQuery.AppendFormat("{0}\r\nGO\r\n", resultSet.StringForColumnIndex(1));

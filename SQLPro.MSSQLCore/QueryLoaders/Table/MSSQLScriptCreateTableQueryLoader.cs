@@ -35,7 +35,7 @@ namespace SQLPro.MSSQLCore.QueryLoaders.Table
 
             bool hasPrimaryKey = false;
             
-            SQLPro.Core.Business.SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage2) =>
+            SQLPro.Core.Business.SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string queryError) =>
             {
                 // Cleared at the start so that a repeated run of the callback does not add columns
                 // twice.
@@ -48,12 +48,12 @@ namespace SQLPro.MSSQLCore.QueryLoaders.Table
                 query = query.Replace("{SCHEMA_NAME}", tablePath.First());
                 query = query.Replace("{TABLE_NAME}", tablePath.Last());
 
-                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage2);
+                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref queryError);
 
                 // Expected row layout: 0 name, 1 type, 2 max length, 3 precision, 4 scale, 5
                 // nullable, 6 primary key, 7 default, 8 identity flag, 9 seed, 10 increment, 11
                 // computed definition.
-                while (resultSet.Next(ref errorMessage2))
+                while (resultSet.Next(ref queryError))
                 {
                     string columnName = resultSet.StringForColumnIndex(0);
                     object columnMaximumLength = resultSet.ObjectForColumnIndex(2);
@@ -111,11 +111,11 @@ namespace SQLPro.MSSQLCore.QueryLoaders.Table
                             // while "0" becomes "DEFAULT (0)".
                             if (defaultValue.StartsWith("("))
                             {
-                                entry += string.Format(" DEFAULT {0}", defaultValue.ToString());
+                                entry += string.Format(" DEFAULT {0}", defaultValue);
                             }
                             else
                             {
-                                entry += string.Format(" DEFAULT ({0})", defaultValue.ToString());
+                                entry += string.Format(" DEFAULT ({0})", defaultValue);
                             }
                         }
                     }
@@ -142,7 +142,7 @@ namespace SQLPro.MSSQLCore.QueryLoaders.Table
 
                 string pkConstraintName = null;
 
-                SQLPro.Core.Business.SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage2) =>
+                SQLPro.Core.Business.SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string queryError) =>
                 {
                     primaryKeyColumns.Clear();
                     columnEntries.Clear();
@@ -152,7 +152,7 @@ namespace SQLPro.MSSQLCore.QueryLoaders.Table
                     query = query.Replace("{SCHEMA_NAME}", tablePath.First());
                     query = query.Replace("{TABLE_NAME}", tablePath.Last());
 
-                    DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage2);
+                    DatabaseResultSet resultSet = client.ExecuteQuery(query, ref queryError);
 
                     while (resultSet.Next(ref errorMessage))
                     {

@@ -29,8 +29,7 @@ namespace SQLPro.MSSQLCore.QueryLoaders.Table
 
         protected override string PerformLoadQuery(SQLProDBC dbc)
         {
-            var query = MSSQLScriptDropTableQueryLoader.DropQueryForTable(this.tablePath, dbc);
-            return query;
+            return MSSQLScriptDropTableQueryLoader.DropQueryForTable(this.tablePath, dbc);
         }
     }
 }
