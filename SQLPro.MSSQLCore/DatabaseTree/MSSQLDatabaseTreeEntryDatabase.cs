@@ -43,13 +43,12 @@ namespace SQLPro.MSSQLCore.DatabaseTree
         {
             get
             {
-                ContextMenu contextMenu = new ContextMenu()
+                return new ContextMenu()
                 {
                     Items = {
                         SQLPro.Core.Business.SQLProDatabaseTreeEntry.NewQueryMenuItem,
                 }
                 };
-                return contextMenu;
             }
         }
 

@@ -98,10 +98,10 @@ namespace SQLPro.MSSQLCore.DatabaseTree
                             var databaseName = results.StringForColumnIndex(0);
                             allDatabaseNames.Add(databaseName);
 
-                            var database = this.DBC.Clone();
-                            database.Database = databaseName;
+                            var databaseDBC = this.DBC.Clone();
+                            databaseDBC.Database = databaseName;
 
-                            var databaseEntry = new MSSQLDatabaseTreeEntryDatabase(database, databaseName);
+                            var databaseEntry = new MSSQLDatabaseTreeEntryDatabase(databaseDBC, databaseName);
                             databaseEntry.IsExpanded = true;
 
                             databaseEntries.Add(databaseEntry);
@@ -150,9 +150,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree
         {
             get
             {
-                ContextMenu menu = new ContextMenu() { Items = { NewQueryMenuItem, new Separator(), ConnectMenuItem, DisconnectMenuItem, new Separator(), RefreshMenuItem } };
-
-                return menu;
+                return new ContextMenu() { Items = { NewQueryMenuItem, new Separator(), ConnectMenuItem, DisconnectMenuItem, new Separator(), RefreshMenuItem } };
             }
         }
         

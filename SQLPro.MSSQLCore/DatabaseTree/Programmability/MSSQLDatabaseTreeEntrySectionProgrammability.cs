@@ -38,7 +38,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability
         {
             get
             {
-                ContextMenu tableContextMenu = new ContextMenu()
+                return new ContextMenu()
                 {
                     Items =
                     {
@@ -47,8 +47,6 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability
                         RefreshMenuItem,
                     },
                 };
-
-                return tableContextMenu;
             }
         }
 

@@ -66,7 +66,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
         {
             get
             {
-                var triggersQueryLoader = new MSSQLScriptCreateTableQueryLoader(new string[] { TableSchema, TableName });
+                var createTableQueryLoader = new MSSQLScriptCreateTableQueryLoader(new string[] { TableSchema, TableName });
                 var dropTableQueryLoader = new MSSQLScriptDropTableQueryLoader(new string[] { TableSchema, TableName });
                 var dropAndCreateTableQueryLoader = new MSSQLScriptDropAndCreateTableQueryLoader(new string[] { TableSchema, TableName });
 
@@ -85,7 +85,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
                 {
                     Header = "CREATE",
                     Command = SQLProDatabaseTreeEntryCommands.CreateQueryCommand,
-                    CommandParameter = triggersQueryLoader
+                    CommandParameter = createTableQueryLoader
                 });
                 scriptAs.Items.Add(new MenuItem()
                 {
@@ -212,21 +212,21 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
                         columnEntries.Clear();
 
                         errorMessage = string.Empty;
-                        var tablesQuery = this.DBC.QueryLoader.QueryByTitle("ColumnsForTable");
-                        tablesQuery = tablesQuery.Replace("{TABLE_NAME}", QuoteLiteralContent(this.TableName));
-                        tablesQuery = tablesQuery.Replace("{SCHEMA_NAME}", QuoteLiteralContent(this.TableSchema));
+                        var columnsQuery = this.DBC.QueryLoader.QueryByTitle("ColumnsForTable");
+                        columnsQuery = columnsQuery.Replace("{TABLE_NAME}", QuoteLiteralContent(this.TableName));
+                        columnsQuery = columnsQuery.Replace("{SCHEMA_NAME}", QuoteLiteralContent(this.TableSchema));
 
                         // Our columns are:
                         // 0 - COLUMN_NAME
                         // 1 - TYPE_NAME
-                        // 2 - PRECISION,
-                        // 3 - SCALE,
-                        // 4 - CHARACTER_MAXIMUM_LENGTH
+                        // 2 - MAX_LENGTH,
+                        // 3 - NUMERIC_PRECISION,
+                        // 4 - NUMERIC_SCALE,
                         // 5 - IS_NULLABLE,
                         // 6 - PK,
                         
                         // Inflate the columns.
-                        var results = client.ExecuteQuery(tablesQuery,
+                        var results = client.ExecuteQuery(columnsQuery,
                             ref errorMessage);
 
                         while (results.Next(ref errorMessage))
@@ -244,15 +244,15 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
                                 if (isPrimaryKey)
                                     detailLines.Add("PK");
 
-                                var precision = results.ObjectForColumnIndex(2);
-                                var scale = results.ObjectForColumnIndex(3);
-                                var characterMaximumLength = results.ObjectForColumnIndex(4);
-                                if (DBNull.Value == characterMaximumLength)
-                                    characterMaximumLength = null;
+                                var maxLength = results.ObjectForColumnIndex(2);
+                                var precision = results.ObjectForColumnIndex(3);
+                                var scale = results.ObjectForColumnIndex(4);
+                                if (DBNull.Value == scale)
+                                    scale = null;
 
                                 var columnType = results.StringForColumnIndex(1);
                                 columnType = MSSQLClient.DisplayForColumnType(
-                                    columnType, precision, scale, characterMaximumLength).ToLower();
+                                    columnType, maxLength, precision, scale).ToLower();
 
                                 detailLines.Add(columnType);
                                 detailLines.Add(results.BoolForColumnIndex(5) ? "null" : "not null");
@@ -312,20 +312,20 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
 
         #endregion ISQLProDatabaseTreeHasDoubleClick Members
 
-        public int CompareTo(MSSQLDatabaseTreeEntryDatabaseTable obj)
+        public int CompareTo(MSSQLDatabaseTreeEntryDatabaseTable other)
         {
             var mssqlDBC = (MSSQLDatabaseConnectionDetails)DBC;
 
-            if (mssqlDBC != null && mssqlDBC.DefaultSchema.Equals(this.TableSchema) && !mssqlDBC.DefaultSchema.Equals(obj.TableSchema))
+            if (mssqlDBC != null && mssqlDBC.DefaultSchema.Equals(this.TableSchema) && !mssqlDBC.DefaultSchema.Equals(other.TableSchema))
                 return -1;
-            else if (mssqlDBC != null && !mssqlDBC.DefaultSchema.Equals(this.TableSchema) && mssqlDBC.DefaultSchema.Equals(obj.TableSchema))
+            else if (mssqlDBC != null && !mssqlDBC.DefaultSchema.Equals(this.TableSchema) && mssqlDBC.DefaultSchema.Equals(other.TableSchema))
                 return 1;
 
-            var schemaCompareResults = this.TableSchema.CompareTo(obj.TableSchema);
+            var schemaCompareResults = this.TableSchema.CompareTo(other.TableSchema);
             if (schemaCompareResults != 0)
                 return schemaCompareResults;
 
-            return this.TableName.CompareTo(obj.TableName);
+            return this.TableName.CompareTo(other.TableName);
         }
 
         public static void SortEntries(ref List<MSSQLDatabaseTreeEntryDatabaseTable> entriesToSort, string defaultSchema)

@@ -46,7 +46,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
         {
             get
             {
-                ContextMenu tableContextMenu = new ContextMenu()
+                return new ContextMenu()
                 {
                     Items =
                     {
@@ -55,8 +55,6 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Tables
                         SQLProDatabaseTreeEntry.RefreshMenuItem,
                     },
                 };
-
-                return tableContextMenu;
             }
         }
 

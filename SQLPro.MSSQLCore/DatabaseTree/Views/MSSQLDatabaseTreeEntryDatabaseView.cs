@@ -61,15 +61,15 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
                         bool isPrimaryKey = results.BoolForColumnIndex(6);
                         if (isPrimaryKey) tokens.Add("PK");
 
-                        var p1 = results.ObjectForColumnIndex(2);
-                        var p2 = results.ObjectForColumnIndex(3);
-                        var p3 = results.ObjectForColumnIndex(4);
-                        if (DBNull.Value.Equals(p3)) p3 = null;
+                        var maxLength = results.ObjectForColumnIndex(2);
+                        var precision = results.ObjectForColumnIndex(3);
+                        var scale = results.ObjectForColumnIndex(4);
+                        if (DBNull.Value.Equals(scale)) scale = null;
 
-                        var type = results.StringForColumnIndex(1);
-                        type = MSSQLClient.DisplayForColumnType(type, p1, p2, p3).ToLower();
+                        var columnType = results.StringForColumnIndex(1);
+                        columnType = MSSQLClient.DisplayForColumnType(columnType, maxLength, precision, scale).ToLower();
 
-                        tokens.Add(type);
+                        tokens.Add(columnType);
 
                         var isNullable = results.BoolForColumnIndex(5);
                         tokens.Add(isNullable ? "null" : "not null");
@@ -115,7 +115,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
             get
             {
                 // Should we 'prefix' the schema -- only if not default schema.
-                if((this.DBC as Business.MSSQLDatabaseConnectionDetails) is Business.MSSQLDatabaseConnectionDetails databaseConnection &&
+                if(this.DBC is Business.MSSQLDatabaseConnectionDetails databaseConnection &&
                      databaseConnection.DefaultSchema.Equals(this.TableSchema))
                 {
                     return this.TableName;
@@ -149,9 +149,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
 
                 exportMenu.Items.Add(new MenuItem() { Header = "CSV", Command = SQLProDatabaseTreeEntryCommands.ExportTableAsCSVCommand, CommandParameter = new string[] { this.TableSchema, this.TableName } });
 
-                ContextMenu menu = new ContextMenu() { Items = { NewQueryMenuItem, new Separator(), selectMenu, scriptAsMenu, new Separator(), exportMenu, new Separator(), RefreshMenuItem } };
-
-                return menu;
+                return new ContextMenu() { Items = { NewQueryMenuItem, new Separator(), selectMenu, scriptAsMenu, new Separator(), exportMenu, new Separator(), RefreshMenuItem } };
             }
         }
 
@@ -175,30 +173,30 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
             SQLProDatabaseTreeEntryCommands.CreateAndRunQueryCommand.Execute(this.SelectQueryLoader, sender as System.Windows.IInputElement);
         }
 
-        public int CompareTo(MSSQLDatabaseTreeEntryDatabaseTable obj)
+        public int CompareTo(MSSQLDatabaseTreeEntryDatabaseTable other)
         {
             MSSQLDatabaseConnectionDetails mssqlDBC = this.DBC as Business.MSSQLDatabaseConnectionDetails;
             if(mssqlDBC != null)
             {
                 // Check if we're the default schema
                 if(mssqlDBC.DefaultSchema.Equals(this.TableSchema) &&
-                    !mssqlDBC.DefaultSchema.Equals(obj.TableSchema))
+                    !mssqlDBC.DefaultSchema.Equals(other.TableSchema))
                 {
                     return -1;
                 }
                 
                 // Same - but other way round
                 if (!mssqlDBC.DefaultSchema.Equals(this.TableSchema) &&
-                    mssqlDBC.DefaultSchema.Equals(obj.TableSchema))
+                    mssqlDBC.DefaultSchema.Equals(other.TableSchema))
                 {
                     return 1;
                 }
             }
 
-            var schema = this.TableSchema.CompareTo(obj.TableSchema);
-            if (schema != 0) return schema;
+            var schemaComparison = this.TableSchema.CompareTo(other.TableSchema);
+            if (schemaComparison != 0) return schemaComparison;
 
-            return this.TableName.CompareTo(obj.TableName);
+            return this.TableName.CompareTo(other.TableName);
         }
 
         /// <summary>

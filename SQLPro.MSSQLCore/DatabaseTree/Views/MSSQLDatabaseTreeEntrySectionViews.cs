@@ -108,9 +108,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
         {
             get
             {
-                ContextMenu menu = new ContextMenu() { Items = { NewQueryMenuItem, new Separator(), RefreshMenuItem } };
-
-                return menu;
+                return new ContextMenu() { Items = { NewQueryMenuItem, new Separator(), RefreshMenuItem } };
             }
         }
 

@@ -45,7 +45,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
         {
             get
             {
-                ContextMenu tableContextMenu = new ContextMenu()
+                return new ContextMenu()
                 {
                     Items =
                     {
@@ -54,8 +54,6 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
                         RefreshMenuItem,
                     },
                 };
-
-                return tableContextMenu;
             }
         }
 

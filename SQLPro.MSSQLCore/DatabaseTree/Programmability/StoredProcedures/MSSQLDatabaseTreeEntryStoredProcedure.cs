@@ -66,7 +66,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
                 scriptAsMenuItem.Items.Add(new MenuItem { Header = "DROP", Command = SQLProDatabaseTreeEntryCommands.CreateQueryCommand, CommandParameter = dropProcedureQueryLoader });
                 scriptAsMenuItem.Items.Add(new MenuItem { Header = "DROP and CREATE", Command = SQLProDatabaseTreeEntryCommands.CreateQueryCommand, CommandParameter = dropAndCreateProcedureQueryLoader });
 
-                SQLProPreviewQueryModel dropTableModel = new SQLProPreviewQueryModel()
+                SQLProPreviewQueryModel dropProcedureModel = new SQLProPreviewQueryModel()
                 {
                     QueryLoader = new MSSQLScriptDropStoredProcedureQueryLoader(ProcedurePath),
                     Title = "Drop procedure",
@@ -77,7 +77,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
                     OnQueryExecutedSuccessfully = delegate () { SQLProNotificationHelper.RaiseProcedureWasRemoved(DBC, ProcedurePath); }
                 };
 
-                MenuItem dropTableMenuItem = new MenuItem() { Header = "Drop procedure...", Command = SQLProDatabaseTreeEntryCommands.PreviewQueryCommand, CommandParameter = dropTableModel };
+                MenuItem dropProcedureMenuItem = new MenuItem() { Header = "Drop procedure...", Command = SQLProDatabaseTreeEntryCommands.PreviewQueryCommand, CommandParameter = dropProcedureModel };
 
                 SQLProExecuteProcedureModel executeProcedureModel = new SQLProExecuteProcedureModel() { ProcedurePath = this.ProcedurePath, DBC = this.DBC };
                 MenuItem executeProcedureMenuItem = new MenuItem() { Header = "Execute procedure...", Command = SQLProDatabaseTreeEntryCommands.ExecuteProcedureCommand, CommandParameter = executeProcedureModel };
@@ -88,7 +88,7 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Programmability.StoredProcedures
 
                 if (!DBC.IsReadOnlyIntent)
                 {
-                    menu.Items.Add(dropTableMenuItem);
+                    menu.Items.Add(dropProcedureMenuItem);
                     menu.Items.Add(new Separator());
                 }
 
