@@ -414,7 +414,7 @@ namespace SQLPro.MSSQLCore.Business
                     break;
                 }
 
-                using (var myDatabaseResultSet = ExecuteQuery(targetQuery, ref errorMessage))
+                using (var queryResultSet = ExecuteQuery(targetQuery, ref errorMessage))
                 {
                     if(!String.IsNullOrEmpty(errorMessage))
                     {
@@ -428,12 +428,12 @@ namespace SQLPro.MSSQLCore.Business
                         // Now we need to gather information and just queue it up to be written to the
                         // result set.
                         newResultSet.Rows = new List<HSDatabaseResultSetRow>();
-                        newResultSet.ColumnNames = myDatabaseResultSet.ColumnNames.ToList<string>();
-                        newResultSet.ColumnTypes = myDatabaseResultSet.ColumnTypes.ToList<object>();
+                        newResultSet.ColumnNames = queryResultSet.ColumnNames.ToList<string>();
+                        newResultSet.ColumnTypes = queryResultSet.ColumnTypes.ToList<object>();
 
                         // Row count
                         ulong count = 0;
-                        while (myDatabaseResultSet.Next(ref errorMessage))
+                        while (queryResultSet.Next(ref errorMessage))
                         {
                             ++count;
 
@@ -445,13 +445,13 @@ namespace SQLPro.MSSQLCore.Business
                             }
 
                             // Now add it to our current result
-                            uint columnCount = myDatabaseResultSet.ColumnCount;
+                            uint columnCount = queryResultSet.ColumnCount;
                             if (0 != columnCount)
                             {
                                 HSDatabaseResultSetRow rowValues = new HSDatabaseResultSetRow();
                                 for (uint i = 0; i < columnCount; i++)
                                 {
-                                    rowValues.Add(myDatabaseResultSet.ObjectForColumnIndex(i));
+                                    rowValues.Add(queryResultSet.ObjectForColumnIndex(i));
                                 }
                                 batchRows.Add(rowValues);
                             }
@@ -465,7 +465,7 @@ namespace SQLPro.MSSQLCore.Business
                             batchRows.Clear();
                         }
 
-                        newResultSet.NumberOfRowsAffected = myDatabaseResultSet.numberOfAffectedRows;
+                        newResultSet.NumberOfRowsAffected = queryResultSet.numberOfAffectedRows;
 
                         if (null == newResultSet.Messages || 0 == newResultSet.Messages.Count)
                         {

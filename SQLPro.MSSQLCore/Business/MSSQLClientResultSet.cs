@@ -143,17 +143,14 @@ namespace SQLPro.MSSQLCore.Business
 					{
 						StringBuilder stringBuilder = new StringBuilder("0x");
 
-						using (var memoryStream = new System.IO.MemoryStream())
-						{
-							int readLength;
-							byte[] buffer = new byte[1024];
+						int readLength;
+						byte[] buffer = new byte[1024];
 
-							while ((readLength = stream.Read(buffer, 0, buffer.Length)) > 0)
+						while ((readLength = stream.Read(buffer, 0, buffer.Length)) > 0)
+						{
+							for (int i = 0; i < readLength; i++)
 							{
-								for (int i = 0; i < readLength; i++)
-								{
-									stringBuilder.AppendFormat("{0:x2}", buffer[i]);
-								}
+								stringBuilder.AppendFormat("{0:x2}", buffer[i]);
 							}
 						}
 

@@ -86,10 +86,10 @@ namespace SQLPro.MSSQLCore.Business
         {
             var results = new List<SQLProResultsForeignKeyModel>();
             
-            MSSQLAlterForeignKeysLogic sqlLogic = new MSSQLAlterForeignKeysLogic(tablePath, dbc);
+            MSSQLAlterForeignKeysLogic foreignKeysLogic = new MSSQLAlterForeignKeysLogic(tablePath, dbc);
 
             string error = string.Empty;
-            var foreignKeys = sqlLogic.LoadForeignKeys(ref error, dbc);
+            var foreignKeys = foreignKeysLogic.LoadForeignKeys(ref error, dbc);
 
             if (null == foreignKeys || 0 == foreignKeys.Count)
                 return null;

@@ -15,7 +15,7 @@ namespace SQLPro.MSSQLCore.Business
         {
             get
             {
-                MSSQLDatabaseConnectionDetails dbc = new MSSQLDatabaseConnectionDetails()
+                return new MSSQLDatabaseConnectionDetails()
                 {
                     ConnectionId = "MSSQLSampleConnection",
                     Alias = Alias,
@@ -26,8 +26,6 @@ namespace SQLPro.MSSQLCore.Business
                     Port = Port,
                     IsSampleDBC = true,
                 };
-
-                return dbc;
             }
         }
     }

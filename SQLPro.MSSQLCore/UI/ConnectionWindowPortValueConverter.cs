@@ -52,10 +52,10 @@ namespace SQLPro.MSSQLCore.UI
             if (value is String)
             {
                 String portString = (String)value;
-                uint portInt = 0;
-                if (uint.TryParse(portString, out portInt))
+                uint port = 0;
+                if (uint.TryParse(portString, out port))
                 {
-                    return portInt;
+                    return port;
                 }
                 else
                 {

@@ -56,10 +56,10 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
                         if (processedColumns.Contains(columnName)) continue;
                         processedColumns.Add(columnName);
 
-                        var tokens = new List<string>();
+                        var detailLines = new List<string>();
 
                         bool isPrimaryKey = results.BoolForColumnIndex(6);
-                        if (isPrimaryKey) tokens.Add("PK");
+                        if (isPrimaryKey) detailLines.Add("PK");
 
                         var maxLength = results.ObjectForColumnIndex(2);
                         var precision = results.ObjectForColumnIndex(3);
@@ -69,12 +69,12 @@ namespace SQLPro.MSSQLCore.DatabaseTree.Views
                         var columnType = results.StringForColumnIndex(1);
                         columnType = MSSQLClient.DisplayForColumnType(columnType, maxLength, precision, scale).ToLower();
 
-                        tokens.Add(columnType);
+                        detailLines.Add(columnType);
 
                         var isNullable = results.BoolForColumnIndex(5);
-                        tokens.Add(isNullable ? "null" : "not null");
+                        detailLines.Add(isNullable ? "null" : "not null");
 
-                        var entry = new MSSQLDatabaseTreeEntryDatabaseTableColumn(this.DBC, TableName, columnName, string.Join(", ", tokens), isPrimaryKey);
+                        var entry = new MSSQLDatabaseTreeEntryDatabaseTableColumn(this.DBC, TableName, columnName, string.Join(", ", detailLines), isPrimaryKey);
                         columnEntries.Add(entry);
 
                     }
