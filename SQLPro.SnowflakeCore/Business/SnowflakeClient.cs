@@ -52,7 +52,7 @@ namespace SQLPro.SnowflakeCore.Business
             uint port = DatabaseConnectionDetails.Port;
             if (0 == port)
             {
-                port = 443;
+                port = DefaultPort;
             }
 
             string host = DatabaseConnectionDetails.Host;
@@ -124,7 +124,7 @@ namespace SQLPro.SnowflakeCore.Business
                 return false;
             }
 
-            if (string.IsNullOrEmpty((DatabaseConnectionDetails as SnowflakeDatabaseConnectionDetails).SnowflakeServerVersion))
+            if (string.IsNullOrEmpty(sdbc.SnowflakeServerVersion))
             {
                 try
                 {
@@ -137,13 +137,13 @@ namespace SQLPro.SnowflakeCore.Business
                     {
                         while (dataReader.Read())
                         {
-                            (DatabaseConnectionDetails as SnowflakeDatabaseConnectionDetails).SnowflakeServerVersion = dataReader.GetString(0);
+                            sdbc.SnowflakeServerVersion = dataReader.GetString(0);
                         }
                     }
                 }
                 catch(Exception e)
                 {
-                    (DatabaseConnectionDetails as SnowflakeDatabaseConnectionDetails).SnowflakeServerVersion = "Failed to load version";
+                    sdbc.SnowflakeServerVersion = "Failed to load version";
                     Jalsanix.Core.HSLogHelper.LogError("Failed to load version.", e);
                 }
             }
@@ -207,7 +207,7 @@ namespace SQLPro.SnowflakeCore.Business
 
         public override sealed bool ExecuteQueryDetails(IEnumerable<HSQueryDetails> queryDetailsList, ref HSDatabaseResultSetHelper resultSetHelper, DidProcessQueryBlock didProcessQueryBlock, ref string errorMessage)
         {
-            string delmiterStr = ";";
+            string delimiter = ";";
 
 
 				
@@ -215,7 +215,7 @@ namespace SQLPro.SnowflakeCore.Business
 
 				var delimiterRegexp = new Regex(@"DELIMITER[\t ]+([^\s\/]+)", RegexOptions.IgnoreCase);
 
-				// We actually only care about the delimtied queries having a delimiter... so lets just update just those
+				// We actually only care about the delimited queries having a delimiter... so lets just update just those
 				foreach (var queryDetails in queryDetailsList)
 				{
 					var targetQuery = queryDetails.TargetQuery;
@@ -248,7 +248,7 @@ namespace SQLPro.SnowflakeCore.Business
 					        tokenizer.EnumerateTokensWithBlock((HSTokenizerToken token, uint index, ref bool stop) => {                         
 					    		if(token.Range.MaxRange > delimiterRange.Location)
 					        	{
-					            	if(token.Type == 0)
+					            	if(token.Type == (uint)SQLParsingState.SQLParsingStateUnknown)
 					            	{
 					                	shouldProcessDelimiter = true;
 					            	}
@@ -271,7 +271,7 @@ namespace SQLPro.SnowflakeCore.Business
                             break;
                         }
 
-					    delmiterStr = targetQuery.Substring((int)delimiterRange.Location, (int)delimiterRange.Length);
+					    delimiter = targetQuery.Substring((int)delimiterRange.Location, (int)delimiterRange.Length);
 					    targetQuery = targetQuery.StringByReplacingCharactersAtRange(delimiterMatch.Index, delimiterMatch.Length, "");
 					    targetQuery = targetQuery.Trim();
 					}
@@ -279,10 +279,10 @@ namespace SQLPro.SnowflakeCore.Business
 
 					// Now, we need to remove the delimiters
 					targetQuery = targetQuery.Trim();
-					if (targetQuery.EndsWith(delmiterStr))
+					if (targetQuery.EndsWith(delimiter))
 					{
 						// Remove it completely
-						targetQuery = targetQuery.Substring(0, targetQuery.Length - delmiterStr.Length);
+						targetQuery = targetQuery.Substring(0, targetQuery.Length - delimiter.Length);
 					}
 
 					queryDetails.TargetQuery = targetQuery;
@@ -314,7 +314,7 @@ namespace SQLPro.SnowflakeCore.Business
                         break;
                     }
 
-                    using (DatabaseResultSet resultSet2 = ExecuteQuery(queryToExecute, ref errorMessage))
+                    using (DatabaseResultSet databaseResultSet = ExecuteQuery(queryToExecute, ref errorMessage))
                     {
                         if(false == string.IsNullOrEmpty(errorMessage))
                         {
@@ -328,12 +328,12 @@ namespace SQLPro.SnowflakeCore.Business
                             resultSet.Rows = new List<Jalsanix.Core.Models.HSDatabaseResultSetRow>();
 
                             // For each column, get the name
-                            resultSet.ColumnNames = resultSet2.ColumnNames.ToList();
-                            resultSet.ColumnTypes = resultSet2.ColumnTypes.ToList<object>();
+                            resultSet.ColumnNames = databaseResultSet.ColumnNames.ToList();
+                            resultSet.ColumnTypes = databaseResultSet.ColumnTypes.ToList<object>();
 
                             ulong rowCount = 0;
 
-                            while (resultSet2.Next(ref errorMessage))
+                            while (databaseResultSet.Next(ref errorMessage))
                             {
                                 if (0 == (++rowCount % 100))
                                 {
@@ -347,13 +347,13 @@ namespace SQLPro.SnowflakeCore.Business
                                     rows.Clear();
                                 }
 
-                                uint columnCount = resultSet2.ColumnCount;
+                                uint columnCount = databaseResultSet.ColumnCount;
                                 if (0 != columnCount)
                                 {
                                     var columnValues = new Jalsanix.Core.Models.HSDatabaseResultSetRow();
                                     for (uint x = 0; x < columnCount; x++)
                                     {
-                                        object value = resultSet2.ObjectForColumnIndex(x);
+                                        object value = databaseResultSet.ObjectForColumnIndex(x);
 
                                         columnValues.Add(value);
                                     }
@@ -370,7 +370,7 @@ namespace SQLPro.SnowflakeCore.Business
                                 rows.Clear();
                             }
 
-                            resultSet.NumberOfRowsAffected = resultSet2.numberOfAffectedRows;
+                            resultSet.NumberOfRowsAffected = databaseResultSet.numberOfAffectedRows;
 
                             if (false == string.IsNullOrEmpty(errorMessage))
                             {
