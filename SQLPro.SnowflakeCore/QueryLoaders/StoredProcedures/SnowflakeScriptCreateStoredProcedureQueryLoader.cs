@@ -28,17 +28,17 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.StoredProcedures
         /// </summary>
         internal static List<string[]> ProceduresForPath(IEnumerable<string> procedurePath, SQLProDBC dbc)
         {
-            string errorMessage = string.Empty;
+            string error = string.Empty;
             var procedures = new List<string[]>();
 
-            SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage2) =>
+            SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
             {
                 procedures.Clear();
 
                 string query = dbc.QueryLoader.QueryByTitle("List_ProceduresInDatabase");
 
-                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage2);
-                while (resultSet.Next(ref errorMessage2))
+                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage);
+                while (resultSet.Next(ref errorMessage))
                 {
                     var row = Enumerable.Range(0, 6).Select(index => resultSet.StringForColumnIndex((uint)index)).ToArray();
 
@@ -51,16 +51,16 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.StoredProcedures
             },
                 dbc,
                 // No need to set an error if it fails; caller must handle
-                ref errorMessage, true);
+                ref error, true);
 
             return procedures;
         }
 
-        public static string CreationQueryForStoredProcedure(IEnumerable<string> storedProcedure, SQLProDBC dbc)
+        public static string CreationQueryForStoredProcedure(IEnumerable<string> procedurePath, SQLProDBC dbc)
         {
             StringBuilder outQuery = new StringBuilder();
 
-            foreach (var procedure in ProceduresForPath(storedProcedure, dbc))
+            foreach (var procedure in ProceduresForPath(procedurePath, dbc))
             {
                 outQuery.AppendFormat("CREATE OR REPLACE PROCEDURE {0}{1}\r\nRETURNS {2}\r\nLANGUAGE {3}\r\nAS\r\n$$\r\n{4}\r\n$$;\r\n",
                     SnowflakeEscaper.Instance.EscapeTablePath(new string[] { procedure[0], procedure[1] }),
@@ -70,7 +70,7 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.StoredProcedures
             if (outQuery.Length == 0)
             {
                 outQuery.AppendFormat("-- Failed to load creation query for stored procedure {0} in database {1}.",
-                    string.Join(".", storedProcedure),
+                    string.Join(".", procedurePath),
                     dbc.Database);
             }
 

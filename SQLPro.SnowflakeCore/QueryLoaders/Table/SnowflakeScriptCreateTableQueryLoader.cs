@@ -16,12 +16,12 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.Table
         /// </summary>
         internal static string CreationQueryForTable(IEnumerable<string> tablePath, SQLProDBC dbc)
         {
-            string errorMessage = string.Empty;
+            string error = string.Empty;
 
             List<string> columnEntries = new List<string>();
             List<string> primaryKeyColumns = new List<string>();
 
-            SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage2) =>
+            SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
             {
                 columnEntries.Clear();
                 primaryKeyColumns.Clear();
@@ -29,8 +29,8 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.Table
                 string query = dbc.QueryLoader.QueryByTitle("ColumnsForTable");
                 query = query.Replace("{ESCAPED_TABLE_PATH}", SnowflakeEscaper.Instance.EscapeTablePath(tablePath));
 
-                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage2);
-                while (resultSet.Next(ref errorMessage2))
+                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage);
+                while (resultSet.Next(ref errorMessage))
                 {
                     string columnName = SnowflakeEscaper.Instance.EscapeTableName(resultSet.StringForColumn("name"));
 
@@ -57,7 +57,7 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.Table
             },
                 dbc,
                 // No need to set an error if it fails; caller must handle
-                ref errorMessage, true);
+                ref error, true);
 
             if (0 != primaryKeyColumns.Count)
             {

@@ -15,17 +15,17 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.View
         /// </summary>
         internal static string CreationQueryForView(IEnumerable<string> viewPath, SQLProDBC dbc)
         {
-            string errorMessage = string.Empty;
+            string error = string.Empty;
             string definition = null;
 
-            SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage2) =>
+            SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
             {
                 definition = null;
 
                 string query = dbc.QueryLoader.QueryByTitle("List_ViewsInDatabase");
 
-                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage2);
-                while (resultSet.Next(ref errorMessage2))
+                DatabaseResultSet resultSet = client.ExecuteQuery(query, ref errorMessage);
+                while (resultSet.Next(ref errorMessage))
                 {
                     if (resultSet.StringForColumnIndex(0) == viewPath.First() &&
                         resultSet.StringForColumnIndex(1) == viewPath.Last())
@@ -36,7 +36,7 @@ namespace SQLPro.SnowflakeCore.QueryLoaders.View
             },
                 dbc,
                 // No need to set an error if it fails; caller must handle
-                ref errorMessage, true);
+                ref error, true);
 
             if (string.IsNullOrEmpty(definition))
             {
