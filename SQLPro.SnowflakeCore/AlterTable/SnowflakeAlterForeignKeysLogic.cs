@@ -64,16 +64,16 @@ namespace SQLPro.SnowflakeCore.AlterTable
       IDictionary<string, SnowflakeForeignKeyModel> results = new Dictionary<string, SnowflakeForeignKeyModel>();
 
       var tableName = TablePath.Last();
-      var previousDatabaseName = dbc.Database;
+      var databaseName = dbc.Database;
 
       // Go to the database where the table resides...
       if (2 == TablePath.Count())
       {
-        previousDatabaseName = TablePath.First();
+        databaseName = TablePath.First();
       }
 
       var queryDBC = dbc.Clone();
-      queryDBC.Database = previousDatabaseName;
+      queryDBC.Database = databaseName;
 
       SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
       {

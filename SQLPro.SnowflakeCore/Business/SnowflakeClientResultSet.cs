@@ -123,8 +123,6 @@ namespace SQLPro.SnowflakeCore.Business
                 return null;
             }
 
-            var columnName = this.columnNames[(int)columnIndex];
-            var fieldType1 = this.reader.GetFieldType((int)columnIndex);
             try
             {
                 return this.reader.GetValue((int)columnIndex);

@@ -108,17 +108,17 @@ namespace SQLPro.SnowflakeCore.Business
         }
         public override SQLProDBC Clone()
         {
-            var retVal = new SnowflakeDatabaseConnectionDetails();
-            retVal.CopyFrom(this);
+            var clone = new SnowflakeDatabaseConnectionDetails();
+            clone.CopyFrom(this);
             if(base.SSHTunnelModel != null)
             {
-                retVal.SSHTunnelModel = base.SSHTunnelModel.Clone();
+                clone.SSHTunnelModel = base.SSHTunnelModel.Clone();
             }
 
-            retVal.SnowflakeServerVersion = this.SnowflakeServerVersion;
-            retVal.Warehouse = this.Warehouse;
-            retVal.Role = this.Role;
-            return retVal;
+            clone.SnowflakeServerVersion = this.SnowflakeServerVersion;
+            clone.Warehouse = this.Warehouse;
+            clone.Role = this.Role;
+            return clone;
         }
 
         public override SQLProDatabaseTreeEntry CreateRootDatabaseTreeNode()
@@ -149,7 +149,7 @@ namespace SQLPro.SnowflakeCore.Business
 			this.dbc = dbc;
 		}
 
-		public override void LoadTableColumns(List<string> columnNamesWeCareAbout, ref string pError)
+		public override void LoadTableColumns(List<string> columnNamesWeCareAbout, ref string error)
 		{
 			if(null == this.TablePath || 0 == this.TablePath.Count)
 			{
@@ -160,7 +160,7 @@ namespace SQLPro.SnowflakeCore.Business
 			}
 
 
-			var _tableColumns = new List<HSEditRowColumn>();
+			var tableColumns = new List<HSEditRowColumn>();
 
 			SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) =>
 
@@ -186,10 +186,10 @@ namespace SQLPro.SnowflakeCore.Business
 					}
 
 					// Now, have we already added this column name?
-					if (_tableColumns.Count(c => c.ColumnName.Equals(columnName)) == 0)
+					if (tableColumns.Count(c => c.ColumnName.Equals(columnName)) == 0)
 					{
 						HSEditRowColumn newCol = new HSEditRowColumn();
-						_tableColumns.Add(newCol);
+						tableColumns.Add(newCol);
 
 						newCol.ColumnName = columnName;
 
@@ -214,9 +214,9 @@ namespace SQLPro.SnowflakeCore.Business
 					}
 				}
 
-			}, dbc, ref pError, true, false);
+			}, dbc, ref error, true, false);
 
-			this.TableColumns = _tableColumns;
+			this.TableColumns = tableColumns;
 		}
 
 		#region GenerateUpdate
@@ -264,29 +264,27 @@ namespace SQLPro.SnowflakeCore.Business
 			}
 
 			// Begin Generation
-			var retVal = string.Format("UPDATE\r\n\t{0}\r\nSET\r\n\t{1}\r\nWHERE\r\n\t{2};",
+			return string.Format("UPDATE\r\n\t{0}\r\nSET\r\n\t{1}\r\nWHERE\r\n\t{2};",
 				SnowflakeEscaper.Instance.EscapeTablePath(this.TablePath),
 				string.Join(",\r\n\t", setStatements.ToArray()),
 				string.Join(" AND ", whereStatements.ToArray()));
-
-			return retVal;
 		}
 
 		private string ClauseForValueRowColumn(object objectValue, HSEditRowColumn rowColumn, bool isWhere)
 		{
 			var escapedColumnName = SnowflakeEscaper.Instance.EscapeTableName(rowColumn.ColumnName);
 
-			string setStatement = null;
+			string clause = null;
 
 			if (null == objectValue)
 			{
 				if (isWhere)
 				{
-					setStatement = string.Format("{0} IS NULL", escapedColumnName);
+					clause = string.Format("{0} IS NULL", escapedColumnName);
 				}
 				else
 				{
-					setStatement = string.Format("{0} = NULL", escapedColumnName);
+					clause = string.Format("{0} = NULL", escapedColumnName);
 				}
 			}
 			else
@@ -301,10 +299,10 @@ namespace SQLPro.SnowflakeCore.Business
 					}
 				}
 
-				setStatement = string.Format("{0} = {1}", escapedColumnName, SnowflakeEscaper.Instance.EscapeColumnValue(objectValue, type));
+				clause = string.Format("{0} = {1}", escapedColumnName, SnowflakeEscaper.Instance.EscapeColumnValue(objectValue, type));
 			}
 
-			return setStatement;
+			return clause;
 		}
 
 		#endregion

@@ -51,17 +51,17 @@ namespace SQLPro.SnowflakeCore.Business
     {
       if (objectToEscape is string)
       {
-        var toString = objectToEscape as string;
+        var stringValue = objectToEscape as string;
 
         // Double the single quote delimiters in the string.
-        toString = toString.Replace("'", "''");
+        stringValue = stringValue.Replace("'", "''");
 
         if (objectType == SQLEscaperObjectType.ForImport)
         {
-          return toString;
+          return stringValue;
         }
 
-        return $"'{toString}'";
+        return $"'{stringValue}'";
       }
       else if (objectToEscape is byte[])
       {

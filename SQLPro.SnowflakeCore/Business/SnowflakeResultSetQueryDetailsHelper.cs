@@ -31,20 +31,20 @@ namespace SQLPro.SnowflakeCore.Business
         return null;
       }
 
-      var matches = tableNameRegex.Match(query);
-      if (matches == null)
+      var match = tableNameRegex.Match(query);
+      if (match == null)
       {
         return null;
       }
 
       // Now determine if valid.
       // Index 0 holds the full match of the string.
-      if (matches.Groups.Count <= 2)
+      if (match.Groups.Count <= 2)
       {
         return null;
       }
 
-      var found = matches.Groups[2].Value;
+      var found = match.Groups[2].Value;
 
       if (String.IsNullOrEmpty(found))
       {

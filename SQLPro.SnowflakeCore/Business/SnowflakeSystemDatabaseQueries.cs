@@ -37,7 +37,7 @@ namespace SQLPro.SnowflakeCore.Business
         settings.XmlResolver = null;
         settings.DtdProcessing = DtdProcessing.Ignore;
 
-        var nextIsKey = string.Empty;
+        var currentKey = string.Empty;
 
         var reader = XmlReader.Create(new StringReader(plistString), settings);
         while (reader.Read())
@@ -46,13 +46,13 @@ namespace SQLPro.SnowflakeCore.Business
           {
             if (reader.Name.Equals("key", StringComparison.OrdinalIgnoreCase))
             {
-              nextIsKey = reader.ReadElementContentAsString();
+              currentKey = reader.ReadElementContentAsString();
             }
             else if (reader.Name.Equals("string", StringComparison.OrdinalIgnoreCase))
             {
               var valueString = reader.ReadElementContentAsString().Trim();
 
-              queryLookup[nextIsKey] = valueString;
+              queryLookup[currentKey] = valueString;
             }
           }
         }
