@@ -214,12 +214,12 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
 
                 Task.Factory.StartNew(() => 
                 {
-                    var tableEntries = new List<Tables.SnowflakeDatabaseTreeEntryDatabaseView>();
+                    var viewEntries = new List<Tables.SnowflakeDatabaseTreeEntryDatabaseView>();
                     var error = String.Empty;
 
                     SQLProDatabaseConnectionPool.ExecuteQuery((SQLProDatabaseClient client, ref string errorMessage) => 
                     {
-                        tableEntries.Clear();
+                        viewEntries.Clear();
                         
                         errorMessage = String.Empty;
 
@@ -232,10 +232,10 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
                             if (this.parentSchema != databaseResultSet.StringForColumnIndex(0))
                                 continue;
 
-                            var tableName = databaseResultSet.StringForColumnIndex(1);
+                            var viewName = databaseResultSet.StringForColumnIndex(1);
                             
-                            var tableEntry = new Tables.SnowflakeDatabaseTreeEntryDatabaseView(DBC, new string[] { this.parentSchema, tableName });
-                            tableEntries.Add(tableEntry);
+                            var viewEntry = new Tables.SnowflakeDatabaseTreeEntryDatabaseView(DBC, new string[] { this.parentSchema, viewName });
+                            viewEntries.Add(viewEntry);
                         }
                     }, this.DBC, ref error, true, false);
 
@@ -249,10 +249,10 @@ namespace SQLPro.SnowflakeCore.DatabaseTree
                                 var entry = new SQLProErrorTreeEntry(this.DBC, error);
                                 this.Children.Add(entry);
                             }
-                            else if (tableEntries != null)
+                            else if (viewEntries != null)
                             {
-                                foreach (var databaseEntry in tableEntries.OrderBy(db => db.ViewPath.LastOrDefault()))
-                                    this.Children.Add(databaseEntry);
+                                foreach (var viewEntry in viewEntries.OrderBy(view => view.ViewPath.LastOrDefault()))
+                                    this.Children.Add(viewEntry);
                             }
 
                             this.IsLoadingChildEntires = false;

@@ -33,12 +33,12 @@ namespace SQLPro.SnowflakeCore.UI
             {
                 this.connectionDetails = value;
 
-                this.NotifiyPropertyChanged("ConnectionDetails");
+                this.NotifyPropertyChanged("ConnectionDetails");
             }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        private void NotifiyPropertyChanged(string property)
+        private void NotifyPropertyChanged(string property)
         {
             if (null != this.PropertyChanged)
             {

@@ -188,8 +188,8 @@ namespace SQLPro.SnowflakeCore.DatabaseTree.Tables
 
                         if (columnEntries != null)
                         {
-                            foreach (var databaseEntry in columnEntries.OrderBy(db => db.ColumnName))
-                                this.Children.Add(databaseEntry);
+                            foreach (var columnEntry in columnEntries.OrderBy(column => column.ColumnName))
+                                this.Children.Add(columnEntry);
                         }
 
                         this.IsLoadingChildEntires = false;

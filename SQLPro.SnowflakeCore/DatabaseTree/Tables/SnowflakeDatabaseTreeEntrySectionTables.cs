@@ -113,7 +113,7 @@ namespace SQLPro.SnowflakeCore.DatabaseTree.Tables
                         else
                         {
                             if (tableEntries != null)
-                                foreach (SnowflakeDatabaseTreeEntryDatabaseTable child in tableEntries.OrderBy(db => db.TablePath.LastOrDefault()))
+                                foreach (SnowflakeDatabaseTreeEntryDatabaseTable child in tableEntries.OrderBy(table => table.TablePath.LastOrDefault()))
                                 {
                                     Children.Add(child);
                                 }
@@ -172,7 +172,7 @@ namespace SQLPro.SnowflakeCore.DatabaseTree.Tables
                 exportMenu.Items.Add(new MenuItem() { Header = "CSV", Command = SQLProDatabaseTreeEntryCommands.ExportTableAsCSVCommand, CommandParameter = ViewPath });
 
                 // Drop view menu item
-                SQLProPreviewQueryModel previewDropTableCommand = new SQLProPreviewQueryModel()
+                SQLProPreviewQueryModel previewDropViewCommand = new SQLProPreviewQueryModel()
                 {
                     QueryLoader = new SnowflakeScriptDropViewQueryLoader(ViewPath),
                     Title = "Drop view",
@@ -189,11 +189,11 @@ namespace SQLPro.SnowflakeCore.DatabaseTree.Tables
                     }
                 };
 
-                System.Windows.Controls.MenuItem dropTableMenu = new System.Windows.Controls.MenuItem()
+                System.Windows.Controls.MenuItem dropViewMenu = new System.Windows.Controls.MenuItem()
                 {
                     Header = "Drop view...",
                     Command = SQLProDatabaseTreeEntryCommands.PreviewQueryCommand,
-                    CommandParameter = previewDropTableCommand
+                    CommandParameter = previewDropViewCommand
                 };
 
                 ContextMenu contextMenu = new ContextMenu();
@@ -201,7 +201,7 @@ namespace SQLPro.SnowflakeCore.DatabaseTree.Tables
                 contextMenu.Items.Add(new System.Windows.Controls.Separator());
                 if (!DBC.IsReadOnlyIntent)
                 {
-                    contextMenu.Items.Add(dropTableMenu);
+                    contextMenu.Items.Add(dropViewMenu);
                     contextMenu.Items.Add(new System.Windows.Controls.Separator());
                 }
                 contextMenu.Items.Add(selectMenuItem);

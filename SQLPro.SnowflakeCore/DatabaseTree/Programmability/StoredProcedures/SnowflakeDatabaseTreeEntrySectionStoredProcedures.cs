@@ -63,8 +63,6 @@ namespace SQLPro.SnowflakeCore.DatabaseTree.Programmability.StoredProcedures
             // Remove all the children first.
             Children.Clear();
 
-            var dbc = (SQLPro.SnowflakeCore.Business.SnowflakeDatabaseConnectionDetails)DBC;
-
             Task.Factory.StartNew(
             () => {
                 var entries = new List<SnowflakeDatabaseTreeEntryStoredProcedure>();
