@@ -196,10 +196,10 @@ namespace SQLPro.Core.Preferences
             if (!File.Exists(ApplicationPreferencesFile))
                 return;
 
-            string adoConnectionsText = string.Empty;
+            string preferencesText = string.Empty;
             try
             {
-                adoConnectionsText = HSFile.ReadAllTextRetryOnLocked(ApplicationPreferencesFile, 5);
+                preferencesText = HSFile.ReadAllTextRetryOnLocked(ApplicationPreferencesFile, 5);
             }
             catch (Exception exception)
             {
@@ -211,7 +211,7 @@ namespace SQLPro.Core.Preferences
             try
             {
                 // Now lets deserialize the data
-                objectData = JsonConvert.DeserializeObject(adoConnectionsText);
+                objectData = JsonConvert.DeserializeObject(preferencesText);
             }
             catch (Exception exception)
             {
@@ -415,9 +415,7 @@ namespace SQLPro.Core.Preferences
 
             try
             {
-                var fileContentsString = stringBuilder.ToString();
-                var filePath = ApplicationPreferencesFile;
-                HSFile.WriteAllTextRetryOnLocked(ApplicationPreferencesFile, fileContentsString, 5);
+                HSFile.WriteAllTextRetryOnLocked(ApplicationPreferencesFile, stringBuilder.ToString(), 5);
             }
             catch (Exception exception)
             {
@@ -467,9 +465,9 @@ namespace SQLPro.Core.Preferences
             ApplicationPrefereces.Instance.QueryEditorFontSize = QueryEditorFontSize;
             ApplicationPrefereces.Instance.QueryEditorThemeName = QueryEditorThemeName;
             ApplicationPrefereces.Instance.FormatQueryKeyboardShortcut =
-                null == FormatQueryKeyboardShortcut ? (HSKeyboardShortcut) null : FormatQueryKeyboardShortcut.Copy;
+                null == FormatQueryKeyboardShortcut ? null : FormatQueryKeyboardShortcut.Copy;
             ApplicationPrefereces.Instance.HideShowQueryResultsShortcut =
-                null == HideShowQueryResultsShortcut ? (HSKeyboardShortcut) null : HideShowQueryResultsShortcut.Copy;
+                null == HideShowQueryResultsShortcut ? null : HideShowQueryResultsShortcut.Copy;
             ApplicationPrefereces.Instance.CSVSeparator = CSVPreferences.FieldSeparator.ToCharArray().First();
             ApplicationPrefereces.Instance.CSVQualifier = CSVPreferences.FieldQualifier.ToCharArray().First();
 

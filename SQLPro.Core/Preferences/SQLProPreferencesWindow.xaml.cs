@@ -89,7 +89,7 @@ namespace SQLPro.Core.Preferences
                 if (SQLProPreferences.Instance.CSVPreferences != null)
                 {
                     this.KeyboardCSVFieldSeparator = SQLProPreferences.Instance.CSVPreferences.FieldSeparator;
-                    this.KeyboardCSVFieldQualifier = SQLProPreferences.Instance.CSVPreferences.FieldQualifier; ;
+                    this.KeyboardCSVFieldQualifier = SQLProPreferences.Instance.CSVPreferences.FieldQualifier;
                 }
                 else
                 {
@@ -301,7 +301,7 @@ namespace SQLPro.Core.Preferences
         {
             get
             {
-                String selectedItem = (CSVQuelifierComboBox.SelectedValue as ComboBoxItem).Content.ToString();
+                String selectedItem = (CSVQualifierComboBox.SelectedValue as ComboBoxItem).Content.ToString();
                 if (selectedItem.Equals("Double quote", StringComparison.OrdinalIgnoreCase))
                 {
                     return "\"";
@@ -327,7 +327,7 @@ namespace SQLPro.Core.Preferences
                     value = "Double quote";
                 }
 
-                this.ComboboxSelectByText(CSVQuelifierComboBox, value);
+                this.ComboboxSelectByText(CSVQualifierComboBox, value);
             }
         }
 
@@ -480,12 +480,12 @@ namespace SQLPro.Core.Preferences
         public static void DelayCall(int msec, Action fn)
         {
             var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-            var thread = new Task(() =>
+            var task = new Task(() =>
             {
                 System.Threading.Thread.Sleep(msec);
                 dispatcher.BeginInvoke(fn);
             });
-            thread.Start();
+            task.Start();
         }
 
         /// <summary>

@@ -43,19 +43,19 @@ namespace SQLPro.Core.Preferences
                 return;
             }
 
-            if(String.IsNullOrEmpty(NewMasterPasswordBox1.Password))
+            if(String.IsNullOrEmpty(NewMasterPasswordBox.Password))
             {
                 MessageBox.Show("A master password has not been entered.", "Master password required", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
-            if(!NewMasterPasswordBox1.Password.Equals(NewMasterPasswordBox2.Password))
+            if(!NewMasterPasswordBox.Password.Equals(ConfirmMasterPasswordBox.Password))
             {
                 MessageBox.Show("The entered passwords do not match. You must enter matching passwords.", "Passwords do not match", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
-            SQLProPreferences.Instance.MasterPassword = NewMasterPasswordBox1.Password;
+            SQLProPreferences.Instance.MasterPassword = NewMasterPasswordBox.Password;
             SQLProPreferences.Instance.SaveAndUpdate();
 
             this.DialogResult = true;
