@@ -281,8 +281,7 @@ namespace SQLPro.Core.UI
 
                             for (int i = 0; i < columnCount; i++)
                             {
-                                object obj = resultSet.ObjectForColumnIndex((uint)i);
-                                row.Add(obj);
+                                row.Add(resultSet.ObjectForColumnIndex((uint)i));
                             }
 
                             // Each row is stored as an array, the form rowData hands to

@@ -73,7 +73,7 @@ namespace SQLPro.Core.UI
       public event PropertyChangedEventHandler PropertyChanged;
       public void NotifyPropertyChanged<TProperty>(Expression<Func<TProperty>> property)
       {
-        var lambda = (LambdaExpression)property;
+        LambdaExpression lambda = property;
         MemberExpression memberExpression;
         if (lambda.Body is UnaryExpression)
         {

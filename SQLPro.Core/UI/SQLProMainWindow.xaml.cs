@@ -31,7 +31,7 @@ namespace SQLPro.Core.UI
         public SQLProMainWindow()
         {
             InitializeComponent();
-            CommandBindings.Add(new CommandBinding(SQLProDatabaseTreeEntryCommands.ConnectCommand, (x, e) =>
+            CommandBindings.Add(new CommandBinding(SQLProDatabaseTreeEntryCommands.ConnectCommand, (sender, e) =>
             {
                 ConnectCommand.Execute(e);
             }));
@@ -142,10 +142,7 @@ namespace SQLPro.Core.UI
         {
             SQLProConnectionScreenWindowController connectWindow = new SQLProConnectionScreenWindowController();
             connectWindow.Owner = this;
-            var result = connectWindow.ShowDialog();
-
-            var testRes = result == true;
-            if (testRes)
+            if (connectWindow.ShowDialog() == true)
             {
                 SQLProDocument.AddConnectionDBC(connectWindow.ConnectedDBC);
             }
@@ -500,9 +497,9 @@ namespace SQLPro.Core.UI
 
         private void MenuItemPreferences_Click(object sender, RoutedEventArgs e)
         {
-            Window licenseWindow = new SQLProPreferencesWindow();
-            licenseWindow.Owner = this;
-            licenseWindow.ShowDialog();
+            Window preferencesWindow = new SQLProPreferencesWindow();
+            preferencesWindow.Owner = this;
+            preferencesWindow.ShowDialog();
         }
 
         private void MenuItemExit_Click(object sender, RoutedEventArgs e)

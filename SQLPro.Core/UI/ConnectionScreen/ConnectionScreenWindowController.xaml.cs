@@ -78,8 +78,8 @@ namespace SQLPro.Core.UI.ConnectionScreen
 
             InitializeComponent();
 
-            var connectionDisplayType = SQLProPreferences.Instance.ConnectionListAsList;
-            (connectionDisplayType ? RadioButtonListAsList : RadioButtonListAsGrid).IsChecked = true;
+            var connectionListAsList = SQLProPreferences.Instance.ConnectionListAsList;
+            (connectionListAsList ? RadioButtonListAsList : RadioButtonListAsGrid).IsChecked = true;
             NewConnectionContextMenu.Items.Clear();
 
             foreach (SQLProConnectionRegistrationObject registrationObject in registeredConnectionObjects)

@@ -97,9 +97,6 @@ namespace SQLPro.Core.UI.ConnectionScreen
                         string[] targetHostSplit = targethost.Split(':');
                         if (targetHostSplit.Count() == 2)
                         {
-                            // Get the host
-                            var splitHost = targetHostSplit.First();
-
                             if (managedPort == 0)
                                 uint.TryParse(targetHostSplit.Last(), out managedPort);
                         }

@@ -67,8 +67,8 @@ namespace SQLPro.Core.UI.ConnectionScreen
                 };
             }
 
-            // Popupdate ui from model.
-            this.PopupdateUIFromModel();
+            // Populate ui from model.
+            this.PopulateUIFromModel();
 
             // Check to see if we can enable the test key button
             this.UpdateValidatePrivateKeyButton();
@@ -121,9 +121,9 @@ namespace SQLPro.Core.UI.ConnectionScreen
         private void HandleAccept()
         {
             string errorMessage = string.Empty;
-            bool test = this.Save(out errorMessage);
+            bool saved = this.Save(out errorMessage);
 
-            if (test)
+            if (saved)
             {
                 this.DialogResult = true;
                 this.Close();
@@ -187,7 +187,7 @@ namespace SQLPro.Core.UI.ConnectionScreen
         /// <summary>
         /// Populates the UI from the model.
         /// </summary>
-        private void PopupdateUIFromModel()
+        private void PopulateUIFromModel()
         {
             this.populatingUI = true;
             if (sshTunnelModel == null)
@@ -320,9 +320,9 @@ namespace SQLPro.Core.UI.ConnectionScreen
             string privateKeyPassword = SSHPrivateKeyPasswordTextBox.PasswordString;
             string errorMessage = String.Empty;
             string messageContents = String.Empty;
-            bool test = HSChilkatSSHTunnelHelper.ValidateSSHPrivateKey(privateKeyContents, privateKeyPassword, out errorMessage, out messageContents);
+            bool valid = HSChilkatSSHTunnelHelper.ValidateSSHPrivateKey(privateKeyContents, privateKeyPassword, out errorMessage, out messageContents);
 
-            if (false == test)
+            if (false == valid)
             {
                 if (String.IsNullOrEmpty(errorMessage))
                 {
