@@ -126,7 +126,7 @@ namespace SQLPro.Core.UI.Datagrid
             menuItemExportCsv.Click += ExportCSVMenuItem_Click;
             menuItemExport.Items.Add(menuItemExportCsv);
 
-            ContextMenu cm = new ContextMenu();
+            ContextMenu contextMenu = new ContextMenu();
 
             MenuItem menuItemCopy = new MenuItem
             {
@@ -139,10 +139,10 @@ namespace SQLPro.Core.UI.Datagrid
                 OnCopyExecute(sender, null);
             };
 
-            cm.Items.Add(menuItemCopy);
-            cm.Items.Add(new Separator());
-            cm.Items.Add(menuItemExport);
-            this.ContextMenu = cm;
+            contextMenu.Items.Add(menuItemCopy);
+            contextMenu.Items.Add(new Separator());
+            contextMenu.Items.Add(menuItemExport);
+            this.ContextMenu = contextMenu;
 
             this.ActualDataGrid.BeginningEdit += HSResultsDataGrid_BeginningEdit;
             this.ActualDataGrid.CellEditEnding += HSResultsDataGrid_CellEditEnding;
@@ -775,16 +775,16 @@ namespace SQLPro.Core.UI.Datagrid
         #endregion
 
         #region FindScrollViewer
-        private ScrollViewer FindScrollViewer(DependencyObject d)
+        private ScrollViewer FindScrollViewer(DependencyObject element)
         {
-            if (d is ScrollViewer)
-                return d as ScrollViewer;
+            if (element is ScrollViewer)
+                return element as ScrollViewer;
 
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(d); i++)
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
             {
-                var sw = FindScrollViewer(VisualTreeHelper.GetChild(d, i));
-                if (sw != null)
-                    return sw;
+                var scrollViewer = FindScrollViewer(VisualTreeHelper.GetChild(element, i));
+                if (scrollViewer != null)
+                    return scrollViewer;
             }
 
             return null;
@@ -797,12 +797,12 @@ namespace SQLPro.Core.UI.Datagrid
             if (!(e is MouseHorizontalWheel.MouseHorizontalWheelEventArgs))
                 return;
 
-            MouseHorizontalWheel.MouseHorizontalWheelEventArgs mhwa = e as MouseHorizontalWheel.MouseHorizontalWheelEventArgs;
+            MouseHorizontalWheel.MouseHorizontalWheelEventArgs wheelEventArgs = e as MouseHorizontalWheel.MouseHorizontalWheelEventArgs;
             ScrollViewer scrollViewer = FindScrollViewer(this);
 
             double scrollViewerOffset = scrollViewer.HorizontalOffset;
 
-            scrollViewerOffset -= mhwa.HorizontalDelta;
+            scrollViewerOffset -= wheelEventArgs.HorizontalDelta;
             scrollViewer.ScrollToHorizontalOffset(scrollViewerOffset);
         }
         #endregion
@@ -1038,7 +1038,7 @@ namespace SQLPro.Core.UI.Datagrid
             };
             popup.Child = textContentsControl;
             popup.StaysOpen = false;
-            popup.PlacementTarget = (UIElement)button;
+            popup.PlacementTarget = button;
             popup.Placement = PlacementMode.AbsolutePoint;
             popup.HorizontalOffset = offset.X- (textContentsControl.Height/2) - (button.ActualWidth/2); // Default to the left of button + half of width of button..
             popup.VerticalOffset = offset.Y - textContentsControl.Height;
@@ -1067,10 +1067,10 @@ namespace SQLPro.Core.UI.Datagrid
             var textBlock = VisualTreeHelpers.FindChild<TextBlock>(cell);
             if(null != textBlock)
             {
-                var foregroundbindingexpresion = textBlock.GetBindingExpression(TextBlock.ForegroundProperty);
-                if(null != foregroundbindingexpresion)
+                var foregroundBindingExpression = textBlock.GetBindingExpression(TextBlock.ForegroundProperty);
+                if(null != foregroundBindingExpression)
                 {
-                    foregroundbindingexpresion.UpdateTarget();
+                    foregroundBindingExpression.UpdateTarget();
                 }
             }
 

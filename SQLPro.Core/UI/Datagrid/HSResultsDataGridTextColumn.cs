@@ -44,9 +44,6 @@ namespace SQLPro.Core.UI.Datagrid
             if(!(cell.Column is HSResultsDataGridTextColumn))
                 return element;
 
-            // Get the HSResultsDataGridColumn for this cell
-            var column = (cell.Column as HSResultsDataGridTextColumn);
-
             var textBlock = new HSResultsDataGridTextBlock();
             textBlock.TextTrimming = TextTrimming.CharacterEllipsis;
             textBlock.Padding = new System.Windows.Thickness(5, 0, 0, 0);
@@ -92,9 +89,6 @@ namespace SQLPro.Core.UI.Datagrid
             // Note and validate that our cell Type is a HSResultsDataGridColumn
             if (!(cell.Column is HSResultsDataGridTextColumn))
                 return element;
-
-            // Get the HSResultsDataGridColumn for this cell
-            var column = (cell.Column as HSResultsDataGridTextColumn);
 
             var existingBinding = BindingOperations.GetBinding(element, TextBox.TextProperty);
 

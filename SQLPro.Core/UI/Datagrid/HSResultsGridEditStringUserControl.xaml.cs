@@ -98,13 +98,13 @@ namespace SQLPro.Core.UI.Datagrid
 
             // We dis-like the dark dark dark default background.
             Jalsanix.Core.Theme theme = Jalsanix.Core.Theme.CurrentTheme;
-            System.Drawing.Color clr = theme.BackgroundColor;
-            System.Windows.Media.Color color = System.Windows.Media.Color.FromArgb(clr.A, clr.R, clr.G, clr.B);
+            System.Drawing.Color themeColor = theme.BackgroundColor;
+            System.Windows.Media.Color color = System.Windows.Media.Color.FromArgb(themeColor.A, themeColor.R, themeColor.G, themeColor.B);
             QueryTextEditor.avalonTextEditor.Background = new System.Windows.Media.SolidColorBrush(color);
 
             // Setup our text color
-            clr = theme.PlainTextColor;
-            color = System.Windows.Media.Color.FromArgb(clr.A, clr.R, clr.G, clr.B);
+            themeColor = theme.PlainTextColor;
+            color = System.Windows.Media.Color.FromArgb(themeColor.A, themeColor.R, themeColor.G, themeColor.B);
             QueryTextEditor.avalonTextEditor.Foreground = new System.Windows.Media.SolidColorBrush(color);
 
             QueryTextEditor.avalonTextEditor.FontFamily = new FontFamily(theme.Font.FontFamily.Name);
@@ -123,29 +123,29 @@ namespace SQLPro.Core.UI.Datagrid
             MouseHorizontalWheelEventArgs mouseEventHorizontal = (e as MouseHorizontalWheelEventArgs);
             var scrollview = FindScrollViewer(this.QueryTextEditor.avalonTextEditor);
 
-            double x = scrollview.HorizontalOffset;
+            double horizontalOffset = scrollview.HorizontalOffset;
 
             //USE Mouse Delta to Set ScrollView Offset 
-            x -= mouseEventHorizontal.HorizontalDelta;
+            horizontalOffset -= mouseEventHorizontal.HorizontalDelta;
 
-            scrollview.ScrollToHorizontalOffset(x);
+            scrollview.ScrollToHorizontalOffset(horizontalOffset);
         }
 
         /// <summary>
         /// Find the first ScrollViewer in the visual tree of the given element.
         /// </summary>
-        /// <param name="d"></param>
+        /// <param name="element"></param>
         /// <returns></returns>
-        private ScrollViewer FindScrollViewer(DependencyObject d)
+        private ScrollViewer FindScrollViewer(DependencyObject element)
         {
-            if (d is ScrollViewer)
-                return (d as ScrollViewer);
+            if (element is ScrollViewer)
+                return (element as ScrollViewer);
 
-            for (int i = 0; i != System.Windows.Media.VisualTreeHelper.GetChildrenCount(d); ++i)
+            for (int i = 0; i != System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); ++i)
             {
-                ScrollViewer sub = FindScrollViewer(System.Windows.Media.VisualTreeHelper.GetChild(d, i));
-                if (sub != null)
-                    return sub;
+                ScrollViewer scrollViewer = FindScrollViewer(System.Windows.Media.VisualTreeHelper.GetChild(element, i));
+                if (scrollViewer != null)
+                    return scrollViewer;
             }
 
             return null;
