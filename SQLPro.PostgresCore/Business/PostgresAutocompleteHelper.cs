@@ -40,7 +40,7 @@ namespace SQLPro.PostgresCore.Business
         {
             SortedSet<string> schemaNames = new SortedSet<string>();
             SortedSet<string> tableNames = new SortedSet<string>();
-            var columnNames = new System.Collections.Generic.SortedSet<string>();
+            SortedSet<string> columnNames = new SortedSet<string>();
 
             SQLProDatabaseConnectionPool.ExecuteQueryBlock executeQueryBlock =
                 delegate (SQLProDatabaseClient client, ref string errorMessage)

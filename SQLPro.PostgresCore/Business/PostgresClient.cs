@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Jalsanix.Core;
@@ -104,7 +103,7 @@ namespace SQLPro.PostgresCore.Business
             return true;
         }
 
-        public string LoadServerVersion(ref bool pIsRedshift)
+        public string LoadServerVersion(ref bool isRedshift)
         {
             string errorMessage = string.Empty;
             string version = string.Empty;
@@ -119,7 +118,7 @@ namespace SQLPro.PostgresCore.Business
                 version = string.Empty;
             }
 
-            pIsRedshift = version.Contains("Redshift");
+            isRedshift = version.Contains("Redshift");
 
             if (!string.IsNullOrEmpty(version))
             {
@@ -138,23 +137,23 @@ namespace SQLPro.PostgresCore.Business
         {
             var recordsList = new List<SQLProDatabaseEntry>();
             var listQuery = DatabaseConnectionDetails.QueryLoader.QueryByTitle("Postgres_ListDatabases");
-            DatabaseResultSet rsQuestList = ExecuteQuery(listQuery, ref errorMessage);
-            while (rsQuestList.Next(ref errorMessage))
+            DatabaseResultSet databasesResultSet = ExecuteQuery(listQuery, ref errorMessage);
+            while (databasesResultSet.Next(ref errorMessage))
             {
-                var response = "";
-                if (rsQuestList.ColumnNames.Contains("datname"))
+                var databaseName = "";
+                if (databasesResultSet.ColumnNames.Contains("datname"))
                 {
-                    response = rsQuestList.StringForColumn("datname");
+                    databaseName = databasesResultSet.StringForColumn("datname");
                 }
                 else
                 {
-                    response = rsQuestList.StringForColumnIndex(0);
+                    databaseName = databasesResultSet.StringForColumnIndex(0);
                 }
 
-                if (response.Length > 0)
+                if (databaseName.Length > 0)
                 {
                     SQLProDatabaseEntry thisEntry = new SQLProDatabaseEntry();
-                    thisEntry.DatabaseName = response;
+                    thisEntry.DatabaseName = databaseName;
                     thisEntry.UserHasPermission = true; // We only return the databases users have access to.
                     recordsList.Add(thisEntry);
                 }
@@ -306,7 +305,7 @@ namespace SQLPro.PostgresCore.Business
         {
             try
             {
-                var command = (DbCommand)connection.CreateCommand();
+                var command = connection.CreateCommand();
                 command.CommandText = queryToExecute;
                 return command.ExecuteNonQuery() > 0;
             }

@@ -169,8 +169,7 @@ namespace SQLPro.PostgresCore.Business
         public sealed override object ObjectForColumn(string columnName)
         {
             var columnIndex = columnNames.IndexOf(columnName);
-            var value = reader.GetValue(columnIndex);
-            return value;
+            return reader.GetValue(columnIndex);
         }
 
         public sealed override object ObjectForColumnIndex(uint columnIndex)

@@ -17,7 +17,7 @@ namespace SQLPro.PostgresCore.Business
         {
             var results = new List<SQLPostgresTableColumn>();
 
-            var pDBC = (PostgresDatabaseConnectionDetails)dbc;
+            var postgresDBC = (PostgresDatabaseConnectionDetails)dbc;
             var databaseColumnsForTable = string.Empty;
 
             SQLProDatabaseConnectionPool.ExecuteQueryBlock executeQueryBlock =
@@ -56,7 +56,7 @@ namespace SQLPro.PostgresCore.Business
                     results.Add(result);
                 }
 
-                if( isView && pDBC.IsRedshift)
+                if( isView && postgresDBC.IsRedshift)
                 {
                     var sql = this.dbc.QueryLoader.QueryByTitle("Redshift_FieldsForView");
                     sql = sql.Replace("{SCHEMA_NAME}", tablePath.First());

@@ -18,7 +18,7 @@ namespace SQLPro.PostgresCore.Business
             this.dbc = dbc;
         }
 
-        public override void LoadTableColumns(List<string> columnNamesWeCareAbout, ref string pError)
+        public override void LoadTableColumns(List<string> columnNamesWeCareAbout, ref string error)
         {
             if (TablePath == null || TablePath.Count == 0)
             {
@@ -26,7 +26,7 @@ namespace SQLPro.PostgresCore.Business
                 return;
             }
 
-            List<HSEditRowColumn> _tableColumns = new List<HSEditRowColumn>();
+            List<HSEditRowColumn> tableColumns = new List<HSEditRowColumn>();
 
             SQLProDatabaseConnectionPool.ExecuteQuery(
                 delegate (SQLProDatabaseClient client, ref string errorMessage)
@@ -34,8 +34,8 @@ namespace SQLPro.PostgresCore.Business
                     var listColumns = client.DatabaseConnectionDetails.QueryLoader.QueryByTitle("Table_ColumnsForEditRow");
                     listColumns = listColumns.Replace("{TABLE_SCHEMA}", TablePath.First());
 
-                    var tablePath = PostgresEscaper.Instance.EscapeTablePath(TablePath);
-                    listColumns = listColumns.Replace("{ESCAPED_TABLE_PATH}", tablePath);
+                    var escapedTablePath = PostgresEscaper.Instance.EscapeTablePath(TablePath);
+                    listColumns = listColumns.Replace("{ESCAPED_TABLE_PATH}", escapedTablePath);
                     listColumns = listColumns.Replace("{TABLE_NAME}", TablePath.Last());
 
                     var resultSet = client.ExecuteQuery(listColumns, ref errorMessage);
@@ -52,7 +52,7 @@ namespace SQLPro.PostgresCore.Business
                                 continue;
                         }
 
-                        if (_tableColumns.Count(c => c.ColumnName.Equals(columnName)) == 0)
+                        if (tableColumns.Count(c => c.ColumnName.Equals(columnName)) == 0)
                         {
                             var tableColumn = new HSEditRowColumn()
                             {
@@ -60,7 +60,7 @@ namespace SQLPro.PostgresCore.Business
                                 ColumnDefaultValue = resultSet.StringForColumn("column_default")
                             };
 
-                            _tableColumns.Add(tableColumn);
+                            tableColumns.Add(tableColumn);
 
                             var constraintName = resultSet.StringForColumn("pk_constraint_name");
                             tableColumn.IsPrimaryKey = !string.IsNullOrEmpty(constraintName);
@@ -75,9 +75,8 @@ namespace SQLPro.PostgresCore.Business
 
                             if (type != null)
                             {
-                                var mySqlType = type;
-                                if (mySqlType.Equals("SMALLSERIAL", System.StringComparison.OrdinalIgnoreCase) ||
-                                    mySqlType.Equals("SERIAL", System.StringComparison.OrdinalIgnoreCase) ||
+                                if (type.Equals("SMALLSERIAL", System.StringComparison.OrdinalIgnoreCase) ||
+                                    type.Equals("SERIAL", System.StringComparison.OrdinalIgnoreCase) ||
                                     type.Equals("BIGSERIAL", System.StringComparison.OrdinalIgnoreCase))
                                 {
                                     isIdentity = true;
@@ -97,9 +96,9 @@ namespace SQLPro.PostgresCore.Business
                             tableColumn.HasBeenModified = false;
                         }
                     }
-                }, dbc, ref pError, true, false);
+                }, dbc, ref error, true, false);
 
-            TableColumns = _tableColumns;
+            TableColumns = tableColumns;
         }
 
         public override string GenerateUpdate()
@@ -140,13 +139,10 @@ namespace SQLPro.PostgresCore.Business
                 }
             }
 
-            var updateSql = string.Format("UPDATE\r\n\t{0}\r\nSET\r\n\t{1}\r\nWHERE\r\n\t{2};",
+            return string.Format("UPDATE\r\n\t{0}\r\nSET\r\n\t{1}\r\nWHERE\r\n\t{2};",
                 PostgresEscaper.Instance.EscapeTablePath(TablePath)
                 , string.Join(",\r\n\t", setClauses)
                 , string.Join(" AND ", whereClauses));
-
-            return updateSql;
-
         }
 
         private string ClauseForValueRowColumn(object objectValue, HSEditRowColumn rowColumn, bool isWhere)

@@ -51,11 +51,11 @@ namespace SQLPro.PostgresCore.Business
         {
             var dbcs = DBCs().Cast<PostgresDatabaseConnectionDetails>();
             bool found = false;
-            foreach (var mssqlDbc in dbcs)
+            foreach (var postgresDbc in dbcs)
             {
-                if (dbc.ConnectionId.Equals(mssqlDbc.ConnectionId))
+                if (dbc.ConnectionId.Equals(postgresDbc.ConnectionId))
                 {
-                    mssqlDbc.CopyFrom(dbc);
+                    postgresDbc.CopyFrom(dbc);
                     found = true;
                     break;
                 }

@@ -89,10 +89,10 @@ namespace SQLPro.PostgresCore.Business
 
         public IList<SQLProResultsForeignKeyModel> LoadForeignKeys(IList<string> tablePath, SQLProDBC dbc)
         {
-            var _helper = new PostgresAlterForeignKeysLogic(tablePath, dbc);
+            var foreignKeysLogic = new PostgresAlterForeignKeysLogic(tablePath, dbc);
 
             var errorMessage = string.Empty;
-            var foreignKeys = _helper.LoadForeignKeys(ref errorMessage, dbc);
+            var foreignKeys = foreignKeysLogic.LoadForeignKeys(ref errorMessage, dbc);
 
             if (null == foreignKeys || foreignKeys.Count == 0)
                 return null;

@@ -21,11 +21,11 @@ namespace SQLPro.PostgresCore.Business
 		{
 			queryLookup = new Dictionary<string, string>();
 
-			string strData = string.Empty;
+			string plistText = string.Empty;
 
             using (Stream stream = typeof(PostgresSystemDatabaseQueries).GetTypeInfo().Assembly.GetManifestResourceStream("SQLPro.PostgresCore.Assets.PostgresBackingQueries.plist"))
             using (StreamReader sr = new StreamReader(stream))
-                strData = sr.ReadToEnd();
+                plistText = sr.ReadToEnd();
 
             try
 			{
@@ -35,7 +35,7 @@ namespace SQLPro.PostgresCore.Business
 
 				string currentKey = string.Empty;
 
-				XmlReader xmlReader = XmlReader.Create(new StringReader(strData), xmlSettings);
+				XmlReader xmlReader = XmlReader.Create(new StringReader(plistText), xmlSettings);
 				while (xmlReader.Read()) 
 				{
 					if (xmlReader.NodeType == XmlNodeType.Element)
@@ -43,12 +43,11 @@ namespace SQLPro.PostgresCore.Business
 						if (xmlReader.Name.Equals("key", StringComparison.OrdinalIgnoreCase)) 
 						{
 							// We are a key. What is the name right after?
-							currentKey = xmlReader.ReadElementContentAsString();;
+							currentKey = xmlReader.ReadElementContentAsString();
 						}
 						else if (xmlReader.Name.Equals("string", StringComparison.OrdinalIgnoreCase))
 						{
-							var tmpVal = xmlReader.ReadElementContentAsString().Trim();
-                            queryLookup[currentKey] = tmpVal;
+							queryLookup[currentKey] = xmlReader.ReadElementContentAsString().Trim();
 						}
 					}
 				}

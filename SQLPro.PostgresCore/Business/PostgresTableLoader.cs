@@ -65,7 +65,7 @@ namespace SQLPro.PostgresCore.Business
                     databaseTablesQuery = dbc.QueryLoader.QueryByTitle("Postgres_ListDatabaseTablesPre9.4");
                 }
 
-                DatabaseResultSet results2;
+                DatabaseResultSet tablesResultSet;
 
                 if (!string.IsNullOrEmpty(parentSchema))
                 {
@@ -78,14 +78,14 @@ namespace SQLPro.PostgresCore.Business
                 }
 
                 results.Clear();
-                results2 = client.ExecuteQuery(databaseTablesQuery, ref eqbErrorMessage);
+                tablesResultSet = client.ExecuteQuery(databaseTablesQuery, ref eqbErrorMessage);
 
-                while (results2.Next(ref eqbErrorMessage))
+                while (tablesResultSet.Next(ref eqbErrorMessage))
                 {
-                    string schemaName = results2.StringForColumnIndex(0);
-                    string tableName = results2.StringForColumnIndex(1);
-                    var tableOid = results2.StringForColumnIndex(2);
-                    var inheritedTable = results2.StringForColumnIndex(3);
+                    string schemaName = tablesResultSet.StringForColumnIndex(0);
+                    string tableName = tablesResultSet.StringForColumnIndex(1);
+                    var tableOid = tablesResultSet.StringForColumnIndex(2);
+                    var inheritedTable = tablesResultSet.StringForColumnIndex(3);
 
                     // Filter out any inherited tables if not allowed.
                     if (!allowInherited && !string.IsNullOrEmpty(inheritedTable))
