@@ -73,7 +73,7 @@ namespace SQLPro.PostgresCore.AlterTable
                         if (string.IsNullOrEmpty(constraintName))
                             continue;
 
-                        var def = resultSet.StringForColumn("condef");
+                        var constraintDefinition = resultSet.StringForColumn("condef");
                         var comment = string.Empty;
                         if (resultSet.ColumnNames.Contains("comment"))
                             comment = resultSet.StringForColumn("comment");
@@ -85,11 +85,11 @@ namespace SQLPro.PostgresCore.AlterTable
                              ON UPDATE CASCADE
                              ON DELETE CASCADE
                          */
-                        Match m = FKRegularExpression.Match(def);
+                        Match match = FKRegularExpression.Match(constraintDefinition);
 
-                        var sourceColumnString = m.Groups[1].Value;
-                        var targetTable = m.Groups[2].Value;
-                        var targetColumnString = m.Groups[3].Value;
+                        var sourceColumnString = match.Groups[1].Value;
+                        var targetTable = match.Groups[2].Value;
+                        var targetColumnString = match.Groups[3].Value;
 
                         var sourceColumns = sourceColumnString.Split(',').Select(c => c.Trim()).ToList();
                         var targetColumns = targetColumnString.Split(',').Select(c => c.Trim()).ToList();

@@ -12,14 +12,14 @@ namespace SQLPro.PostgresCore.DatabaseTree.Tables
         {
             get
             {
-                var rt = new List<String>();
-                if (IsPrimaryKey) rt.Add("pk");
+                var details = new List<String>();
+                if (IsPrimaryKey) details.Add("pk");
 
-                rt.Add(ColumnType.ToLower());
+                details.Add(ColumnType.ToLower());
 
-                rt.Add(IsNullable ? "null" : "not null");
+                details.Add(IsNullable ? "null" : "not null");
 
-                return String.Join(", ", rt);
+                return String.Join(", ", details);
             }
         }
 

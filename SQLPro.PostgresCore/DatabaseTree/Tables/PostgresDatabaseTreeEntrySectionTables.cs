@@ -30,11 +30,9 @@ namespace SQLPro.PostgresCore.DatabaseTree.Tables
         {
             get
             {
-                var newQueryMenuItem = NewQueryMenuItem;
-
                 var contextMenu = new ContextMenu()
                 {
-                    Items = {  newQueryMenuItem,
+                    Items = {  NewQueryMenuItem,
                                        new Separator(),
                                      RefreshMenuItem
                 }
@@ -88,7 +86,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Tables
                 var tableEntries = new List<PostgresDatabaseTreeEntryDatabaseTable>();
 
                 // So we know if we have multiple schemas
-                var uniqueSchemas = new System.Collections.Generic.HashSet<string>();
+                var uniqueSchemas = new HashSet<string>();
 
                 var tableLoader = new PostgresTableLoader(this.DBC as PostgresDatabaseConnectionDetails);
                 string error = string.Empty;
@@ -114,7 +112,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Tables
                         {
                             tableEntry.DisplaySchema = uniqueSchemas.Count > 1;
 
-                            this.Children.Add(tableEntry); ;
+                            this.Children.Add(tableEntry);
                         }
                     }
 

@@ -56,23 +56,23 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                     Command = SQLProDatabaseTreeEntryCommands.CreateAndRunQueryCommand,
                     CommandParameter = SelectQueryLoader
                 };
-                var dropMenu = new MenuItem
+                var scriptAsMenu = new MenuItem
                 {
                     Header = "Script as"
                 };
-                dropMenu.Items.Add(new MenuItem
+                scriptAsMenu.Items.Add(new MenuItem
                 {
                     Header = "CREATE",
                     Command = SQLProDatabaseTreeEntryCommands.CreateQueryCommand,
                     CommandParameter = scriptCreateQuery
                 });
-                dropMenu.Items.Add(new MenuItem
+                scriptAsMenu.Items.Add(new MenuItem
                 {
                     Header = "DROP",
                     Command = SQLProDatabaseTreeEntryCommands.CreateQueryCommand,
                     CommandParameter = scriptDropQuery
                 });
-                dropMenu.Items.Add(new MenuItem
+                scriptAsMenu.Items.Add(new MenuItem
                 {
                     Header = "DROP and CREATE",
                     Command = SQLProDatabaseTreeEntryCommands.CreateQueryCommand,
@@ -98,7 +98,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                     Command = SQLProDatabaseTreeEntryCommands.ImportTableAsCSVCommand,
                     CommandParameter = TablePath
                 });
-                var cm = new SQLProPreviewQueryModel
+                var dropTablePreviewModel = new SQLProPreviewQueryModel
                 {
                     QueryLoader = DropQueryLoader,
                     Title = "Drop table",
@@ -115,25 +115,25 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                 {
                     Header = "Drop table...",
                     Command = SQLProDatabaseTreeEntryCommands.PreviewQueryCommand,
-                    CommandParameter = cm
+                    CommandParameter = dropTablePreviewModel
                 };
 
-                var rt = new ContextMenu();
-                rt.Items.Add(NewQueryMenuItem);
-                rt.Items.Add(new Separator());
+                var contextMenu = new ContextMenu();
+                contextMenu.Items.Add(NewQueryMenuItem);
+                contextMenu.Items.Add(new Separator());
                 if (!DBC.IsReadOnlyIntent)
                 {
-                    rt.Items.Add(dropTableTopMenu);
-                    rt.Items.Add(new Separator());
+                    contextMenu.Items.Add(dropTableTopMenu);
+                    contextMenu.Items.Add(new Separator());
                 }
 
-                rt.Items.Add(selectTopMenu);
-                rt.Items.Add(dropMenu);
-                rt.Items.Add(new Separator());
-                rt.Items.Add(exportMenu);
-                rt.Items.Add(new Separator());
-                rt.Items.Add(RefreshMenuItem);
-                return rt;
+                contextMenu.Items.Add(selectTopMenu);
+                contextMenu.Items.Add(scriptAsMenu);
+                contextMenu.Items.Add(new Separator());
+                contextMenu.Items.Add(exportMenu);
+                contextMenu.Items.Add(new Separator());
+                contextMenu.Items.Add(RefreshMenuItem);
+                return contextMenu;
             }
         }
 
@@ -168,16 +168,14 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
 
                 var error = string.Empty;
                 var allColumns = columnsLoader.LoadColumns(TablePath, true, ref error);
-                foreach (var col in allColumns)
+                foreach (var column in allColumns)
                 {
-                    var defaultValue = col.DefaultValue;
-                    var sequenceName = col.SequenceName;
-                    var columnName = col.ColumnName;
-                    var isPrimaryKey = col.IsPK;
-                    var dataType = col.DataType;
-                    var isNullable = col.IsNullable;
-                    var tb = new PostgresDatabaseTreeEntryDatabaseTableColumn(DBC, TablePath.Last(), columnName, dataType, isPrimaryKey, isNullable);
-                    columnEntries.Add(tb);
+                    var columnName = column.ColumnName;
+                    var isPrimaryKey = column.IsPK;
+                    var dataType = column.DataType;
+                    var isNullable = column.IsNullable;
+                    var columnEntry = new PostgresDatabaseTreeEntryDatabaseTableColumn(DBC, TablePath.Last(), columnName, dataType, isPrimaryKey, isNullable);
+                    columnEntries.Add(columnEntry);
                 }
 
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
@@ -186,14 +184,14 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                     hasLoaded = true;
                     if (!String.IsNullOrEmpty(error))
                     {
-                        var et = new SQLProErrorTreeEntry(DBC, error);
-                        this.Children.Add(et);
+                        var errorTreeEntry = new SQLProErrorTreeEntry(DBC, error);
+                        this.Children.Add(errorTreeEntry);
                     }
                     else if (columnEntries != null)
                     {
-                        foreach (var tb in columnEntries)
+                        foreach (var columnEntry in columnEntries)
                         {
-                            this.Children.Add(tb);
+                            this.Children.Add(columnEntry);
                         }
                     }
                     IsLoadingChildEntires = false;

@@ -33,11 +33,11 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
         {
             get
             {
-                var rt = new System.Windows.Controls.ContextMenu();
-                rt.Items.Add(NewQueryMenuItem);
-                rt.Items.Add(new Separator());
-                rt.Items.Add(RefreshMenuItem);
-                return rt;
+                var contextMenu = new System.Windows.Controls.ContextMenu();
+                contextMenu.Items.Add(NewQueryMenuItem);
+                contextMenu.Items.Add(new Separator());
+                contextMenu.Items.Add(RefreshMenuItem);
+                return contextMenu;
             }
         }
         public PostgresDatabaseTreeEntrySectionViews(SQLProDBC dbc) : base(dbc)
@@ -50,8 +50,8 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
             // Not us.. leave.
             if (!dbc.Equals(DBC)) return;
 
-            var table = this.Children.OfType<PostgresDatabaseTreeEntryDatabaseView>().Where(t => t.TablePath.SequenceEqual(tablePath)).FirstOrDefault();
-            if (table != null) this.Children.Remove(table);
+            var removalEntry = this.Children.OfType<PostgresDatabaseTreeEntryDatabaseView>().Where(t => t.TablePath.SequenceEqual(tablePath)).FirstOrDefault();
+            if (removalEntry != null) this.Children.Remove(removalEntry);
         }
 
         public override string StyleName => "imageAndLabelTemplate";
@@ -75,22 +75,22 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
 
             Task.Factory.StartNew(() =>
             {
-                var tableEntries = new List<PostgresDatabaseTreeEntryDatabaseView>();
+                var viewEntries = new List<PostgresDatabaseTreeEntryDatabaseView>();
                 var uniqueSchemas = new HashSet<string>();
 
                 var executeQueryBlock = new SQLProDatabaseConnectionPool.ExecuteQueryBlock((SQLProDatabaseClient client, ref string errorMessage) =>
                 {
-                    tableEntries.Clear();
+                    viewEntries.Clear();
                     uniqueSchemas.Clear();
 
                     errorMessage = String.Empty;
 
                     var query = this.DBC.QueryLoader.QueryByTitle("Postgres_ListDatabaseViews");
-                    var tableName = default(string);
+                    var schemaName = default(string);
 
-                    if (!String.IsNullOrEmpty(tableName))
+                    if (!String.IsNullOrEmpty(schemaName))
                     {
-                        var schemaClause = $"AND table_schema = '{tableName}'";
+                        var schemaClause = $"AND table_schema = '{schemaName}'";
                         query = query.Replace("{SCHEMA_CLAUSE}", schemaClause);
                     }
                     else
@@ -106,8 +106,8 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
 
                         uniqueSchemas.Add(tableSchema);
 
-                        var tn = new PostgresDatabaseTreeEntryDatabaseView(DBC, new[] { tableSchema, viewName });
-                        tableEntries.Add(tn);
+                        var viewEntry = new PostgresDatabaseTreeEntryDatabaseView(DBC, new[] { tableSchema, viewName });
+                        viewEntries.Add(viewEntry);
                     }
                 });
 
@@ -120,16 +120,16 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
                     hasLoaded = true;
                     if (!String.IsNullOrEmpty(error))
                     {
-                        var et = new SQLProErrorTreeEntry(DBC, error);
-                        this.Children.Add(et);
+                        var errorTreeEntry = new SQLProErrorTreeEntry(DBC, error);
+                        this.Children.Add(errorTreeEntry);
                     }
-                    else if (tableEntries != null)
+                    else if (viewEntries != null)
                     {
-                        foreach (var tb in tableEntries.OrderBy(db => db.TablePath.First()).ThenBy(db => db.TablePath.Last()))
+                        foreach (var viewEntry in viewEntries.OrderBy(db => db.TablePath.First()).ThenBy(db => db.TablePath.Last()))
                         {
                             // If there is more than one schema we'll display it.
-                            tb.DisplaySchema = (uniqueSchemas.Count > 1);
-                            this.Children.Add(tb);
+                            viewEntry.DisplaySchema = (uniqueSchemas.Count > 1);
+                            this.Children.Add(viewEntry);
                         }
                     }
                     IsLoadingChildEntires = false;
