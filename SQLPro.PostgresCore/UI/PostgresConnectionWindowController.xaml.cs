@@ -220,8 +220,8 @@ namespace SQLPro.PostgresCore.UI
             editSSHTunnelWindowController.Owner = this;
             editSSHTunnelWindowController.SSHTunnelModel = this.SSHTunnelModel;
 
-            bool? response = editSSHTunnelWindowController.ShowDialog();
-            if (null != response && true == response)
+            bool? dialogResult = editSSHTunnelWindowController.ShowDialog();
+            if (null != dialogResult && true == dialogResult)
             {
                 if (true == editSSHTunnelWindowController.IsTunnelModelSet)
                 {

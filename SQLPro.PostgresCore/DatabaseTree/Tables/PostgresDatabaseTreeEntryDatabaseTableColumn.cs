@@ -50,7 +50,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Tables
         {
             get
             {
-                return $"{GetType().Name}{"TODO --- server"}";
+                return $"{GetType().Name}TODO --- server";
             }
         }
         public override sealed string StyleName => "detailsTemplate";

@@ -141,7 +141,7 @@ namespace SQLPro.PostgresCore.DatabaseTree.Views
         {
             get
             {
-                return $"{GetType().Name}{"TODO --- server"}";
+                return $"{GetType().Name}TODO --- server";
             }
         }
         public override sealed string StyleName => "imageAndLabelTemplate";
