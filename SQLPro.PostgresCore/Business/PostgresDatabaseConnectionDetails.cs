@@ -104,7 +104,7 @@ namespace SQLPro.PostgresCore.Business
 
         public override sealed HSQuerySplitter CreateQuerySplitter(HSQuerySplitter.QueryDetailsCompletionBlock completionBlock)
         {
-            return new Core.Business.HSQuerySplitter(CreatePreParserOptions(), completionBlock);
+            return new HSQuerySplitter(CreatePreParserOptions(), completionBlock);
         }
 
         public override sealed HSEditRowHelper CreateEditRowHelper()
